@@ -1,0 +1,7 @@
+namespace Jalvarex
+{
+    public interface IAuthenticatedService
+    {
+        bool IsAuthenticated { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Globalization;
+
+namespace Jalvarex
+{
+	public interface IResourceManager
+	{
+		string GetString(string name);
+		string GetString(string name, CultureInfo culture);
+	}
+}

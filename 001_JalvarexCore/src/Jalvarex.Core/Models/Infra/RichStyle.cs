@@ -1,0 +1,11 @@
+namespace Jalvarex.Lib.Models.Infra
+{
+	public enum RichStyle
+	{
+		None,
+		BigFont0,
+		SmallFont0,
+		BigFont,
+		SmallFont
+	}
+}

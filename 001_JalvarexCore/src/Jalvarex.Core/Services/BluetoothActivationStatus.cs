@@ -1,0 +1,12 @@
+namespace Jalvarex.Lib.Services
+{
+    public enum BluetoothActivationStatus
+    {
+        Unknown,
+        ShouldAskAuthorization,
+        Unauthorized,
+        Off,
+        On,
+        Unavailable
+    }
+}

@@ -1,0 +1,13 @@
+namespace Jalvarex.Lib.Services
+{
+    public enum BluetoothPeripheralState
+    {
+        Disconnected,
+        Connecting,
+        Connected,
+        Disconnecting,
+        HardwareInfoDiscovered,
+        CancelConnection,
+        CancelConnectionAndDisconnect
+    }
+}

@@ -1,0 +1,12 @@
+namespace Jalvarex.Lib.Services
+{
+    public enum DfuStreamZipResult
+    {
+        Success,
+        NoManifest,
+        InvalidManifest,
+        FileNotFound,
+        TypeNotFound,
+        DownloadFailed,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Jalvarex.Lib.Services
+{
+    public enum HomeState
+    {
+        Unknown,
+        Disabled,
+        Idle,
+        Running,
+        Paused,
+        AccidentDetected,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Valvonix.Lib.Services
+{
+	public interface IPriority
+	{
+		int Priority { get; }
+	}
+}

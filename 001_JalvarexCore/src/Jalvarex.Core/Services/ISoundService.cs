@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Jalvarex.Lib.Services
+{
+    public interface ISoundService
+    {
+        Task Beep();
+
+        Task Vibrate();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvarex.Lib.Services
+{
+	public interface IValidationService
+	{
+		bool TryParsePhoneNumber(string phone, string region, out string fullPhone);
+	}
+}

@@ -1,0 +1,13 @@
+namespace Jalvarex.ViewModels.Home
+{
+    public enum BleDeviceItemStyle
+    {
+        Connected,
+        KnownConnectable,
+        KnownVisibleNonConnectable,
+        KnownOffline,
+        VisibleConnectable,
+        VisibleNonConnectable,
+
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Jalvarex.ViewModels.Home
+{
+    [Flags]
+    public enum LightMode
+    {
+        Unknown = 0x00,
+        DetectBreak = 0x01,
+        Warning = 0x02,
+        On = 0x04,
+        
+    }
+}

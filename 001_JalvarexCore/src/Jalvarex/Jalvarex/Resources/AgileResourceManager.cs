@@ -1,0 +1,19 @@
+using System.Reflection;
+using System.Resources;
+using Jalvarex.Lib.Resources;
+
+namespace Jalvarex
+{
+    public interface IResourceManager
+    {
+    }
+
+    public class AgileResourceManager : ResourceManager, IResourceManager
+    {
+        public AgileResourceManager(string baseName, Assembly assembly)
+            : base(baseName, assembly)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Jalvarex.ViewModels.Home
+{
+    public enum JalvarexSetting
+    {
+        ChangePassword,
+        EcallInfo,
+        ManageDevices,
+        Contacts,
+        Terms,
+        UsageTerms,
+        Confidentiality,
+        ShareApp,
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Jalvarex.Lib.Services
+{
+	public class DeviceShutdownRequest
+	{
+		public DeviceShutdownRequest()
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Jalvarex.Lib.Services
+{
+    public enum NotificationSoundType
+    {
+       None,
+        Default,
+        Alert,
+        LowBattery,
+    }
+}

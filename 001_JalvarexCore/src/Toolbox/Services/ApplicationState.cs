@@ -1,0 +1,10 @@
+namespace Valvonix.Toolbox.Services
+{
+    public enum ApplicationState
+    {
+        Deactivation,
+        Background,
+        Activation,
+        Foreground,
+    }
+}

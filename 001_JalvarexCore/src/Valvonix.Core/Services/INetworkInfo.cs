@@ -1,0 +1,11 @@
+using System;
+
+namespace Valvonix.Toolbox.Services
+{
+	public interface INetworkInfo
+	{
+		IObservable<InternetReachability> WhenStatusChanged();
+
+		IObservable<ApplicationState> WhenStateChanged();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Valvonix.Toolbox.Data
+{
+	public enum ObjectCacheType
+	{
+		SomeItems,
+	}
+}

@@ -1,0 +1,7 @@
+namespace Valvonix.Toolbox.Tools
+{
+    public interface IMvxMultiListView
+    {
+        int GetItemTemplateIndex(int position);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvarex.ApiModels.Requests
+{
+    public class DeleteTestUserReq
+    {
+        public string Email { get; set; }
+    }
+}

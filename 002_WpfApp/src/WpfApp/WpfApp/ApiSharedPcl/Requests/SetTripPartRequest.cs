@@ -1,0 +1,9 @@
+using Jalvarex.ApiSharedPcl.Entities;
+
+namespace Jalvarex.ApiSharedPcl.Requests
+{
+    public class SetTripPartRequest
+    {
+        public TripPart TripPart { get; set; }
+    }
+}

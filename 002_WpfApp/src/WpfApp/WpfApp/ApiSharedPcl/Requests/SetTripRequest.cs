@@ -1,0 +1,9 @@
+using Jalvarex.ApiSharedPcl.Entities;
+
+namespace Jalvarex.ApiSharedPcl.Requests
+{
+    public class SetTripRequest
+    {
+        public Trip Trip { get; set; }
+    }
+}

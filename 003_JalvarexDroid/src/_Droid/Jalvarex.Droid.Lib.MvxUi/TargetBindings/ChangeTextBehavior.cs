@@ -1,0 +1,10 @@
+namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings
+{
+    public enum ChangeTextBehavior
+    {
+        Keep,
+        Out,
+        In,
+        OutIn
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvarex.Droid.Views
+{
+    public interface IBackFragment
+    {
+        bool OnBack();
+    }
+}

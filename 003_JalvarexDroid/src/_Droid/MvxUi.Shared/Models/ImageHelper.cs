@@ -1,0 +1,7 @@
+namespace Valvonix.Droid.Lib.MvxUi
+{
+    public enum ImageHelperState
+    {
+        DefaultShown, ErrorShown, HttpImageShown
+    }
+}

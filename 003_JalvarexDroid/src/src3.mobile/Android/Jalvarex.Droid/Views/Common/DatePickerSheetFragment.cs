@@ -1,0 +1,35 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Jalvarex.Droid.Lib;
+using Jalvarex.ViewModels.Common;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+
+namespace Jalvarex.Droid.Views.Common
+{
+	[MvxFragmentPresentation(typeof(Jalvarex.ViewModels.Home.HomeViewModel), Resource.Id.content_frame, true)]
+	[MvxFragmentPresentation(typeof(Jalvarex.ViewModels.Signup.SignInViewModel), Resource.Id.content_frame, true)]
+	[Register("jalvarex.droid.views.common.DatePickerSheetFragment")]
+	public class DatePickerSheetFragment : BaseFragment<DatePickerSheetViewModel>
+    {
+        protected override int FragmentId => Resource.Layout.fragment_datepicker;
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            EnterTransition = ExitTransition = CompatLib.CreateSlideTransition(Android.Views.GravityFlags.Bottom);
+        }
+
+        public override bool OnBack()
+        {
+            ViewModel.WillBackCommand.Execute();
+            return false;
+        }
+
+        public override void OnViewCreated(View view, Bundle savedInstanceState)
+        {
+            base.OnViewCreated(view, savedInstanceState);
+        }
+    }
+}
