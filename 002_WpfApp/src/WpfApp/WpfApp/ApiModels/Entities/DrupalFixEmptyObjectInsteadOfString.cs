@@ -26,6 +26,7 @@ namespace Jalvarex.ApiModels.Entities
                     return (string)JToken.ReadFrom(reader);
                 }
 
+                reader.Skip();
                 // ReSharper disable once ExpressionIsAlwaysNull
                 return null;
             }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using System.Globalization;
 using Newtonsoft.Json;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace Jalvarex.ApiModels.Entities
 {
