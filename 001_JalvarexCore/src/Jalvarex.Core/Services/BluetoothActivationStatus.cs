@@ -7,6 +7,7 @@ namespace Jalvarex.Lib.Services
         Unauthorized,
         Off,
         On,
-        Unavailable
+        Unavailable,
+        Unsupported = Unavailable
     }
 }

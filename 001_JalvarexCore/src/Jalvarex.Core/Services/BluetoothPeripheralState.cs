@@ -8,6 +8,9 @@ namespace Jalvarex.Lib.Services
         Disconnecting,
         HardwareInfoDiscovered,
         CancelConnection,
-        CancelConnectionAndDisconnect
+        CancelConnectionAndDisconnect,
+        Initializing = HardwareInfoDiscovered,
+        Cancelled = CancelConnection,
+        NotifiedRetrying = CancelConnectionAndDisconnect
     }
 }

@@ -11,5 +11,11 @@ namespace Jalvarex.Lib.Services
         BadFirmware,
         Cancelled,
         Disconnected,
+        Failure = Failed,
+        Error = Failed,
+        Success = Succeeded,
+        Scanning = Discovering,
+        Connected = Initializing,
+        ConnectionFailed = Disconnected,
     }
 }

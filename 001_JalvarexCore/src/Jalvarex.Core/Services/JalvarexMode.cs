@@ -11,5 +11,8 @@ namespace Jalvarex.Lib.Services
         LightOn     = 0x0F,
         LightOff    = 0x10,
         DataLog     = 0x0C,
+        CrashTriggered = 0x07,
+        Error       = Warning,
+        Charging    = DetectBreak,
     }
 }

@@ -5,7 +5,7 @@ using Jalvarex.ApiModels.Entities;
 using Jalvarex.ApiModels.Responses;
 using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Models.Bindings;
-using Jalvarex.Lib.Models.Regions;
+using static Jalvarex.Lib.Models.Regions;
 using Jalvarex.Lib.Services;
 using Jalvarex.Lib.Resources;
 using Jalvarex.ViewModels.Common;

@@ -25,7 +25,6 @@ using Valvonix.Services;
 using Valvonix.Toolbox;
 using Valvonix.Toolbox.Data;
 using Valvonix.Toolbox.Mvvmcross.Tools;
-using Valvonix.Toolbox.Resources;
 using Valvonix.Toolbox.Services;
 using Valvonix.Toolbox.Tools;
 

@@ -3,7 +3,6 @@ using Jalvarex.ApiSharedPcl.Entities;
 using Jalvarex.ApiSharedPcl.Responses;
 using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Resources;
-using Jalvarex.Lib.Streams;
 using MvvmCross;
 using MvvmCross.Logging;
 using System;
@@ -11,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Valvonix.MvvmCross.UserInteraction;
+using Valvonix.Toolbox;
 using Valvonix.Toolbox.Services;
 using Valvonix.Toolbox.Tools;
 

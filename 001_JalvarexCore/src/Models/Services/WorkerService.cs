@@ -288,7 +288,7 @@ namespace Jalvarex.Lib.Services
                         && endCause == EndCause.JalvarexDisconnected
                         && ShouldStartTripOnJalvarexConnection)
                     {
-                        notificationService.NotifyLocal(Texts.Home_RoadTrip_JalvarexDisconnected_NotifTitle, Texts.Home_RoadTrip_JalvarexDisconnected_NotifBody);
+                        notificationService.NotifyLocal(Texts.Home_RoadTrip_JalvarexDisconnected_NotifTitle, Texts.Home_RoadTrip_JalvarexDisconnected_NotifBody, "", NotificationSoundType.Default);
                     }
                 }
                 if (old == HomeState.AccidentDetected && newState != HomeState.AccidentDetected)

@@ -6,5 +6,6 @@ namespace Jalvarex.Lib.Services
         Default,
         Alert,
         LowBattery,
+        EmergencyLoud = Alert,
     }
 }

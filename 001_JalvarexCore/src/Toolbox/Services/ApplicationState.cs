@@ -6,5 +6,6 @@ namespace Valvonix.Toolbox.Services
         Background,
         Activation,
         Foreground,
+        Active = Activation,
     }
 }

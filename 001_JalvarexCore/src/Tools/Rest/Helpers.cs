@@ -32,7 +32,7 @@ namespace Valvonix.Toolbox.Tools
         {
             var countries = new Dictionary<string, string>(CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
                 .Distinct(new FuncEqualityComparer<CultureInfo>((info, cultureInfo) => info.LCID == cultureInfo.LCID))
-                .Select(ci => new RegionInfo(ci.LCID))
+                .Select(ci => new RegionInfo(ci.Name))
                 .Distinct(new FuncEqualityComparer<RegionInfo>((ri1, ri2) => ri1.TwoLetterISORegionName == ri2.TwoLetterISORegionName))
                 .ToDictionary(ri => ri.TwoLetterISORegionName, ri => ri.DisplayName));
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Valvonix.Toolbox.Interfaces;
 
 namespace Valvonix.Toolbox
 {

@@ -6,6 +6,10 @@ namespace Jalvarex.Lib.Models.Infra
 		BigFont0,
 		SmallFont0,
 		BigFont,
-		SmallFont
+		SmallFont,
+		Italic,
+		Normal = None,
+		Bold = BigFont,
+		Light = SmallFont
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Jalvarex.Lib.Models.Bindings;
-using Jalvarex.ViewModels.common;
 namespace Jalvarex.ViewModels.Common
 {
 	public class WheelPickerSheetViewModel : BaseViewModel<WheelPickerSheetViewModelOptions, List<int>>

@@ -4,13 +4,13 @@ using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
 using Jalvarex.Lib.Models.Infra;
 using MvvmCross.Commands;
+using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using Valvonix.Toolbox.Tools;
 using Valvonix.Toolbox.Services;
 using Jalvarex.ApiModels.Entities;
 using MvvmCross;
 using System.Collections.Generic;
-using Jalvarex.Lib.Services.Notifications;
 using System.Globalization;
 
 namespace Jalvarex.ViewModels.Home

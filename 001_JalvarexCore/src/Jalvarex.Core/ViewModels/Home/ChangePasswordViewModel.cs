@@ -5,7 +5,6 @@ using Jalvarex.Lib.Models.Bindings;
 using Jalvarex.Lib.Services;
 using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Models.Infra;
-using Jalvarex.Services;
 using MvvmCross.Commands;
 using Valvonix.MvvmCross.UserInteraction;
 using Valvonix.Toolbox.Tools;

@@ -9,6 +9,8 @@ namespace Jalvarex.ViewModels.Home
         DetectBreak = 0x01,
         Warning = 0x02,
         On = 0x04,
+        Blink1000 = 0x08,
+        Blink500 = 0x10,
         
     }
 }

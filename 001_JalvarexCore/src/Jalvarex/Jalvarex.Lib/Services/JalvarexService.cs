@@ -5,12 +5,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Jalvarex.Lib.LogModel;
 using Jalvarex.Lib.Models;
-using Jalvarex.Lib.Properties;
 using Jalvarex.Lib.Resources;
 using Jalvarex.ViewModels;
 using Jalvarex.ViewModels.Home;
+using Home = Jalvarex.ViewModels.Home;
 using MvvmCross;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
@@ -45,6 +44,8 @@ namespace Jalvarex.Lib.Services
         public IReadOnlyList<BlePeripheral> KnownDevices => knownDevices;
         public string JalvarexName => currentConnection?.Peripheral.Name;
         public BlePeripheralConnection CurrentConnection => currentConnection;
+        public IObservable<byte[]> AccDataReceived => bleService.AccDataReceived;
+        public IObservable<object> CrashDetected => bleService.CrashDetected;
 
         public bool IsJalvarexConnected
         {

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Jalvarex.ApiModels.Entities;
 using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Models.Bindings;
-using Jalvarex.Lib.Models.Regions;
+using static Jalvarex.Lib.Models.Regions;
 using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
 using Jalvarex.ViewModels.Common;
@@ -125,7 +125,7 @@ namespace Jalvarex.ViewModels.Signup
 				else
 				{
 					dismiss.Cancel();
-					if (exists.ErrorCode == ApiServerErrorCode.NetworkError)
+					if (exists.ErrorCode == ApiErrorCode.NetworkError)
 					{
 						return;
 					}
@@ -181,7 +181,7 @@ namespace Jalvarex.ViewModels.Signup
 					else
 					{
 						dismiss.Cancel();
-						if (exists.ErrorCode == ApiServerErrorCode.NetworkError)
+						if (exists.ErrorCode == ApiErrorCode.NetworkError)
 						{
 							return;
 						}

@@ -4,10 +4,6 @@ using Jalvarex.Lib.Resources;
 
 namespace Jalvarex
 {
-    public interface IResourceManager
-    {
-    }
-
     public class AgileResourceManager : ResourceManager, IResourceManager
     {
         public AgileResourceManager(string baseName, Assembly assembly)

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Jalvarex.ApiSharedPcl.Entities;
 using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Services;
 using MvvmCross.Logging;
@@ -6,14 +7,6 @@ using Valvonix.Toolbox.Services;
 
 namespace Valvonix.Services
 {
-	// logs that go to the api server
-	public class LogEntry
-	{
-		public int Id { get; set; }
-		public System.DateTimeOffset Date { get; set; }
-		public string Message { get; set; }
-	}
-
 	internal class RemoteLogService : IRemoteLogService
 	{
 		private readonly INetworkInfo networkInfo;

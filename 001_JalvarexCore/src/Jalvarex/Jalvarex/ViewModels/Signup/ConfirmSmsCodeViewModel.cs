@@ -11,7 +11,6 @@ using Valvonix.MvvmCross.UserInteraction;
 using System.Linq;
 using Jalvarex.ApiSharedPcl.Responses;
 using Valvonix.Toolbox.Tools;
-using Jalvarex.Lib.Helpers;
 
 namespace Jalvarex.ViewModels.Signup
 {

@@ -10,7 +10,9 @@ namespace Jalvarex.ApiModels.Entities
     {
         Unknown,
         Mister,
-        Madam
+        Madam,
+        M = Mister,
+        F = Madam
     }
 
     public enum VehiculeTypeWheels

@@ -9,6 +9,11 @@ namespace Valvonix.Toolbox.Tools
         BadJson = -3,
         Cancelled = -2,
         Generic = -1,
+        TaskCanceledException = Cancelled,
+        RestNotFoundException = NotFound,
+        JsonReaderException = BadJson,
+        NetworkError = WebException,
+        UnknownError = Generic,
 
         #endregion
         

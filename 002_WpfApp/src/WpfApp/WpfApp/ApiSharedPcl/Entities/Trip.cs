@@ -11,7 +11,10 @@ namespace Jalvarex.ApiSharedPcl.Entities
         LocationDisabled,
         UserCrashStopped,
         JalvarexDisconnected,
-        TooOld
+        TooOld,
+        ApplicationClosed,
+        None = NotEnded,
+        LocationPermissionDenied = LocationDisabled
     }
 
     public class Trip

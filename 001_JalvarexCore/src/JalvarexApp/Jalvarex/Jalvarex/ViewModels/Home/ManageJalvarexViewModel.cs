@@ -161,7 +161,7 @@ namespace Jalvarex.ViewModels.Home
                         if (upgrader.WillUpdateFirmware == true)
                         {
                             isFirmwareUpgrading = true;
-                            await upgrader.UpdateFirmware(item.PeripheralConnection, OnUpgradeFinished: () => isFirmwareUpgrading = false);
+                            await upgrader.UpdateFirmware(item.PeripheralConnection, onFinished: () => isFirmwareUpgrading = false);
                         }
                     }
                     else if (connectedChoice == 1)

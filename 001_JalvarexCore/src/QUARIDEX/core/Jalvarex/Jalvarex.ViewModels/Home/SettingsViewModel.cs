@@ -1,5 +1,4 @@
 using MvvmCross.Plugin.Messenger;
-using Jalvarex.ApiSharedPcl.Enums;
 using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
 using System;
@@ -15,7 +14,7 @@ namespace Jalvarex.ViewModels.Home
         readonly ApiClient apiClient;
         public IList<JalvarexSettingViewModel> SettingItems { get; }
 
-        public SettingsViewModel(ApiClient apiClient, UserSession userSession) : base(forceInitializationInNewAppSession: true)
+        public SettingsViewModel(ApiClient apiClient, UserSession userSession) : base(addStats: true)
         {
             this.apiClient = apiClient;
             SettingItems = new List<JalvarexSettingViewModel>()

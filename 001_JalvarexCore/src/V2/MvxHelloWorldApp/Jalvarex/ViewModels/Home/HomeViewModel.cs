@@ -9,7 +9,6 @@ using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Models.Infra;
 using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
-using Jalvarex.Lib.Services.Ble;
 using Jalvarex.ViewModels.Signup;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -457,7 +456,7 @@ namespace Jalvarex.ViewModels.Home
         /// <summary>
         /// Command called when Pause button is tapped
         /// </summary>
-        public IMvxCommand PauseResumeCommand => MakeCommand(() => workerService.ChangeHomeState(currentHomeState == HomeState.Paused ? HomeState.Resumed : HomeState.Paused));
+        public IMvxCommand PauseResumeCommand => MakeCommand(() => workerService.ChangeHomeState(currentHomeState == HomeState.Paused ? HomeState.Running : HomeState.Paused));
 
         public IMvxCommand FinishCommand => MakeCommand(() => 
         {

@@ -1,0 +1,9 @@
+namespace Valvonix.Toolbox.Mvvmcross.Tools
+{
+    /// <summary>
+    /// A view model that handles the back button (BackCommand, WillBackCommand).
+    /// </summary>
+    public interface IBackViewModel
+    {
+    }
+}
