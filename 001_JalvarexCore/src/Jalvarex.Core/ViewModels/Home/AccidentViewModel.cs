@@ -4,6 +4,7 @@ using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
 using Jalvarex.Lib.Models.Infra;
 using MvvmCross.Commands;
+using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using Valvonix.Toolbox.Tools;
 using Valvonix.Toolbox.Services;
