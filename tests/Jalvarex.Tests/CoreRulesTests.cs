@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Jalvarex.Lib.Models.Bindings;
 using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
+using MvvmCross.Commands;
+using Valvonix.Toolbox.Mvvmcross.Tools;
 using Valvonix.Toolbox.Tools;
 using Xunit;
 
@@ -86,6 +88,38 @@ namespace Jalvarex.Tests
             await Task.Delay(150);
             Assert.Equal(fired, Volatile.Read(ref ticks));
             timer.Dispose();
+        }
+
+        [Fact]
+        public async Task PreventRepeatCommandIgnoresRunsWhileOneIsRunning()
+        {
+            IMvxAsyncCommand command = null;
+            var gate = new TaskCompletionSource<bool>();
+            int runs = 0, changes = 0;
+            MvxPreventRepeatCommand.Create(ref command, async () =>
+            {
+                runs++;
+                await gate.Task;
+            }, null);
+            command.CanExecuteChanged += (s, e) => changes++;
+            var first = command.ExecuteAsync();
+            Assert.False(command.CanExecute(null));
+            await command.ExecuteAsync();
+            command.Execute();
+            Assert.Equal(1, runs);
+            gate.SetResult(true);
+            await first;
+            Assert.True(command.CanExecute(null));
+            Assert.Equal(2, changes);
+            await command.ExecuteAsync();
+            Assert.Equal(2, runs);
+
+            string picked = null;
+            MvxPreventRepeatCommand<string>.Create(ref command, p => picked = p, p => p != "no");
+            command.Execute("no");
+            Assert.Null(picked);
+            command.Execute("yes");
+            Assert.Equal("yes", picked);
         }
     }
 }

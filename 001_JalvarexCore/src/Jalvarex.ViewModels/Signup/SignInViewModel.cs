@@ -18,6 +18,17 @@ namespace Jalvarex.ViewModels.Signup
 		public bool UpgradeRequired { get; set; }
 	}
 
+	// published when the session ends by itself (expired, update required); the sign-in screen says why
+	public class DisconnectionMessage : MvxMessage
+	{
+		public DisconnectionMessage(object sender, SignInViewModelParam param) : base(sender)
+		{
+			Params = param;
+		}
+
+		public SignInViewModelParam Params { get; }
+	}
+
 	public class SignInViewModel : BaseViewModel<SignInViewModelParam>
 	{
 		private IDisposable subscription;

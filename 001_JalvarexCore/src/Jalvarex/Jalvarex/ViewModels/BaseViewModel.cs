@@ -130,7 +130,7 @@ namespace Jalvarex.ViewModels
         }
 
 
-        public ICommand WillBackCommand => MakeCommand(async () =>
+        public IMvxAsyncCommand WillBackCommand => MakeCommand(async () =>
         {
             Log.Trace($"WillBackCommand detected on {GetType().Name}");
             if (await OnWillBack().ConfigureAwait(false))
