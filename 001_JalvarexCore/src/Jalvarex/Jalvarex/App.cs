@@ -68,7 +68,7 @@ namespace Jalvarex
             userSession.RestoreSession();
             Mvx.RegisterSingleton(userSession);
             Mvx.RegisterSingleton<IUserSession>(userSession);
-            Mvx.LazyConstructAndRegisterSingleton<ApiClient>(() => new ApiClient(Mvx.Resolve<UserSession>(), Mvx.Resolve<IHardwareInfo>(), "https://api.helmetservice.example/", null, Mvx.Resolve<IBestLogger>()));
+            Mvx.LazyConstructAndRegisterSingleton<ApiClient>(() => new ApiClient(Mvx.Resolve<UserSession>(), Mvx.Resolve<IHardwareInfo>(), Environment.GetEnvironmentVariable("JALVAREX_API_URL") ?? "https://api.helmetservice.example/", null, Mvx.Resolve<IBestLogger>()));
 
             Mvx.LazyConstructAndRegisterSingleton<IRemoteLogService>(() =>
             {

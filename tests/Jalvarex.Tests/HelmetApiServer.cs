@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Jalvarex.Tests
+{
+    // Runs the replacement helmet API (stubs/HelmetApi, built with this project) on a free loopback port; Dispose stops it.
+    public sealed class HelmetApiServer : IDisposable
+    {
+        private readonly Process process;
+        private readonly List<string> output = new List<string>();
+
+        // arguments: settings of the server, e.g. "--TokenLifetimeSeconds", "1"
+        public HelmetApiServer(params string[] arguments)
+        {
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "Jalvarex.sln")))
+                root = root.Parent;
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(root.FullName, "stubs", "HelmetApi", "bin", configuration, "net10.0", "HelmetApi.dll"));
+            start.ArgumentList.Add("--urls");
+            start.ArgumentList.Add("http://127.0.0.1:0");
+            foreach (var argument in arguments)
+                start.ArgumentList.Add(argument);
+
+            var listening = new TaskCompletionSource<string>();
+            process = new Process { StartInfo = start };
+            process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data == null)
+                    return;
+                lock (output)
+                    output.Add(e.Data);
+                var at = e.Data.IndexOf("Now listening on: ", StringComparison.Ordinal);
+                if (at >= 0)
+                    listening.TrySetResult(e.Data.Substring(at + 18).Trim() + "/");
+            };
+            process.Start();
+            process.BeginOutputReadLine();
+            if (!listening.Task.Wait(TimeSpan.FromSeconds(30)))
+            {
+                Dispose();
+                throw new TimeoutException("the replacement API did not start");
+            }
+            BaseUrl = listening.Task.Result;
+        }
+
+        public string BaseUrl { get; }
+
+        // What the server printed so far (SMS codes, recovery links, crash alerts).
+        public string Output
+        {
+            get
+            {
+                lock (output)
+                    return string.Join("\n", output);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+            {
+                process.Kill(true);
+                process.WaitForExit();
+            }
+            process.Dispose();
+        }
+    }
+}
