@@ -1,0 +1,46 @@
+// Stand-in for Mono.Android's Android.Net.Uri and Android.Net.Http.SslError.
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        private readonly string text;
+
+        private Uri(string text)
+        {
+            this.text = text;
+        }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public string Scheme => text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null;
+
+        public override string ToString() => text;
+
+        public override bool Equals(object obj) => obj is Uri other && other.text == text;
+
+        public override int GetHashCode() => text.GetHashCode();
+    }
+}
+
+namespace Android.Net.Http
+{
+    public enum SslErrorType
+    {
+        Notyetvalid = 0,
+        Expired = 1,
+        Idmismatch = 2,
+        Untrusted = 3
+    }
+
+    public class SslError : Java.Lang.Object
+    {
+        public SslError(SslErrorType primaryError, string url)
+        {
+            PrimaryError = primaryError;
+            Url = url;
+        }
+
+        public SslErrorType PrimaryError { get; }
+        public string Url { get; }
+    }
+}
