@@ -20,7 +20,8 @@ namespace Jalvarex.Lib.Services
                 return WorkerService;
             }
 
-            JalvarexService = Mvx.IoCConstruct<JalvarexService>();
+            Mvx.RegisterSingleton(JalvarexService = Mvx.IoCConstruct<JalvarexService>());
+            Mvx.RegisterSingleton(Mvx.IoCConstruct<SafeApiCallerService>()); // one per WorkerService, which disposes it
             return WorkerService = Mvx.IoCConstruct<WorkerService>();
         }
 

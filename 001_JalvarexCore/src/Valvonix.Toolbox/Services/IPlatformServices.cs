@@ -5,5 +5,7 @@ namespace Valvonix.Toolbox.Tools
         System.TimeSpan Timeout { get; set; }
 
         System.Uri BaseAddress { get; set; }
+
+        System.Threading.Tasks.Task<byte[]> GetByteArrayAsync(string requestUri, System.Threading.CancellationToken cancellationToken);
     }
 }

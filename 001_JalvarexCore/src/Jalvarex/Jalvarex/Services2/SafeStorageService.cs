@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using Newtonsoft.Json;
-using SQLite.Net.Attributes;
+using SQLite;
 using Valvonix.Toolbox.Data;
 using Valvonix.Toolbox.Tools;
 
@@ -24,7 +24,7 @@ namespace Valvonix.Services
 			}
 
 			protected override int CurrentSchemaVersion => 1;
-			protected override void CreateUserTables(SQLite.Net.SQLiteConnection db)
+			protected override void CreateUserTables(SQLite.SQLiteConnection db)
 			{
 				db.CreateTableIfNotExist<StoredObject>();
 				db.CreateTableIfNotExist<StoredId>();
@@ -82,7 +82,7 @@ namespace Valvonix.Services
 					db.Commit();
 					return true;
 				}
-				catch (SQLite.Net.SQLiteException e)
+				catch (SQLite.SQLiteException e)
 				{
 					db.Rollback();
 					log.Error(e.ToLongString(true));

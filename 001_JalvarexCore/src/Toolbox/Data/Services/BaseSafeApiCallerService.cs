@@ -1,0 +1,83 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Valvonix.Services;
+using Valvonix.Toolbox.Services;
+
+namespace Valvonix.Toolbox.Data.Services
+{
+    /// <summary>
+    /// Sends the objects kept in the safe storage from a background loop, woken by <see cref="Send{T}"/>, when the
+    /// network comes back, and every few seconds for the objects put back until a later date.
+    /// </summary>
+    public abstract class BaseSafeApiCallerService : IDisposable
+    {
+        private static readonly TimeSpan RetryPeriod = TimeSpan.FromSeconds(5);
+
+        private readonly INetworkInfo networkInfo;
+        private readonly CancellationTokenSource stop = new CancellationTokenSource();
+        private TaskCompletionSource<bool> wakeUp = new TaskCompletionSource<bool>();
+        private IDisposable networkSubscription;
+        private bool flush;
+
+        protected SafeStorageService SafeStorageService { get; }
+
+        protected BaseSafeApiCallerService(SafeStorageService safeStorageService, INetworkInfo networkInfo)
+        {
+            SafeStorageService = safeStorageService;
+            this.networkInfo = networkInfo;
+        }
+
+        protected abstract Task SendQueueItems(CancellationToken cancel, bool flush);
+
+        /// <summary>
+        /// Starts the loop; called by the derived class at the end of its constructor.
+        /// </summary>
+        protected void FinishInit()
+        {
+            networkSubscription = networkInfo.WhenStatusChanged().SubscribeSafe(status =>
+            {
+                if (status != InternetReachability.NotReachable)
+                    WakeUp(false);
+            });
+            Task.Run(SendLoop);
+        }
+
+        public void Send<T>(T o, int id, bool forceSend = false) where T : class
+        {
+            SafeStorageService.Add(o, id).ContinueWith(t => WakeUp(forceSend));
+        }
+
+        protected void WakeUp(bool flush)
+        {
+            this.flush |= flush;
+            wakeUp.TrySetResult(true);
+        }
+
+        private async Task SendLoop()
+        {
+            while (!stop.IsCancellationRequested)
+            {
+                // a wake-up from now on starts the next run as soon as this one ends
+                wakeUp = new TaskCompletionSource<bool>();
+                var flushNow = flush;
+                flush = false;
+                try
+                {
+                    await SendQueueItems(stop.Token, flushNow).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                }
+
+                await Task.WhenAny(wakeUp.Task, Task.Delay(RetryPeriod, stop.Token)).ConfigureAwait(false);
+            }
+        }
+
+        public void Dispose()
+        {
+            stop.Cancel();
+            networkSubscription?.Dispose();
+        }
+    }
+}
