@@ -60,14 +60,11 @@ namespace Jalvarex.Tests
             }
         }
 
+        // Stopping again does nothing.
         public void Dispose()
         {
-            if (!process.HasExited)
-            {
-                process.Kill(true);
-                process.WaitForExit();
-            }
-            process.Dispose();
+            process.Kill(true);
+            process.WaitForExit();
         }
     }
 }

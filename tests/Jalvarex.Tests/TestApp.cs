@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Jalvarex.ApiSharedPcl.Entities;
 using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Services;
 using MvvmCross;
@@ -12,7 +13,9 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
+using Valvonix.Lib.Data;
 using Valvonix.MvvmCross.UserInteraction;
+using Valvonix.Toolbox;
 using Valvonix.Toolbox.Services;
 using Xunit;
 
@@ -25,26 +28,33 @@ namespace Jalvarex.Tests
     }
 
     // The app as App.Initialize registers it, on the given API, with fakes for the platform: a view dispatcher that records
-    // the view models shown, dialogs that answer OK, a library folder of its own (pass the folder again to restart the app).
-    public sealed class TestApp : IMvxViewDispatcher, IUserInteraction, IHardwareInfo, IMvxLog, IDisposable
+    // the view models shown, dialogs that answer OK, a library and database folder of its own (pass the folder again to
+    // restart the app), a network that never changes and a location that is never authorised.
+    public sealed class TestApp : IMvxViewDispatcher, IUserInteraction, IHardwareInfo, IMvxLog, IPlatformService, INetworkInfo, ILocationService, IDisposable
     {
         private readonly string folder;
 
         public TestApp(string apiUrl, string folder = null)
         {
             this.folder = folder ?? Directory.CreateTempSubdirectory("jalvarex").FullName;
+            SQLitePCL.Batteries_V2.Init();
             Mvx.RegisterSingleton<IMvxLog>(this);
             Mvx.RegisterSingleton<IMvxViewDispatcher>(this);
             Mvx.RegisterSingleton<IMvxMainThreadAsyncDispatcher>(this);
             Mvx.RegisterSingleton<IUserInteraction>(this);
             Mvx.RegisterSingleton<IHardwareInfo>(this);
+            Mvx.RegisterSingleton<ILocationService>(this);
+            Mvx.RegisterSingleton<INetworkInfo>(this);
             Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             Mvx.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(null, null));
             Session = Mvx.IoCConstruct<UserSession>();
+            Mvx.RegisterSingleton<IDataStoreFactory>(new DataStoreFactory(Session, this));
             Session.RestoreSession();
             Mvx.RegisterSingleton(Session);
+            Mvx.RegisterSingleton<IUserSession>(Session);
             Api = new ApiClient(Session, this, apiUrl, null, null);
             Mvx.RegisterSingleton(Api);
+            Mvx.RegisterSingleton(new WorkerServiceFactory());
         }
 
         public UserSession Session { get; }
@@ -118,5 +128,29 @@ namespace Jalvarex.Tests
         public bool Log(MvxLogLevel logLevel, Func<string> messageFunc, Exception exception = null, params object[] formatParameters) => true;
 
         public bool IsLogLevelEnabled(MvxLogLevel logLevel) => false;
+
+        public string GetOrCreateDatabase(string dbPathName) => dbPathName;
+
+        public string GetDatabaseFolder() => folder;
+
+        public IObservable<InternetReachability> WhenStatusChanged() => new Observable<InternetReachability>(publish => () => { }, false);
+
+        public IObservable<ApplicationState> WhenStateChanged() => new Observable<ApplicationState>(publish => () => { }, false);
+
+        public bool? IsGeolocAuthorized => false;
+
+        public Task<bool?> AskGeolocAuthorization() => Task.FromResult<bool?>(false);
+
+        public Observable<bool?> GeolocAuthorizationChanged { get; } = new Observable<bool?>(publish => () => { }, false);
+
+        public void ShowAppSettings()
+        {
+        }
+
+        public Observable<IList<GeoPosition>> LocationChanged { get; } = new Observable<IList<GeoPosition>>(publish => () => { }, false);
+
+        public GeoPosition LastKnownLocation => null;
+
+        public Task<string> GetCountryCode(GeoPosition position) => Task.FromResult<string>(null);
     }
 }

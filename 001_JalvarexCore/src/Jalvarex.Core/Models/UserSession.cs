@@ -4,10 +4,14 @@ using System.Threading.Tasks;
 using Jalvarex.ApiModels.Entities;
 using Jalvarex.Lib.Services;
 using Jalvarex.ViewModels;
+using Jalvarex.ViewModels.Signup;
 using MvvmCross;
 using MvvmCross.Logging;
+using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
+using Valvonix.Lib.Data;
+using Valvonix.Services;
 using Valvonix.Toolbox;
 using Valvonix.Toolbox.Services;
 using Valvonix.Toolbox.Tools;
@@ -16,9 +20,9 @@ namespace Jalvarex.Lib.Models
 {
 	/// <summary>
 	/// The signed-in user: token, credentials for signing in again, profile and preferences, kept in the settings file
-	/// of the app's library folder (key "UserSession").
+	/// of the app's library folder (key "UserSession"), and the user's own databases.
 	/// </summary>
-	public class UserSession
+	public class UserSession : IUserSession, IProperties
 	{
 		private const string SettingsKey = nameof(UserSession);
 
@@ -38,13 +42,17 @@ namespace Jalvarex.Lib.Models
 
 		private readonly SettingsHelper settings;
 		private readonly IMvxMessenger messenger;
+		private readonly IMvxLog log;
 		private Data data = new Data();
+		private MainDbService mainDbService;
+		private SafeStorageService safeStorageService;
 		private Action<bool> publishUserConnection;
 		private Action<UserSession> publishUserSessionChanged;
 
 		public UserSession(IHardwareInfo hardwareInfo, IMvxMessenger messenger, IMvxLog log)
 		{
 			this.messenger = messenger;
+			this.log = log;
 			settings = new SettingsHelper(SettingsHelper.DefaultSettingFile(hardwareInfo), log).Load();
 			UserConnection = new Observable<bool>(publish =>
 			{
@@ -56,6 +64,8 @@ namespace Jalvarex.Lib.Models
 				publishUserSessionChanged = publish;
 				return () => { };
 			}, false).WhenSubscribed(action => action(this));
+			Mvx.RegisterSingleton<IProperties>(this);
+			Mvx.RegisterType(() => SafeStorageService);
 		}
 
 		public AuthToken AccessToken => data.AccessToken;
@@ -63,7 +73,10 @@ namespace Jalvarex.Lib.Models
 		public string Login => data.Login;
 		public string Password => data.Password;
 		public UserInfo User { get => data.User; set => data.User = value; }
-		public string UserFolderName => Login == null ? null : Uri.EscapeDataString(Login.ToLowerInvariant());
+		public string UserFolderName => Uri.EscapeDataString(Login?.ToLowerInvariant() ?? "");
+
+		public MainDbService MainDbService => mainDbService ??= new MainDbService(Mvx.Resolve<IDataStoreFactory>().CreateDataStore(nameof(MainDbService)));
+		public SafeStorageService SafeStorageService => safeStorageService ??= new SafeStorageService(Mvx.Resolve<IDataStoreFactory>().CreateDataStore(nameof(SafeStorageService)), log);
 
 		public string Photo { get => data.Photo; set => data.Photo = value; }
 		public bool EnableEcall { get => data.EnableEcall; set => data.EnableEcall = value; }
@@ -105,12 +118,21 @@ namespace Jalvarex.Lib.Models
 			messenger.Publish(new MvxMessage<UserSessionChangedMessageData>(this, new UserSessionChangedMessageData()));
 		}
 
+		// Forgets the user; the sign-in screen says why: a new one when the user was signed in, else the one shown gets a DisconnectionMessage.
 		public void ClearSession(bool isSessionLost = true, bool upgradeRequired = false)
 		{
+			var wasSignedIn = HasToken;
 			data = new Data();
+			mainDbService = null;
+			safeStorageService = null;
 			settings.DeleteValue(SettingsKey);
 			settings.Save();
 			publishUserConnection(false);
+			var param = new SignInViewModelParam { Disconnected = isSessionLost, UpgradeRequired = upgradeRequired };
+			if (wasSignedIn)
+				Mvx.Resolve<IMvxNavigationService>().Navigate<SignInViewModel, SignInViewModelParam>(param);
+			else
+				messenger.Publish(new DisconnectionMessage(this, param));
 		}
 
 		public async Task RegisterPush()
