@@ -53,7 +53,7 @@ namespace Jalvarex.ViewModels.Home
             Navigation.ChangePresentation(PresentationConstants.CloseSidePanelHint)
         );
 
-        public ICommand LogoutCommand => MakeCommand(() => userSession.ClearSession(false));
+        public ICommand LogoutCommand => MakeCommand(() => userSession.ClearSession());
 
         public ICommand InfoCommand => MakeCommand(async () =>
         {
