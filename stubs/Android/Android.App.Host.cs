@@ -16,13 +16,21 @@
 //  - The host taps and types into views as a user: view.DispatchTouchEvent(down/up MotionEvents) or PerformClick(),
 //    textView.Text = "...", editText.OnEditorAction(ImeAction.Done), compoundButton.Checked, menu.PerformIdentifierAction(id, 0),
 //    toolbar.PerformNavigationClick(), dialog.GetButton((int)DialogButtonType.Positive).PerformClick().
+//  - Devices and outside services (part 2): the helmet is ((BluetoothManager)GetSystemService(Context.BluetoothService)).Adapter.Helmet
+//    (SimulatedHelmet); GPS fixes go to ((LocationManager)GetSystemService(Context.LocationService)).SetLocation(lat, lon, speed);
+//    the phone book is ContentResolver.Contacts; shown notifications are in NotificationManager.ActiveNotifications and sounds
+//    played in PlayedSounds; a Google or Facebook sign-in screen waits in ExternalIntents until AnswerSignIn.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Text.Json;
+using Android.Bluetooth;
 using Android.Content;
 using Android.Content.PM;
+using Android.Locations;
 using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -31,6 +39,8 @@ namespace Android.App
 {
     public class AndroidHost
     {
+        public const string ExtraEmail = "email", ExtraFirstName = "first_name", ExtraLastName = "last_name";
+
         private static List<Type> appTypes;
         private static int assembliesSeen;
         private string packageName;
@@ -63,6 +73,9 @@ namespace Android.App
 
         public List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers { get; } = new List<(BroadcastReceiver, IntentFilter)>();
 
+        /// <summary>The sounds played (ringtones, notification sounds), oldest first.</summary>
+        public List<Android.Net.Uri> PlayedSounds { get; } = new List<Android.Net.Uri>();
+
         /// <summary>System services by name, made on first ask; the host or other stand-ins may put their own here.</summary>
         public Dictionary<string, Java.Lang.Object> SystemServices { get; } = new Dictionary<string, Java.Lang.Object>();
 
@@ -82,6 +95,12 @@ namespace Android.App
                 {
                     switch (name)
                     {
+                        case Context.BluetoothService:
+                            service = new BluetoothManager();
+                            break;
+                        case Context.LocationService:
+                            service = new LocationManager();
+                            break;
                         case Context.InputMethodService:
                             service = new InputMethodManager();
                             break;
@@ -114,6 +133,31 @@ namespace Android.App
         /// <summary>Answers a StartActivityForResult that the host handled itself (see ExternalIntents).</summary>
         public void DeliverResult(Activity activity, int requestCode, Result resultCode, Intent data) =>
             Looper.MainLooper.Post(() => activity.OnActivityResult(requestCode, resultCode, data));
+
+        /// <summary>
+        /// Answers a sign-in screen of ExternalIntents (Google's or Facebook's) as the person would: with the account (the app gets a
+        /// token the replacement API accepts for it), or cancelled when email is null.
+        /// </summary>
+        public void AnswerSignIn((Activity From, Intent Intent, int RequestCode) request, string email, string firstName, string lastName)
+        {
+            ExternalIntents.Remove(request);
+            DeliverResult(request.From, request.RequestCode, email == null ? Result.Canceled : Result.Ok,
+                email == null ? null : new Intent().PutExtra(ExtraEmail, email).PutExtra(ExtraFirstName, firstName).PutExtra(ExtraLastName, lastName));
+        }
+
+        /// <summary>The provider token of a sign-in answer: base64 of the UTF-8 JSON {"Email","FirstName","LastName"}.</summary>
+        internal static string ProviderToken(Intent answer) => Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(new
+        {
+            Email = answer.GetStringExtra(ExtraEmail),
+            FirstName = answer.GetStringExtra(ExtraFirstName),
+            LastName = answer.GetStringExtra(ExtraLastName)
+        })));
+
+        public virtual void PlaySound(Android.Net.Uri sound)
+        {
+            lock (PlayedSounds)
+                PlayedSounds.Add(sound);
+        }
 
         /// <summary>Grants every permission asked for.</summary>
         public virtual void RequestPermissions(Activity activity, string[] permissions, int requestCode) => Looper.MainLooper.Post(() =>

@@ -432,10 +432,14 @@ namespace Android.App
     {
         public Dictionary<int, Notification> ActiveNotifications { get; } = new Dictionary<int, Notification>();
 
+        /// <summary>Shows the notification and plays its sound (its own, or the default one when its defaults say so).</summary>
         public void Notify(int id, Notification notification)
         {
             lock (ActiveNotifications)
                 ActiveNotifications[id] = notification;
+            var sound = notification.Sound ?? ((notification.Defaults & (int)NotificationDefaults.Sound) != 0 ? Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Notification) : null);
+            if (sound != null)
+                AndroidHost.Current.PlaySound(sound);
         }
 
         public void Cancel(int id)

@@ -207,7 +207,7 @@ namespace Jalvarex.Droid.Lib.Services
 
         // Observing authorization events - ISystemAuthorization
         public Observable<bool?> WhenAuthorizationChange
-            => new Observable<bool?>(action => whenAuthorizationChangeActions.Add(action), noreplayValues: true)
+            => new Observable<bool?>(action => whenAuthorizationChangeActions.Add(action), disposeWhenAllUnsubscribed: true)
                 .WhenSubscribed(action => action(this.HaveReadContactsPermission));
 
         public async Task<bool?> AskReadContactsAuthorization()

@@ -64,7 +64,7 @@ namespace Jalvarex.Droid.Lib.Services
 																locationManager.GetLastKnownLocation(LocationManager.PassiveProvider);
 					if (lastLocation != null && lastLocation.HasAccuracy && lastLocation.Accuracy < options.MaximumWeakHorizontalAccuracy)
 					{
-						var lastLocationTime = lastLocation.Time, acceptableTime = DateTimeOffset.Now.AddMinutes(-60).ToUnixTimeMilliseconds();
+						long lastLocationTime = lastLocation.Time, acceptableTime = DateTimeOffset.Now.AddMinutes(-60).ToUnixTimeMilliseconds();
 						if (lastLocationTime > acceptableTime)
 						{
 							lastKnownLocation = FromLocation(lastLocation);
@@ -101,7 +101,7 @@ namespace Jalvarex.Droid.Lib.Services
 
 		void Stop()
 		{
-			messenger.Publish(new LocationForegroundAndroidService.ControlMessage(this, LocationForegroundAndroidService.ControlAction.Stop));
+			messenger.Publish(new LocationForegroundAndroidService.ControlMessage(this, LocationForegroundAndroidService.ControlAction.Stop, options));
 		}
 
 		public GeoPosition LastKnownLocation => lastKnownLocation;

@@ -11,7 +11,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
     {
         // https://github.com/xabre/xamarin-bluetooth-le/issues/144#issuecomment-54610125
         // https://stackoverflow.com/questions/25557712/Android-ble-getting-bluetoothdevice-from-address/36033338
-        public static Guid AddressToGuid(string address)
+        public static Guid AddressToGuid(this string address)
         {
             var addressBytes = address.Split(':').Select(c => byte.Parse(c, NumberStyles.HexNumber, CultureInfo.InvariantCulture)).Concat(new byte[2]).ToArray();
             var guid = new Guid(0, 0, 0, addressBytes);

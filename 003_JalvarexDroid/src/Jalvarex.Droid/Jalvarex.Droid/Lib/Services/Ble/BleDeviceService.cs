@@ -140,7 +140,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                             };
                         }
 
-                        peripheralConnection.State = peripheralConnectionController.State;
+                        peripheralConnection.State = (BluetoothPeripheralState)peripheralConnectionController.State;
                         peripheralConnection.SignalStrength = -100;
 
                         if (state == ProfileState.Connected)
@@ -245,7 +245,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
         private async Task<Tuple<BleHardwareInfo, int>> DiscoverJalvarexHardwareInfo(PeripheralConnectionController peripheralController)
         {
-            var services = await peripheralController.DiscoverServices();
+            var services = await peripheralController.DiscoverServices(false);
             log.Trace($"DiscoverJalvarexHardwareInfo DiscoveredService ServicesCount:{services?.Count} error:{services == null}");
             if (services == null)
                 return null;
