@@ -6,8 +6,8 @@
 //    and runs the main thread's loop (Looper.MainLooper, Application.SynchronizationContext) on this thread;
 //  - --data <folder> keeps the app's files, cache and databases (a second run finds the first one's session); without it, a fresh
 //    temp folder;
-//  - after each step it lets the loop settle (until no message came for 400 ms and no HTTP request is running, at most 8 s) and
-//    prints the screen (see Screen.cs); the app's own console output (its log) goes to standard error;
+//  - after each step it lets the loop settle (until no message came for 400 ms and no HTTP request or background work runs, at most
+//    8 s) and prints the screen (see Screen.cs); the app's own console output (its log) goes to standard error;
 //  - it reads commands from standard input, one a line ('#' starts a comment); each is echoed as "> command", run on the main
 //    loop, then the screen follows. An error in a command prints "! what". An exception the app does not catch ends the
 //    program with "! the app has stopped: …" (exit code 1), as on a phone. End of input is quit.
@@ -334,13 +334,15 @@ namespace Host
                 RunOne(Timeout.Infinite);
         }
 
-        /// <summary>Runs messages until none came for a while and no HTTP request is running (at most a few seconds).</summary>
+        /// <summary>Runs messages until none came for a while and no HTTP request or background work is running (at most a few seconds).</summary>
         private static void Settle()
         {
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < SettleMs)
             {
-                if (!RunOne(IdleMs) && HttpRequests.Running == 0 && ThreadPool.PendingWorkItemCount == 0)
+                ThreadPool.GetMaxThreads(out var workers, out _);
+                ThreadPool.GetAvailableThreads(out var idle, out _);
+                if (!RunOne(IdleMs) && HttpRequests.Running == 0 && ThreadPool.PendingWorkItemCount == 0 && workers == idle)
                     return;
             }
         }
