@@ -1,0 +1,4 @@
+// TransitionTextTargetBinding imports this namespace but uses none of its types.
+namespace Jalvarex.ApiShared
+{
+}
