@@ -500,6 +500,9 @@ namespace Jalvarex.Droid
 			// aapt resource value: 0x7f0800c6
 			public const int RunStarting_Subheadline = 2131230918;
 			
+			// aapt resource value: 0x7f08015a
+			public const int Save = 2131231066;
+			
 			// aapt resource value: 0x7f080121
 			public const int SaveFailed = 2131231009;
 			
