@@ -28,7 +28,7 @@ namespace Jalvarex.Droid.Views.Home
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            detector = Context.DetectGesture(view, onClick: new Action<MotionEvent>(me => ViewModel.CloseCommand.Execute()));
+            detector = Context.DetectGesture(view, tapAction: new Action<MotionEvent>(me => ViewModel.CloseCommand.Execute()));
         }
 
         public override void OnDestroy()

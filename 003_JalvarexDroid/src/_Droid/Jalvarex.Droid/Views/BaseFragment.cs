@@ -1,0 +1,25 @@
+using Android.OS;
+using Android.Support.V4.App;
+using Android.Views;
+using MvvmCross.Droid.Support.V4;
+using MvvmCross.ViewModels;
+
+namespace Jalvarex.Droid.Views
+{
+    /// <summary>A fragment showing its layout (FragmentId) bound to its view model; back pops it unless OnBack returns false.</summary>
+    public abstract class BaseFragment<TViewModel> : MvxFragment<TViewModel>, IBackFragment
+        where TViewModel : class, IMvxViewModel
+    {
+        protected abstract int FragmentId { get; }
+
+        public FragmentActivity ParentActivity => Activity;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+            return this.BindingInflate(FragmentId, null);
+        }
+
+        public virtual bool OnBack() => true;
+    }
+}
