@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using Android.Content;
 using Android.Util;
@@ -47,7 +48,7 @@ namespace MvxUi
             }
 
             public int GetItemViewType(object forItemObject) =>
-                itemTemplateSelector?.Invoke(listView.ItemsSource.Cast<object>().ToList().IndexOf(forItemObject)) ?? 0;
+                itemTemplateSelector?.Invoke(((IList)listView.ItemsSource).IndexOf(forItemObject)) ?? 0;
 
             public int GetItemLayoutId(int fromViewType) => templates[fromViewType];
         }

@@ -16,7 +16,6 @@ namespace Jalvarex.Droid.Views
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            base.OnCreateView(inflater, container, savedInstanceState);
             return this.BindingInflate(FragmentId, null);
         }
 
