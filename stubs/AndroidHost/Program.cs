@@ -13,7 +13,8 @@
 //    program with "! the app has stopped: …" (exit code 1), as on a phone. End of input is quit.
 //
 // Commands:
-//   tap <id or text>          a touch on the view (id name, else its text, hint or description; the topmost match)
+//   tap <id or text>          a touch on the view (id name, else its text, hint or description; the topmost match; while a dialog
+//                             is open, only the dialog takes touches)
 //   type <id> <text>          a tap on the text field, then the text typed in it (replacing what was there)
 //   check <id>                a tap on a check box or switch that is not checked
 //   back                      the back key (leaves a screen outside the app first, then cancels an open dialog)
@@ -150,10 +151,9 @@ namespace Host
                     Back();
                     break;
                 case "choose":
-                    var dialog = Os.Dialogs.LastOrDefault(d => d.IsShowing) ?? throw new HostException("no dialog is open");
-                    var button = Screen.Buttons(dialog).FirstOrDefault(b => string.Equals(b.Text, rest, StringComparison.OrdinalIgnoreCase))
-                                 ?? throw new HostException($"the dialog has no button \"{rest}\"");
-                    button.PerformClick();
+                    if (!Os.Dialogs.Any(d => d.IsShowing))
+                        throw new HostException("no dialog is open");
+                    Tap(Screen.Find(rest));
                     break;
                 case "input":
                     throw new HostException("the open dialog has no text field");
@@ -204,7 +204,7 @@ namespace Host
                 target = target.Parent as View;
             target ??= view;
             if (!target.Enabled)
-                throw new HostException(Screen.Describe(target) + " is disabled");
+                throw new HostException("cannot tap, disabled: " + Screen.Describe(target));
             target.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, MetaKeyStates.None));
             target.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, MetaKeyStates.None));
         }

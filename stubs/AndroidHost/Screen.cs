@@ -68,15 +68,20 @@ namespace Host
         public static IEnumerable<Button> Buttons(AlertDialog dialog) =>
             new[] { DialogButtonType.Neutral, DialogButtonType.Negative, DialogButtonType.Positive }.Select(t => dialog.GetButton((int)t)).Where(b => b != null);
 
-        /// <summary>The visible view named by id, else by text, hint or description; the topmost (last drawn) first.</summary>
+        /// <summary>
+        /// The visible view named by id, else by text, hint or description; the topmost (last drawn) first. While a dialog is open, only
+        /// the dialog takes touches.
+        /// </summary>
         public static View Find(string name)
         {
-            var views = Os.TopActivity == null ? new List<View>() : Visible(Os.TopActivity.Window.DecorView).Reverse().ToList();
+            var dialog = Os.Dialogs.LastOrDefault(d => d.IsShowing);
+            var views = dialog != null ? Buttons(dialog).ToList<View>()
+                : Os.TopActivity == null ? new List<View>() : Visible(Os.TopActivity.Window.DecorView).Reverse().ToList();
             bool Is(string value) => string.Equals(value, name, StringComparison.OrdinalIgnoreCase);
             return views.FirstOrDefault(v => v.Id != 0 && Is(IdName(v.Id)))
                    ?? views.FirstOrDefault(v => v is TextView t && Is(t.Text.Trim()))
                    ?? views.FirstOrDefault(v => v is TextView t && Is(t.Hint) || Is(v.ContentDescription))
-                   ?? throw new Program.HostException($"no view \"{name}\" on the screen");
+                   ?? throw new Program.HostException($"no view \"{name}\" {(dialog == null ? "on the screen" : "in the open dialog")}");
         }
 
         public static string Describe(View view)
