@@ -15,7 +15,8 @@
 //    and the app's [BroadcastReceiver] classes whose [IntentFilter] names the action.
 //  - The host taps and types into views as a user: view.DispatchTouchEvent(down/up MotionEvents) or PerformClick(),
 //    textView.Text = "...", editText.OnEditorAction(ImeAction.Done), compoundButton.Checked, menu.PerformIdentifierAction(id, 0),
-//    toolbar.PerformNavigationClick(), dialog.GetButton((int)DialogButtonType.Positive).PerformClick().
+//    toolbar.PerformNavigationClick(), dialog.GetButton((int)DialogButtonType.Positive).PerformClick(), dialog.Items[i].PerformClick()
+//    (a list dialog), ((EditText)dialog.View).Text = "..." (an input dialog), dialog.Cancel() (back, when dialog.Cancelable).
 //  - Devices and outside services (part 2): the helmet is ((BluetoothManager)GetSystemService(Context.BluetoothService)).Adapter.Helmet
 //    (SimulatedHelmet); GPS fixes go to ((LocationManager)GetSystemService(Context.LocationService)).SetLocation(lat, lon, speed);
 //    the phone book is ContentResolver.Contacts; shown notifications are in NotificationManager.ActiveNotifications and sounds

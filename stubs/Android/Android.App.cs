@@ -304,7 +304,26 @@ namespace Android.App
         public string Message { get; private set; }
         public bool IsShowing { get; private set; }
 
+        /// <summary>The builder's SetView (e.g. an EditText to type into).</summary>
+        public View View { get; private set; }
+
+        /// <summary>The builder's SetItems, one button each; a click chooses the item.</summary>
+        public List<Button> Items { get; } = new List<Button>();
+
+        /// <summary>Whether the back key cancels the dialog (the host calls Cancel).</summary>
+        public bool Cancelable { get; private set; } = true;
+
+        public event EventHandler CancelEvent;
+
         public Button GetButton(int whichButton) => buttons.TryGetValue((DialogButtonType)whichButton, out var button) ? button : null;
+
+        public void SetMessage(string message) => Message = message;
+
+        public void Cancel()
+        {
+            Dismiss();
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+        }
 
         public void Show()
         {
@@ -328,21 +347,20 @@ namespace Android.App
                 this.context = context;
             }
 
-            public Builder SetTitle(string title)
-            {
-                dialog.Title = title;
-                return this;
-            }
+            public Builder SetTitle(string title) => Set(() => dialog.Title = title);
 
-            public Builder SetMessage(string message)
-            {
-                dialog.Message = message;
-                return this;
-            }
+            public Builder SetMessage(string message) => Set(() => dialog.Message = message);
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, text, handler);
 
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, text, handler);
+
+            public Builder SetView(View view) => Set(() => dialog.View = view);
+
+            public Builder SetCancelable(bool cancelable) => Set(() => dialog.Cancelable = cancelable);
+
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) =>
+                Set(() => dialog.Items.AddRange(items.Select((item, i) => Button(item, i, handler))));
 
             public AlertDialog Create() => dialog;
 
@@ -352,16 +370,24 @@ namespace Android.App
                 return dialog;
             }
 
-            private Builder SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
+            private Builder SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler) =>
+                Set(() => dialog.buttons[which] = Button(text, (int)which, handler));
+
+            private Builder Set(Action set)
+            {
+                set();
+                return this;
+            }
+
+            private Button Button(string text, int which, EventHandler<DialogClickEventArgs> handler)
             {
                 var button = new Button(context) { Text = text };
                 button.Click += (sender, args) =>
                 {
                     dialog.Dismiss();
-                    handler?.Invoke(dialog, new DialogClickEventArgs((int)which));
+                    handler?.Invoke(dialog, new DialogClickEventArgs(which));
                 };
-                dialog.buttons[which] = button;
-                return this;
+                return button;
             }
         }
     }

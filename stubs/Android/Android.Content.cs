@@ -92,10 +92,17 @@ namespace Android.Content
         Private = 0
     }
 
-    public class Intent : Java.Lang.Object
+    public class Intent : Java.Lang.Object, IParcelable
     {
+        public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionDial = "android.intent.action.DIAL";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
 
         public Intent()
         {
@@ -117,7 +124,18 @@ namespace Android.Content
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public ActivityFlags Flags { get; set; }
+        public string Type { get; set; }
         public Bundle Extras { get; } = new Bundle();
+
+        /// <summary>The system's app chooser for the target intent, which it holds under ExtraIntent.</summary>
+        public static Intent CreateChooser(Intent target, string title) =>
+            new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
 
         public Intent AddFlags(ActivityFlags flags)
         {
@@ -137,9 +155,17 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, IParcelable value)
+        {
+            Extras.PutParcelable(name, value);
+            return this;
+        }
+
         public bool HasExtra(string name) => Extras.ContainsKey(name);
 
         public string GetStringExtra(string name) => Extras.GetString(name);
+
+        public Java.Lang.Object GetParcelableExtra(string name) => Extras.GetParcelable(name);
 
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
 

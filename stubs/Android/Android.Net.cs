@@ -1,7 +1,7 @@
 // Stand-in for Mono.Android's Android.Net.Uri and Android.Net.Http.SslError.
 namespace Android.Net
 {
-    public class Uri : Java.Lang.Object
+    public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         private readonly string text;
 

@@ -51,6 +51,15 @@ namespace Android.OS
         public void PutBoolean(string key, bool value) => values[key] = value;
 
         public bool GetBoolean(string key, bool defaultValue = false) => values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
+
+        public void PutParcelable(string key, IParcelable value) => values[key] = value;
+
+        public Java.Lang.Object GetParcelable(string key) => values.TryGetValue(key, out var value) ? value as Java.Lang.Object : null;
+    }
+
+    /// <summary>An object that can be put in a Bundle (Intent, Uri).</summary>
+    public interface IParcelable : IJavaObject
+    {
     }
 
     public interface IBinder : IJavaObject

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Provider namespace (Settings, ContactsContract and its data kinds) and for the contacts
+// Stand-in for Mono.Android's Android.Provider namespace (MediaStore, Settings, ContactsContract and its data kinds) and for the contacts
 // provider behind ContentResolver.Query: a few contacts in a table.
 using System;
 using System.Collections.Generic;
@@ -12,6 +12,11 @@ using Android.Provider;
 
 namespace Android.Provider
 {
+    public static class MediaStore
+    {
+        public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+    }
+
     public static class Settings
     {
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";

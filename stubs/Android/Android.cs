@@ -16,6 +16,7 @@ namespace Android
         public static class Id
         {
             public const int Content = 16908290;
+            public const int Edit = 16908291;
             public const int Home = 16908332;
         }
 
