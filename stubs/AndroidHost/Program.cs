@@ -18,7 +18,7 @@
 //   type <id> <text>          a tap on the text field, then the text typed in it (replacing what was there)
 //   check <id>                a tap on a check box or switch that is not checked
 //   back                      the back key (leaves a screen outside the app first, then cancels an open dialog)
-//   choose <button text>      a tap on a button of the open dialog
+//   choose <button text>      a tap on a button or list item of the open dialog
 //   input <text>              types into the open dialog's text field
 //   menu <item>               a tap on an item of the options menu (action bar)
 //   helmet <event>            crash | mode <mode> | battery <percent> | disconnect | off | on (reconnect) | firmware <version>
@@ -156,7 +156,8 @@ namespace Host
                     Tap(Screen.Find(rest));
                     break;
                 case "input":
-                    throw new HostException("the open dialog has no text field");
+                    Screen.DialogField().Text = rest;
+                    break;
                 case "menu":
                     var menu = Os.TopActivity?.OptionsMenu;
                     var item = Enumerable.Range(0, menu?.Size() ?? 0).Select(i => menu.GetItem(i)).FirstOrDefault(i => string.Equals(i.Title, rest, StringComparison.OrdinalIgnoreCase))
@@ -219,7 +220,10 @@ namespace Host
                     Os.DeliverResult(from, requestCode, Result.Canceled, null);
             }
             else if (Os.Dialogs.LastOrDefault(d => d.IsShowing) is { } dialog)
-                dialog.Dismiss();
+            {
+                if (dialog.Cancelable)
+                    dialog.Cancel();
+            }
             else
                 Os.PressBack();
         }

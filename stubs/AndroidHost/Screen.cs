@@ -5,7 +5,7 @@
 //   signIn_email EditText "" hint "E-mail" error "…"    may be: hint, error, [x] or [ ] (checked), disabled, the URL of a web view
 //   [content_frame] SignInWithEmailFragment          a fragment shown in a container; its views follow, indented
 //   menu: [Save]                                     the options menu
-//   dialog "Title" "Message" [Cancel] [OK]           an open dialog and its buttons
+//   dialog "Title" "Message" [Item] [Cancel] [OK]    an open dialog: its list items and buttons, then its views, indented
 //   outside the app: <action> <data>                 a screen of another app on top (a link, the dialer, a sign-in screen)
 //   notification 3: "Title" "Text"                   a notification shown since the last screen
 //   sound: <uri>                                     a sound played since the last screen
@@ -46,7 +46,11 @@ namespace Host
                     Program.Print("  menu: " + string.Join(" ", Enumerable.Range(0, menu.Size()).Select(i => menu.GetItem(i)).Select(i => $"[{i.Title}{(i.IsEnabled ? "" : " (disabled)")}]")));
             }
             foreach (var dialog in Os.Dialogs.Where(d => d.IsShowing).ToList())
+            {
                 Program.Print($"  dialog {Quote(dialog.Title)} {Quote(dialog.Message)} " + string.Join(" ", Buttons(dialog).Select(b => $"[{b.Text}]")));
+                if (dialog.View != null)
+                    PrintViews(dialog.View, "    ", new Dictionary<View, Fragment>());
+            }
             foreach (var (_, intent, _) in Os.ExternalIntents)
                 Program.Print($"  outside the app: {intent.Action} {intent.Data}".TrimEnd());
             var notifications = ((NotificationManager)Os.GetSystemService(Context.NotificationService)).ActiveNotifications;
@@ -64,9 +68,13 @@ namespace Host
             Program.Print("--- end");
         }
 
-        /// <summary>The dialog's buttons as Android lays them out: neutral, negative, positive.</summary>
-        public static IEnumerable<Button> Buttons(AlertDialog dialog) =>
-            new[] { DialogButtonType.Neutral, DialogButtonType.Negative, DialogButtonType.Positive }.Select(t => dialog.GetButton((int)t)).Where(b => b != null);
+        /// <summary>The dialog's list items, then its buttons as Android lays them out: neutral, negative, positive.</summary>
+        public static IEnumerable<Button> Buttons(AlertDialog dialog) => dialog.Items
+            .Concat(new[] { DialogButtonType.Neutral, DialogButtonType.Negative, DialogButtonType.Positive }.Select(t => dialog.GetButton((int)t)).Where(b => b != null));
+
+        /// <summary>The text field of the open dialog.</summary>
+        public static EditText DialogField() =>
+            Visible(Os.Dialogs.LastOrDefault(d => d.IsShowing)?.View).OfType<EditText>().FirstOrDefault() ?? throw new Program.HostException("no dialog with a text field is open");
 
         /// <summary>
         /// The visible view named by id, else by text, hint or description; the topmost (last drawn) first. While a dialog is open, only
@@ -75,7 +83,7 @@ namespace Host
         public static View Find(string name)
         {
             var dialog = Os.Dialogs.LastOrDefault(d => d.IsShowing);
-            var views = dialog != null ? Buttons(dialog).ToList<View>()
+            var views = dialog != null ? Buttons(dialog).Concat(Visible(dialog.View)).ToList()
                 : Os.TopActivity == null ? new List<View>() : Visible(Os.TopActivity.Window.DecorView).Reverse().ToList();
             bool Is(string value) => string.Equals(value, name, StringComparison.OrdinalIgnoreCase);
             return views.FirstOrDefault(v => v.Id != 0 && Is(IdName(v.Id)))
@@ -127,7 +135,7 @@ namespace Host
         }
 
         private static IEnumerable<View> Visible(View view) =>
-            view.Visibility != ViewStates.Visible ? Enumerable.Empty<View>() : new[] { view }.Concat(Children(view as ViewGroup).SelectMany(Visible));
+            view?.Visibility != ViewStates.Visible ? Enumerable.Empty<View>() : new[] { view }.Concat(Children(view as ViewGroup).SelectMany(Visible));
 
         /// <summary>The children a person sees: of a drawer layout, only the content while the drawer is closed.</summary>
         private static IEnumerable<View> Children(ViewGroup group)
