@@ -97,6 +97,9 @@ namespace Android.Content
         public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionView = "android.intent.action.VIEW";
 
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
+
         public Intent()
         {
         }

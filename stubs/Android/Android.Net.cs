@@ -1,4 +1,6 @@
 // Stand-in for Mono.Android's Android.Net.Uri and Android.Net.Http.SslError.
+using System.Linq;
+
 namespace Android.Net
 {
     public class Uri : Java.Lang.Object
@@ -13,6 +15,12 @@ namespace Android.Net
         public static Uri Parse(string uriString) => new Uri(uriString);
 
         public string Scheme => text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null;
+
+        /// <summary>The decoded value of the query's first parameter named key; null when there is none.</summary>
+        public string GetQueryParameter(string key) => text.Split('#')[0].Split('?', 2).Skip(1).SelectMany(q => q.Split('&')).Select(p => p.Split('=', 2))
+            .Where(p => Decode(p[0]) == key).Select(p => p.Length > 1 ? Decode(p[1]) : "").FirstOrDefault();
+
+        private static string Decode(string text) => System.Uri.UnescapeDataString(text.Replace('+', ' '));
 
         public override string ToString() => text;
 

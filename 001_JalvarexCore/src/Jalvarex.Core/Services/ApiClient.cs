@@ -64,6 +64,9 @@ namespace Jalvarex.Lib.Services
         public Task<ApiResult> ResetPassword(string email, CancellationToken cancel) =>
             Post<ApiResult>("account/reset-password", new { Email = email }, cancel, false);
 
+        public Task<ApiResult> RecoverPassword(string recoverPasswordSessionId, string newPassword, CancellationToken cancel) =>
+            Post<ApiResult>("account/recover-password", new { SessionId = recoverPasswordSessionId, NewPassword = newPassword }, cancel, false);
+
         public async Task<ApiResult> ChangePassword(string currentPassword, string newPassword, CancellationToken cancel)
         {
             var request = new ChangePasswordReq { CurrentPassword = currentPassword, NewPassword = newPassword };

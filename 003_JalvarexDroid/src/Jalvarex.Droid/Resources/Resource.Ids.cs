@@ -37,6 +37,11 @@ namespace Jalvarex.Droid
 			public const int item_contact_readonly = 0x7f030016;
 			public const int item_setting = 0x7f030017;
 			public const int signin_view = 0x7f030018;
+			public const int signin_select_method_view = 0x7f030019;
+			public const int signin_with_email_step2_view = 0x7f03001a;
+			public const int signin_with_email_view = 0x7f03001b;
+			public const int signup_recover_password_view = 0x7f03001c;
+			public const int signup_with_email_view = 0x7f03001d;
 		}
 
 		public partial class Raw
@@ -175,6 +180,27 @@ namespace Jalvarex.Droid
 			public const int wheelPicker = 0x7f07007d;
 			public const int wheelPicker_done = 0x7f07007e;
 			public const int wheelPicker_headline = 0x7f07007f;
+			public const int recoverPassword_error = 0x7f070080;
+			public const int recoverPassword_password = 0x7f070081;
+			public const int recoverPassword_password2 = 0x7f070082;
+			public const int recoverPassword_save = 0x7f070083;
+			public const int signInEmail_email = 0x7f070084;
+			public const int signInEmail_error = 0x7f070085;
+			public const int signInEmail_next = 0x7f070086;
+			public const int signInMethod_close = 0x7f070087;
+			public const int signInMethod_email = 0x7f070088;
+			public const int signInMethod_facebook = 0x7f070089;
+			public const int signInMethod_google = 0x7f07008a;
+			public const int signInMethod_headline = 0x7f07008b;
+			public const int signInMethod_or = 0x7f07008c;
+			public const int signInPassword_error = 0x7f07008d;
+			public const int signInPassword_forgot = 0x7f07008e;
+			public const int signInPassword_next = 0x7f07008f;
+			public const int signInPassword_password = 0x7f070090;
+			public const int signUpEmail_email = 0x7f070091;
+			public const int signUpEmail_error = 0x7f070092;
+			public const int signUpEmail_next = 0x7f070093;
+			public const int signUpEmail_password = 0x7f070094;
 		}
 
 		public partial class Style

@@ -11,6 +11,7 @@ using Jalvarex.Droid.Lib.Startup;
 using Jalvarex.Lib.Services;
 using Jalvarex.ViewModels.Signup;
 using MvvmCross;
+using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Plugin.Messenger;
 
@@ -19,9 +20,11 @@ namespace Jalvarex.Droid.Views.Signup
     /// <summary>
     /// The root activity while signed out: its content_frame shows the sign-in fragments; it gives the results of the activities
     /// it starts to the Facebook and Google sign-ins and to the services waiting for them, and finishes when another root is shown.
+    /// The reset-password mail's link (jalvarex://recover-password?id=recovery session id) opens it on the new password screen.
     /// </summary>
     [MvxActivityPresentation]
     [Activity]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataScheme = "jalvarex", DataHost = "recover-password")]
     public class SignInActivity : BaseActivity<SignInViewModel>, IActivityWithCallback
     {
         private readonly IDictionary<int, Action<Result, Intent>> onRequestResultList = new Dictionary<int, Action<Result, Intent>>();
@@ -42,6 +45,17 @@ namespace Jalvarex.Droid.Views.Signup
                     Finish();
                 }
             });
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+
+            if (Intent?.Data != null)
+            {
+                Mvx.Resolve<IMvxNavigationService>().Navigate<SignupRecoverPasswordViewModel, string>(Intent.Data.GetQueryParameter("id"));
+                Intent.SetData(null);
+            }
         }
 
         protected override void OnDestroy()
