@@ -51,6 +51,7 @@ namespace Jalvarex.Droid.Views.Signup
         {
             base.OnResume();
 
+            // once resumed: the presenter keeps the fragments shown while the top activity is paused
             if (Intent?.Data != null)
             {
                 Mvx.Resolve<IMvxNavigationService>().Navigate<SignupRecoverPasswordViewModel, string>(Intent.Data.GetQueryParameter("id"));
