@@ -37,6 +37,11 @@ namespace Jalvarex.Droid
 			public const int item_contact_readonly = 0x7f030016;
 			public const int item_setting = 0x7f030017;
 			public const int signin_view = 0x7f030018;
+			public const int signin_select_method_view = 0x7f030019;
+			public const int signin_with_email_step2_view = 0x7f03001a;
+			public const int signin_with_email_view = 0x7f03001b;
+			public const int signup_recover_password_view = 0x7f03001c;
+			public const int signup_with_email_view = 0x7f03001d;
 		}
 
 		public partial class Raw
@@ -175,6 +180,27 @@ namespace Jalvarex.Droid
 			public const int wheelPicker = 0x7f07007d;
 			public const int wheelPicker_done = 0x7f07007e;
 			public const int wheelPicker_headline = 0x7f07007f;
+			public const int signInSelectMethod_close = 0x7f070080;
+			public const int signInSelectMethod_email = 0x7f070081;
+			public const int signInSelectMethod_facebook = 0x7f070082;
+			public const int signInSelectMethod_google = 0x7f070083;
+			public const int signInSelectMethod_headline = 0x7f070084;
+			public const int signInSelectMethod_or = 0x7f070085;
+			public const int signInWithEmailStep2_error = 0x7f070086;
+			public const int signInWithEmailStep2_forgot = 0x7f070087;
+			public const int signInWithEmailStep2_next = 0x7f070088;
+			public const int signInWithEmailStep2_password = 0x7f070089;
+			public const int signInWithEmail_email = 0x7f07008a;
+			public const int signInWithEmail_error = 0x7f07008b;
+			public const int signInWithEmail_next = 0x7f07008c;
+			public const int signUpWithEmail_email = 0x7f07008d;
+			public const int signUpWithEmail_error = 0x7f07008e;
+			public const int signUpWithEmail_next = 0x7f07008f;
+			public const int signUpWithEmail_password = 0x7f070090;
+			public const int signupRecoverPassword_error = 0x7f070091;
+			public const int signupRecoverPassword_password = 0x7f070092;
+			public const int signupRecoverPassword_password2 = 0x7f070093;
+			public const int signupRecoverPassword_save = 0x7f070094;
 		}
 
 		public partial class Style
