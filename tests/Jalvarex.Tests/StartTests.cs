@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Jalvarex.Tests
@@ -14,6 +16,35 @@ namespace Jalvarex.Tests
             var screen = app.WaitFor("--- screen: SignInActivity");
 
             Assert.Contains("signIn_signIn Button \"Sign in\"", screen);
+        }
+
+        // The README's example script signs up a new user and reaches Home; the next start finds the session and opens Home.
+        [Fact]
+        public void TheReadmeScriptSignsUpAndTheNextStartIsHome()
+        {
+            using var api = new HelmetApiServer();
+            string data;
+            using (var app = new HostedApp(api.BaseUrl))
+            {
+                app.WaitFor("--- screen: SignInActivity");
+                foreach (var command in ReadmeScript())
+                    Assert.DoesNotContain("\n! ", app.Do(command));
+                app.WaitFor("--- screen: HomeActivity");
+                data = app.DataFolder;
+            }
+
+            using var again = new HostedApp(api.BaseUrl, data);
+            again.WaitFor("--- screen: HomeActivity");
+        }
+
+        private static string[] ReadmeScript()
+        {
+            var root = new DirectoryInfo(System.AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "README.md")))
+                root = root.Parent;
+            return File.ReadAllLines(Path.Combine(root.FullName, "README.md"))
+                .SkipWhile(l => !l.StartsWith("Example: sign up a new user")).SkipWhile(l => !l.StartsWith("    "))
+                .TakeWhile(l => l.StartsWith("    ")).Select(l => l.Trim()).ToArray();
         }
     }
 }
