@@ -395,7 +395,14 @@ namespace MvvmCross.Binding
                 var property = MvxBindingTools.FindProperty(current.GetType(), step);
                 if (property == null)
                     return false;
-                current = property.GetValue(current);
+                try
+                {
+                    current = property.GetValue(current);
+                }
+                catch (TargetInvocationException)
+                {
+                    current = null;
+                }
                 type = property.PropertyType;
                 return true;
             }
