@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Jalvarex.Tests
 {
@@ -58,6 +62,28 @@ namespace Jalvarex.Tests
                 lock (output)
                     return string.Join("\n", output);
             }
+        }
+
+        // Calls an operation of the API as the app would (a POST of JSON, with a Bearer token when given) and returns its answer.
+        public JObject Post(string path, object body = null, string token = null)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + path)
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(body ?? new object()), Encoding.UTF8, "application/json")
+            };
+            if (token != null)
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            var answer = client.Send(request);
+            answer.EnsureSuccessStatusCode();
+            return JObject.Parse(answer.Content.ReadAsStringAsync().Result);
+        }
+
+        // Creates an account with a password and returns its access token.
+        public string CreateAccount(string email, string password = "secret123")
+        {
+            var answer = Post("account/create", new { User = new { Email = email }, Auth = new { Type = "password", client_secret = password } });
+            return (string)answer["AccessToken"] ?? throw new InvalidOperationException(answer.ToString());
         }
 
         // Stopping again does nothing.

@@ -76,6 +76,16 @@ namespace Jalvarex.Tests
             return Screen;
         }
 
+        // Signs in through the app's e-mail screens with an account the API already holds, and waits for Home.
+        public string SignIn(string email, string password = "secret123")
+        {
+            WaitFor("--- screen: SignInActivity");
+            foreach (var command in new[] { "tap signIn_signIn", "tap E-mail", "type signInWithEmail_email " + email, "tap signInWithEmail_next",
+                "type signInWithEmailStep2_password " + password, "tap signInWithEmailStep2_next" })
+                Do(command);
+            return WaitFor("--- screen: HomeActivity");
+        }
+
         public void Dispose()
         {
             try
