@@ -7,8 +7,9 @@
 //   menu: [Save]                                     the options menu
 //   dialog "Title" "Message" [Item] [Cancel] [OK]    an open dialog: its list items and buttons, then its views, indented
 //   outside the app: <action> <data>                 a screen of another app on top (a link, the dialer, a sign-in screen)
-//   notification 3: "Title" "Text"                   a notification shown since the last screen
+//   notification 3: "Title" "Text"                   a notification shown since the last screen (or shown again)
 //   sound: <uri>                                     a sound played since the last screen
+//   helmet: <mode>                                   the helmet's new mode (lights, crash) since the last screen (first name of its value)
 // --- end
 // Views shown: text views (labels, buttons, fields, check boxes), and other views with an id or taking taps; layouts only when
 // they take taps and have an id. A closed drawer's content is not shown.
@@ -16,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
+using Android.Bluetooth;
 using Android.Content;
 using Android.Support.V4.App;
 using Android.Support.V4.View;
@@ -23,6 +25,7 @@ using Android.Support.V4.Widget;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
+using Jalvarex.Lib.Services;
 
 namespace Host
 {
@@ -30,6 +33,7 @@ namespace Host
     {
         private static readonly HashSet<Notification> SeenNotifications = new HashSet<Notification>();
         private static int soundsSeen;
+        private static JalvarexMode helmetModeSeen = JalvarexMode.LightOff;
 
         private static AndroidHost Os => AndroidHost.Current;
 
@@ -58,12 +62,19 @@ namespace Host
             {
                 foreach (var (id, notification) in notifications.Where(n => SeenNotifications.Add(n.Value)))
                     Program.Print($"  notification {id}: {Quote(notification.Extras.GetString(Notification.ExtraTitle))} {Quote(notification.Extras.GetString(Notification.ExtraText))}");
+                SeenNotifications.IntersectWith(notifications.Values);
             }
             lock (Os.PlayedSounds)
             {
                 foreach (var sound in Os.PlayedSounds.Skip(soundsSeen))
                     Program.Print("  sound: " + sound);
                 soundsSeen = Os.PlayedSounds.Count;
+            }
+            var helmet = ((BluetoothManager)Os.GetSystemService(Context.BluetoothService)).Adapter.Helmet;
+            if (helmet.Mode != helmetModeSeen)
+            {
+                helmetModeSeen = helmet.Mode;
+                Program.Print("  helmet: " + (Enum.GetNames<JalvarexMode>().FirstOrDefault(n => Enum.Parse<JalvarexMode>(n) == helmetModeSeen) ?? helmetModeSeen.ToString()));
             }
             Program.Print("--- end");
         }

@@ -44,7 +44,8 @@
 // Provider token, as the Facebook and Google sign-in stand-ins make it: base64 (standard alphabet) of the UTF-8 JSON
 // {"Email":"…","FirstName":"…","LastName":"…"}; the server trusts it and matches the account by that e-mail.
 // Access token: 64 hex digits, valid TokenLifetimeSeconds. Reset password: makes a recovery session id (64 hex digits, one use,
-// valid one hour) and prints the link jalvarex://recover-password?id=<id> on the console. The SMS code (6 digits) is printed there too.
+// valid one hour) and prints the link jalvarex://recover-password?id=<id> on the console. The SMS code (6 digits) is printed there too,
+// and each trip, trip part and new position received.
 // Firmware: the highest firmware/<version>.zip; sent when the device's FirmwareVersion is lower ("0.0.0" or unreadable: always),
 // Required when its major number is lower; FirmwareOptions are always sent.
 // Errors: -998 UnknownUser (no account for the e-mail), -999 SignInUserInvalidCredentials (wrong password or provider token),
@@ -320,14 +321,19 @@ Post<FirmwareRequest>("device/firmware", true, (request, _) =>
     return result;
 });
 
-Post<SetTripRequest>("trip", true, (request, account) => Upsert(account.Trips, request.Trip?.UniqueId, request.Trip));
+Post<SetTripRequest>("trip", true, (request, account) => Upsert(account.Trips, request.Trip?.UniqueId, request.Trip,
+    $"Trip {request.Trip?.UniqueId} of {account.User.Email}: {(request.Trip?.DateEnd == null ? "running" : $"ended, {request.Trip.EndCause}")}"));
 
-Post<SetTripPartRequest>("trip/part", true, (request, account) => Upsert(account.TripParts, request.TripPart?.UniqueId, request.TripPart));
+Post<SetTripPartRequest>("trip/part", true, (request, account) => Upsert(account.TripParts, request.TripPart?.UniqueId, request.TripPart,
+    $"Trip part {request.TripPart?.UniqueId} of trip {request.TripPart?.TripUniqueId}: {request.TripPart?.Distance} m, {(request.TripPart?.DateEnd == null ? "running" : "ended")}"));
 
 Post<SetPositionRequest>("positions", true, (request, account) =>
 {
     foreach (var position in request.Positions ?? new List<GeoPosition>())
-        account.Positions.TryAdd(position.UniqueId, position);
+    {
+        if (account.Positions.TryAdd(position.UniqueId, position))
+            Console.WriteLine(FormattableString.Invariant($"Position {position.Latitude}, {position.Longitude} of trip {position.TripUniqueId}"));
+    }
     return new ApiResult();
 });
 
@@ -409,11 +415,12 @@ ApiResult OnUser(string email, Action<UserInfo> change)
     return new ApiResult();
 }
 
-static ApiResult Upsert<T>(Dictionary<Guid, T> items, Guid? uniqueId, T item)
+static ApiResult Upsert<T>(Dictionary<Guid, T> items, Guid? uniqueId, T item, string received)
 {
     if (uniqueId == null)
         return Error(ApiErrorCode.Generic, $"{typeof(T).Name} is missing");
     items[uniqueId.Value] = item;
+    Console.WriteLine(received);
     return new ApiResult();
 }
 

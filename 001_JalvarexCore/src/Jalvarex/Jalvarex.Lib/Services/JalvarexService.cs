@@ -286,7 +286,7 @@ namespace Jalvarex.Lib.Services
             if (knownDevices.All(peripheral => peripheral.Id != device.Id))
             {
                 knownDevices.Add(device);
-                db.Insert(device);
+                db.Insert(device, typeof(BlePeripheral));
             }
         }
 

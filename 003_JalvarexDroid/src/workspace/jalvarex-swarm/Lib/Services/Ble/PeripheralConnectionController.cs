@@ -473,7 +473,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                     remove();
                     if (disableOnDispose)
                     {
-                        connection.SetCharacteristicNotification(charac, false);
+                        connection?.SetCharacteristicNotification(charac, false);
                     }
                 };
             }, true);
