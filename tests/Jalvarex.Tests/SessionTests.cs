@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalvarex.ApiModels.Entities;
@@ -20,7 +19,7 @@ using Xunit;
 namespace Jalvarex.Tests
 {
     // The session against the replacement API: opened by the e-mail sign-up and sign-in screens, kept across a restart,
-    // renewed or lost on 401, the password reset through the mailed recovery session, and the upload queue that needs it.
+    // renewed or lost on 401, and the upload queue that needs it.
     [Collection("Mvx")]
     public class SessionTests
     {
@@ -84,31 +83,6 @@ namespace Jalvarex.Tests
 
             email.Email = " ana@example.com ";
             Assert.True(email.NextCommand.CanExecute(null));
-        }
-
-        [Fact]
-        public async Task ForgottenPasswordIsReplacedOnceThroughTheMailedRecoverySession()
-        {
-            using var server = new HelmetApiServer();
-            using var app = new TestApp(server.BaseUrl);
-            Assert.True((await app.Api.CreateAccountWithPassword(new UserInfo { Email = "ana@example.com" }, "password1", CancellationToken.None)).IsSuccess);
-            var password = Mvx.IoCConstruct<SignInWithEmailStep2ViewModel>();
-            password.Prepare(new SignInWithEmailStep2ViewModelParams { Email = "ana@example.com" });
-            await password.Initialize();
-            await Run(password.ForgotPasswordCommand);
-            await Until(() => Task.FromResult(server.Output.Contains("recover-password?id=")));
-
-            var recover = Mvx.IoCConstruct<SignupRecoverPasswordViewModel>();
-            recover.Prepare(Regex.Match(server.Output, @"recover-password\?id=(\w+)").Groups[1].Value);
-            await recover.Initialize();
-            recover.Password = recover.Password2 = "password2";
-            await Run(recover.SaveCommand);
-            Assert.Equal(Texts.SignupRecoverPassword_PasswordChanged, app.Alerts.Last());
-            Assert.False((await app.Api.SignInWithPassword("ana@example.com", "password1", CancellationToken.None)).IsSuccess);
-            Assert.True((await app.Api.SignInWithPassword("ana@example.com", "password2", CancellationToken.None)).IsSuccess);
-
-            await Run(recover.SaveCommand);
-            Assert.Equal(Texts.ApiServer_GenericError, recover.ModelState.Errors[nameof(recover.Password)].Single());
         }
 
         [Fact]

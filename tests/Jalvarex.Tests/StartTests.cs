@@ -18,7 +18,7 @@ namespace Jalvarex.Tests
             Assert.Contains("signIn_signIn Button \"Sign in\"", screen);
         }
 
-        // The README's example script signs up a new user and reaches Home; the next start finds the session and opens Home.
+        // The README's example script signs up a new user (J07: the API holds the account) and reaches Home; the next start finds the session and opens Home.
         [Fact]
         public void TheReadmeScriptSignsUpAndTheNextStartIsHome()
         {
@@ -33,6 +33,7 @@ namespace Jalvarex.Tests
                 data = app.DataFolder;
             }
 
+            Assert.NotNull(api.Post("token", new { Type = "password", client_id = "rider@example.com", client_secret = "secret123" })["AccessToken"]);
             using var again = new HostedApp(api.BaseUrl, data);
             again.WaitFor("--- screen: HomeActivity");
         }
