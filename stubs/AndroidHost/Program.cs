@@ -22,9 +22,11 @@
 //   input <text>              types into the open dialog's text field
 //   menu <item>               a tap on an item of the options menu (action bar)
 //   helmet <event>            crash | mode <mode> | battery <percent> | disconnect | off | on (reconnect) | firmware <version>
+//   helmet show               prints the helmet's name, firmware, battery and mode, and the init packet and firmware of its last update
 //   gps <lat> <lon> <speed>   a GPS fix (speed in m/s)
 //   signin <email> <first> <last>   answers the Google or Facebook sign-in screen with that account ("signin cancel" cancels it)
 //   open <url>                a link handed to the app (the activity whose intent filter views that scheme)
+//   link <url>                a tap on a link to the URL in the web view on the screen
 //   wait <ms>                 lets the app run
 //   screen                    prints the screen
 //   quit
@@ -187,8 +189,11 @@ namespace Host
                 case "open":
                     Open(rest);
                     break;
+                case "link":
+                    (Screen.WebView() ?? throw new HostException("no web view is on the screen")).ClickLink(rest);
+                    break;
                 default:
-                    throw new HostException($"unknown command \"{verb}\": tap, type, check, back, choose, input, menu, helmet, gps, signin, open, wait, screen, quit");
+                    throw new HostException($"unknown command \"{verb}\": tap, type, check, back, choose, input, menu, helmet, gps, signin, open, link, wait, screen, quit");
             }
         }
 
@@ -256,8 +261,12 @@ namespace Host
                 case "firmware" when value != null:
                     helmet.FirmwareRevision = value;
                     break;
+                case "show":
+                    Print($"  helmet \"{helmet.Name}\" firmware {helmet.FirmwareRevision} battery {helmet.BatteryLevel}% mode {helmet.Mode}" + (helmet.DfuFirmware == null ? ""
+                        : $", updated with init packet {Convert.ToHexString(helmet.DfuInitPacket)} and firmware {Convert.ToHexString(helmet.DfuFirmware)}"));
+                    break;
                 default:
-                    throw new HostException("helmet crash | mode <" + string.Join("|", Enum.GetNames<JalvarexMode>()) + "> | battery <percent> | disconnect | off | on | firmware <version>");
+                    throw new HostException("helmet crash | mode <" + string.Join("|", Enum.GetNames<JalvarexMode>()) + "> | battery <percent> | disconnect | off | on | firmware <version> | show");
             }
         }
 

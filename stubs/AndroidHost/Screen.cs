@@ -76,6 +76,9 @@ namespace Host
         public static EditText DialogField() =>
             Visible(Os.Dialogs.LastOrDefault(d => d.IsShowing)?.View).OfType<EditText>().FirstOrDefault() ?? throw new Program.HostException("no dialog with a text field is open");
 
+        /// <summary>The web view on the screen.</summary>
+        public static WebView WebView() => Os.TopActivity == null ? null : Visible(Os.TopActivity.Window.DecorView).OfType<WebView>().LastOrDefault();
+
         /// <summary>
         /// The visible view named by id, else by text, hint or description; the topmost (last drawn) first. While a dialog is open, only
         /// the dialog takes touches.

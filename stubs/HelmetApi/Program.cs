@@ -44,7 +44,8 @@
 // Provider token, as the Facebook and Google sign-in stand-ins make it: base64 (standard alphabet) of the UTF-8 JSON
 // {"Email":"…","FirstName":"…","LastName":"…"}; the server trusts it and matches the account by that e-mail.
 // Access token: 64 hex digits, valid TokenLifetimeSeconds. Reset password: makes a recovery session id (64 hex digits, one use,
-// valid one hour) and prints the link jalvarex://recover-password?id=<id> on the console. The SMS code (6 digits) is printed there too.
+// valid one hour) and prints the link jalvarex://recover-password?id=<id> on the console. The SMS code (6 digits) is printed there too,
+// and so are the helmets (device) and the log lines (logs) received.
 // Firmware: the highest firmware/<version>.zip; sent when the device's FirmwareVersion is lower ("0.0.0" or unreadable: always),
 // Required when its major number is lower; FirmwareOptions are always sent.
 // Errors: -998 UnknownUser (no account for the e-mail), -999 SignInUserInvalidCredentials (wrong password or provider token),
@@ -302,6 +303,8 @@ Post<SetJalvarexDeviceRequest>("device", true, (request, account) =>
     if (request.Device?.MacAddress == null)
         return Error(ApiErrorCode.Generic, "Device is missing");
     account.Devices[request.Device.MacAddress] = request.Device;
+    var device = request.Device;
+    Console.WriteLine($"Helmet {device.MacAddress} of {account.User.Email}: {device.Model}, firmware {device.FirmwareVersion}, hardware {device.HardwareVersion}, serial {device.Serial}");
     return new ApiResult();
 });
 
@@ -366,7 +369,8 @@ Post<SetCrashAlertRequest>("crash-alert", true, (request, account) =>
 Post<SetLogRequest>("logs", true, (request, account) =>
 {
     foreach (var entry in request.LogEntries ?? new List<LogEntry>())
-        account.Logs.TryAdd((entry.Id, entry.Date), entry);
+        if (account.Logs.TryAdd((entry.Id, entry.Date), entry))
+            Console.WriteLine($"Log of {account.User.Email}: {entry.Message}");
     return new ApiResult();
 });
 

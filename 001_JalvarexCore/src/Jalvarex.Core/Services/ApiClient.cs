@@ -117,8 +117,9 @@ namespace Jalvarex.Lib.Services
         public Task<ApiResult> SetCrashAlert(CrashAlert crashAlert, CancellationToken cancel) =>
             Post<ApiResult>("crash-alert", new SetCrashAlertRequest { CrashAlert = crashAlert }, cancel);
 
+        // Not traced: its trace lines would go to the remote log and be uploaded again, each time nesting the last upload's body.
         public Task<ApiResult> SetLogs(List<LogEntry> logEntries, CancellationToken cancel) =>
-            Post<ApiResult>("logs", new SetLogRequest { LogEntries = logEntries }, cancel);
+            Post<ApiResult>("logs", new SetLogRequest { LogEntries = logEntries }, cancel, logger: new Rest.NoLogger());
 
         // Rest calls this on a 401: sign in again with the stored provider, login and secret; when that fails the session is lost.
         public async Task<Tuple<bool, string>> TryRefreshAccessToken(CancellationToken cancel)
@@ -142,9 +143,10 @@ namespace Jalvarex.Lib.Services
             return result;
         }
 
-        private async Task<T> Post<T>(string path, object request, CancellationToken cancel, bool signedIn = true) where T : ApiResult, new()
+        private async Task<T> Post<T>(string path, object request, CancellationToken cancel, bool signedIn = true, IBestLogger logger = null) where T : ApiResult, new()
         {
-            var result = await rest.Post<T>(path, cancel, request, accessToken: signedIn ? userSession.AccessToken?.Token : null).ConfigureAwait(false);
+            var options = new RequestOptions { PostParams = request, AccessToken = signedIn ? userSession.AccessToken?.Token : null, Logger = logger };
+            var result = await rest.Request<T>(path, options, cancel).ConfigureAwait(false);
             if (result.ErrorCode == ApiErrorCode.ClientUpdateRequired)
                 userSession.ClearSession(false, true);
             return result;
