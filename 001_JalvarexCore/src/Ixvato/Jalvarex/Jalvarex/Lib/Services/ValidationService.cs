@@ -56,7 +56,7 @@ namespace Jalvarex.Lib.Services
         public List<string> ValidateVehiculePlate(string plate)
         {
             var messages = new List<string>();
-            if (!validateVehiculePlateRegex.IsMatch(plate))
+            if (!validateVehiculePlateRegex.IsMatch(plate ?? string.Empty))
             {
                 messages.Add(Texts.Validation_Plate_Invalid);
             }
