@@ -25,6 +25,7 @@
 //   gps <lat> <lon> <speed>   a GPS fix (speed in m/s)
 //   signin <email> <first> <last>   answers the Google or Facebook sign-in screen with that account ("signin cancel" cancels it)
 //   open <url>                a link handed to the app (the activity whose intent filter views that scheme)
+//   pick <file>               answers the open gallery or camera screen with that picture
 //   wait <ms>                 lets the app run
 //   screen                    prints the screen
 //   quit
@@ -187,8 +188,15 @@ namespace Host
                 case "open":
                     Open(rest);
                     break;
+                case "pick":
+                    var picker = Os.ExternalIntents.LastOrDefault(i => i.Intent.Action == Intent.ActionGetContent || i.Intent.Action == Android.Provider.MediaStore.ActionImageCapture);
+                    if (picker.Intent == null || !File.Exists(rest))
+                        throw new HostException("pick <picture file>, while the gallery or the camera is open");
+                    Os.ExternalIntents.Remove(picker);
+                    Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.Parse(new Uri(Path.GetFullPath(rest)).AbsoluteUri)));
+                    break;
                 default:
-                    throw new HostException($"unknown command \"{verb}\": tap, type, check, back, choose, input, menu, helmet, gps, signin, open, wait, screen, quit");
+                    throw new HostException($"unknown command \"{verb}\": tap, type, check, back, choose, input, menu, helmet, gps, signin, open, pick, wait, screen, quit");
             }
         }
 

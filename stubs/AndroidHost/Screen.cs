@@ -2,7 +2,8 @@
 //
 // --- screen: SignInActivity                          the top activity ("(none)" when the app shows no activity)
 //   signIn_headline TextView "Welcome"               a visible view: id name ("-" without id), class, text, then as the case
-//   signIn_email EditText "" hint "E-mail" error "…"    may be: hint, error, [x] or [ ] (checked), disabled, the URL of a web view
+//   signIn_email EditText "" hint "E-mail" error "…"    may be: hint, error, [x] or [ ] (checked), image (a picture shown), disabled,
+//                                                    the URL of a web view
 //   [content_frame] SignInWithEmailFragment          a fragment shown in a container; its views follow, indented
 //   menu: [Save]                                     the options menu
 //   dialog "Title" "Message" [Item] [Cancel] [OK]    an open dialog: its list items and buttons, then its views, indented
@@ -115,6 +116,8 @@ namespace Host
                 line += compound.Checked ? " [x]" : " [ ]";
             if (view is CheckedTextView checkedText)
                 line += checkedText.Checked ? " [x]" : " [ ]";
+            if (view is ImageView { Drawable: Android.Graphics.Drawables.BitmapDrawable })
+                line += " image";
             return line + (view.Enabled ? "" : " disabled");
         }
 
