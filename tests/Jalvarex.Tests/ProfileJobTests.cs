@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -25,6 +26,33 @@ namespace Jalvarex.Tests
         {
             app.Do("tap home_menu");
             return app.Do("tap " + menuItem);
+        }
+
+        // J16: the menu shows the version and the photo picked in My info, and shuts the connected helmet down (logout: SignInJobTests J02).
+        [Fact]
+        public void J16_SideMenu()
+        {
+            using var api = new HelmetApiServer();
+            api.CreateAccount(Email);
+            using var app = Home(api, "Connect");
+            var photo = Path.Combine(app.DataFolder, "me.png");
+            File.WriteAllBytes(photo, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+            app.WaitFor("A new firmware is available");
+            app.Do("choose Cancel");
+            app.WaitFor("home_jalvarexName TextView \"JALVAREX\"");
+
+            var menu = app.Do("tap home_menu");
+            Assert.Contains("menu_version TextView \"1.0.0 #10000", menu);
+            Assert.Contains("menu_photo MvxPhotoView\n", menu);
+            app.Do("tap menu_myInfo");
+            app.Do("tap myInfo_addPicture");
+            app.Do("choose Choose a photo");
+            Assert.Contains("myInfo_photo MvxPhotoView image", app.Do("pick " + photo));
+            app.Do("back");
+            Assert.Contains("menu_photo MvxPhotoView image", app.Do("tap home_menu"));
+
+            Assert.Contains("helmet: Sleep", app.Do("tap menu_shutdownDevice"));
+            Assert.DoesNotContain("menu_shutdownDevice Button", app.WaitFor("home_noDevice TextView \"No helmet\""));
         }
 
         // J17: My info rejects a bad plate until fixed, saves the E.164 phone and the names to the API, and shows after a restart
