@@ -233,7 +233,8 @@ namespace Jalvarex.Tests
             app.SignIn(Email, "newsecret1");
         }
 
-        // J23: Settings has no password item for a Google account; About opens the legal pages from the API and shares the app.
+        // J23: Settings has no password item for a Google account and opens the eCall settings; About shares the app (its legal pages:
+        // HelmetJobTests J11).
         [Fact]
         public void J23_SettingsLists()
         {
@@ -255,8 +256,6 @@ namespace Jalvarex.Tests
             app.Do("back");
 
             Open(app, "menu_settings2");
-            Assert.Contains("web WebView " + api.BaseUrl + "pages/Confidentiality", app.Do("tap Privacy policy"));
-            app.Do("back");
             Assert.Contains("outside the app: android.intent.action.CHOOSER", app.Do("tap Share the app"));
         }
 
