@@ -270,7 +270,7 @@ namespace Host
                     helmet.FirmwareRevision = value;
                     break;
                 case "show":
-                    Print($"  helmet \"{helmet.Name}\" firmware {helmet.FirmwareRevision} battery {helmet.BatteryLevel}% mode {helmet.Mode}" + (helmet.DfuFirmware == null ? ""
+                    Print($"  helmet \"{helmet.Name}\" firmware {helmet.FirmwareRevision} battery {helmet.BatteryLevel}% mode {Screen.ModeName(helmet.Mode)}" + (helmet.DfuFirmware == null ? ""
                         : $", updated with init packet {Convert.ToHexString(helmet.DfuInitPacket)} and firmware {Convert.ToHexString(helmet.DfuFirmware)}"));
                     break;
                 default:

@@ -75,10 +75,14 @@ namespace Host
             if (helmet.Mode != helmetModeSeen)
             {
                 helmetModeSeen = helmet.Mode;
-                Program.Print("  helmet: " + (Enum.GetNames<JalvarexMode>().FirstOrDefault(n => Enum.Parse<JalvarexMode>(n) == helmetModeSeen) ?? helmetModeSeen.ToString()));
+                Program.Print("  helmet: " + ModeName(helmetModeSeen));
             }
             Program.Print("--- end");
         }
+
+        /// <summary>The mode's first name (JalvarexMode gives some values a second one).</summary>
+        public static string ModeName(JalvarexMode mode) =>
+            Enum.GetNames<JalvarexMode>().FirstOrDefault(n => Enum.Parse<JalvarexMode>(n) == mode) ?? mode.ToString();
 
         /// <summary>The dialog's list items, then its buttons as Android lays them out: neutral, negative, positive.</summary>
         public static IEnumerable<Button> Buttons(AlertDialog dialog) => dialog.Items

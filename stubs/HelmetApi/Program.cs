@@ -2,7 +2,8 @@
 //
 // Start: dotnet run --project stubs/HelmetApi -- --urls http://127.0.0.1:5080
 // Settings (command line --Name value, or environment variable Name): TokenLifetimeSeconds (default 3600),
-// SmsCodeLifetimeSeconds (default 300).
+// SmsCodeLifetimeSeconds (default 300), MinimumClientVersion (e.g. 6.0; unset by default): every operation answers -800
+// ClientUpdateRequired to a client whose header "x-client: <name>-<version>" (the app sends contoso-mspcl-5.11) is older.
 //
 // Every operation is a POST of a JSON body with PascalCase names (Newtonsoft.Json, integer enums, a missing field is its
 // default) and answers 200 + application/json; a business error has a negative ErrorCode and an ErrorText.
@@ -48,7 +49,7 @@
 // and each trip, trip part, new position, helmet (device) and log line received.
 // Firmware: the highest firmware/<version>.zip; sent when the device's FirmwareVersion is lower ("0.0.0" or unreadable: always),
 // Required when its major number is lower; FirmwareOptions are always sent.
-// Errors: -998 UnknownUser (no account for the e-mail), -999 SignInUserInvalidCredentials (wrong password or provider token),
+// Errors: -800 ClientUpdateRequired (see MinimumClientVersion), -998 UnknownUser (no account for the e-mail), -999 SignInUserInvalidCredentials (wrong password or provider token),
 // -1 Generic (missing, invalid or too long field, short password, e-mail already used, unknown recovery session).
 using System;
 using System.Collections.Generic;
@@ -74,6 +75,7 @@ using Valvonix.Toolbox.Tools;
 var app = WebApplication.CreateBuilder(args).Build();
 var tokenLifetime = TimeSpan.FromSeconds(app.Configuration.GetValue("TokenLifetimeSeconds", 3600));
 var smsCodeLifetime = TimeSpan.FromSeconds(app.Configuration.GetValue("SmsCodeLifetimeSeconds", 300));
+var minimumClientVersion = app.Configuration.GetValue<string>("MinimumClientVersion");
 var firmwareFile = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "firmware"), "*.zip")
                             .OrderBy(f => Version.Parse(Path.GetFileNameWithoutExtension(f))).Last();
 var firmwareVersion = Version.Parse(Path.GetFileNameWithoutExtension(firmwareFile));
@@ -91,11 +93,16 @@ void Post<TRequest>(string path, bool signedIn, Func<TRequest, Account, object> 
         var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
         var request = JsonConvert.DeserializeObject<TRequest>(body) ?? new TRequest();
         var authorization = context.Request.Headers.Authorization.ToString();
+        var client = context.Request.Headers["x-client"].ToString();
         string json;
         lock (accounts)
         {
             var account = signedIn && authorization.StartsWith("Bearer ") ? Find(tokens, authorization.Substring(7).Trim()) : null;
-            if (signedIn && account == null)
+            if (minimumClientVersion != null && !(Version.TryParse(client.Substring(client.LastIndexOf('-') + 1), out var version) && version >= Version.Parse(minimumClientVersion)))
+            {
+                json = JsonConvert.SerializeObject(Error(ApiErrorCode.ClientUpdateRequired, "client update required"), jsonSettings);
+            }
+            else if (signedIn && account == null)
             {
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 json = "{\"errors\":{\"message\":\"missing, wrong or expired token\"}}";

@@ -1,3 +1,5 @@
+using System.Windows.Input;
+
 namespace Valvonix.Toolbox.Mvvmcross.Tools
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace Valvonix.Toolbox.Mvvmcross.Tools
     /// </summary>
     public interface IBackViewModel
     {
+        ICommand BackCommand { get; }
     }
 }

@@ -16,6 +16,13 @@ namespace Jalvarex.Lib.Models
 
 		public DateTime MinDate { get; }
 		public DateTime MaxDate { get; }
-		public DateTime SelectedDate { get; set; }
+		private DateTime selectedDate;
+
+		/// <summary>The picked date, kept within MinDate and MaxDate.</summary>
+		public DateTime SelectedDate
+		{
+			get => selectedDate;
+			set => selectedDate = value < MinDate ? MinDate : value > MaxDate ? MaxDate : value;
+		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Jalvarex.ViewModels.Home
 		Dictionary<string, string> CountryEmergencyPhones = new Dictionary<string, string>
 		{
 			{ "DE", "112" },
-			{ "UK", "112" },
+			{ "GB", "112" },
 			{ "AT", "112" },
 			{ "BE", "112" },
 			{ "DK", "112" },

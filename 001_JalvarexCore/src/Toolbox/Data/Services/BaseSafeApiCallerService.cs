@@ -19,6 +19,8 @@ namespace Valvonix.Toolbox.Data.Services
         private TaskCompletionSource<bool> wakeUp = new TaskCompletionSource<bool>();
         private IDisposable networkSubscription;
         private bool flush;
+        private volatile bool stopping;
+        private Task added = Task.CompletedTask;
 
         protected SafeStorageService SafeStorageService { get; }
 
@@ -45,7 +47,7 @@ namespace Valvonix.Toolbox.Data.Services
 
         public void Send<T>(T o, int id, bool forceSend = false) where T : class
         {
-            SafeStorageService.Add(o, id).ContinueWith(t => WakeUp(forceSend));
+            added = SafeStorageService.Add(o, id).ContinueWith(t => WakeUp(forceSend));
         }
 
         protected void WakeUp(bool flush)
@@ -60,6 +62,7 @@ namespace Valvonix.Toolbox.Data.Services
             {
                 // a wake-up from now on starts the next run as soon as this one ends
                 wakeUp = new TaskCompletionSource<bool>();
+                var last = stopping;
                 var flushNow = flush;
                 flush = false;
                 try
@@ -70,14 +73,22 @@ namespace Valvonix.Toolbox.Data.Services
                 {
                 }
 
-                await Task.WhenAny(wakeUp.Task, Task.Delay(RetryPeriod, stop.Token)).ConfigureAwait(false);
+                if (last)
+                    stop.Cancel();
+                else
+                    await Task.WhenAny(wakeUp.Task, Task.Delay(RetryPeriod, stop.Token)).ConfigureAwait(false);
             }
         }
 
+        /// <summary>Stops the loop after one last run, which sends what was given to <see cref="Send{T}"/> before.</summary>
         public void Dispose()
         {
-            stop.Cancel();
             networkSubscription?.Dispose();
+            added.ContinueWith(t =>
+            {
+                stopping = true;
+                WakeUp(true);
+            });
         }
     }
 }
