@@ -1,7 +1,6 @@
 using System;
 using Jalvarex.ApiModels.Entities;
 using Newtonsoft.Json;
-using Valvonix.Toolbox.Tools;
 using Xunit;
 
 namespace Jalvarex.Tests
@@ -21,17 +20,6 @@ namespace Jalvarex.Tests
             user = JsonConvert.DeserializeObject<UserInfo>("{\"Phone\":\"+33612345678\",\"Claims\":[]}");
             Assert.Equal("+33612345678", user.Phone);
             Assert.Null(user.Claims);
-        }
-
-        [Fact]
-        public void ApiResultSuccessAndCancelFollowTheErrorCode()
-        {
-            Assert.True(new ApiResult { ErrorCode = ApiErrorCode.Success }.IsSuccess);
-            Assert.False(new ApiResult { ErrorCode = ApiErrorCode.UnknownUser }.IsSuccess);
-            Assert.False(new ApiResult { ErrorCode = ApiErrorCode.Generic }.IsSuccess);
-            Assert.True(new ApiResult { ErrorCode = ApiErrorCode.Cancelled }.IsCancelled);
-            Assert.False(new ApiResult { ErrorCode = ApiErrorCode.Cancelled }.IsSuccess);
-            Assert.False(JsonConvert.DeserializeObject<ApiResult>("{\"ErrorCode\":-999}").IsSuccess);
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Threading;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -61,6 +63,20 @@ namespace Jalvarex.Tests
             {
                 lock (output)
                     return string.Join("\n", output);
+            }
+        }
+
+        // Lets the server run until its console shows all the texts (20 seconds at most unless told).
+        public void WaitFor(params string[] texts) => WaitFor(20, texts);
+
+        public void WaitFor(int seconds, params string[] texts)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!texts.All(Output.Contains))
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                    throw new TimeoutException($"the API never printed \"{string.Join("\", \"", texts)}\":\n{Output}");
+                Thread.Sleep(200);
             }
         }
 

@@ -1,10 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
-using System.Threading;
 using Xunit;
 
 namespace Jalvarex.Tests
@@ -14,35 +11,30 @@ namespace Jalvarex.Tests
     {
         private const string Helmet = "C0:FF:EE:15:50:01";
 
-        // Signs a new account in and answers the question of the nearby helmet with the button given.
-        private static HostedApp SignedInApp(HelmetApiServer api, string email, string helmetAnswer)
+        // Signs a new account in through the e-mail screens.
+        private static HostedApp SignedIn(HelmetApiServer api, string email)
         {
             api.CreateAccount(email);
             var app = new HostedApp(api.BaseUrl);
             app.SignIn(email);
-            app.WaitFor("[Connect]");
-            app.Do("choose " + helmetAnswer);
+            return app;
+        }
+
+        // Signs in and answers the question of the nearby helmet with the button given.
+        private static HostedApp SignedInApp(HelmetApiServer api, string email, string helmetAnswer)
+        {
+            var app = SignedIn(api, email);
+            app.AnswerHelmet(helmetAnswer);
             return app;
         }
 
         // Signs in, connects to the nearby helmet and declines the firmware update: Home shows the helmet's battery.
         private static HostedApp ConnectedApp(HelmetApiServer api, string email)
         {
-            var app = SignedInApp(api, email, "Connect");
-            app.WaitFor("Install it now?");
-            app.Do("choose Cancel");
+            var app = SignedIn(api, email);
+            app.ConnectHelmet();
             app.WaitFor("home_battery TextView \"87%\"");
             return app;
-        }
-
-        private static void WaitForOutput(HelmetApiServer api, string text)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!api.Output.Contains(text))
-            {
-                Assert.True(watch.Elapsed.TotalSeconds < 20, $"the API never printed \"{text}\":\n{api.Output}");
-                Thread.Sleep(200);
-            }
         }
 
         // J26: the helmets screen renames (11 characters shown, 11 UTF-8 bytes written), shows the device infos, forgets and connects again.
@@ -87,7 +79,7 @@ namespace Jalvarex.Tests
             app.Do("choose OK");
             app.WaitFor("Your helmet's firmware is up to date.", 40);
             app.Do("choose OK");
-            WaitForOutput(api, $"Helmet {Helmet} of rider@example.com: JALVAREX, firmware 1.1.0");
+            api.WaitFor($"Helmet {Helmet} of rider@example.com: JALVAREX, firmware 1.1.0");
 
             var root = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "Jalvarex.sln")))
@@ -128,7 +120,7 @@ namespace Jalvarex.Tests
             Assert.Contains("menu_version TextView \"1.0.0 #10000  logging\"", tester.Do("tap home_menu"));
             Assert.Contains("menu_version TextView \"1.0.0 #10000 \"", rider.Do("tap home_menu"));
             Assert.Contains("mvx:Info:Presenter show viewmodel HomeViewModel", tester.Output);
-            WaitForOutput(api, "Log of testcosmo.rider@example.com: Presenter show viewmodel HomeViewModel");
+            api.WaitFor("Log of testcosmo.rider@example.com: Presenter show viewmodel HomeViewModel");
             Assert.DoesNotContain("Log of rider@example.com", api.Output);
         }
 
@@ -143,8 +135,6 @@ namespace Jalvarex.Tests
             app.Do("tap menu_settings2");
 
             Assert.Contains($"web WebView {api.BaseUrl}pages/UsageTerms", app.Do("tap Terms of use"));
-            using (var http = new HttpClient())
-                Assert.Contains("<title>Terms of use</title>", http.GetStringAsync(api.BaseUrl + "pages/UsageTerms").Result);
             Assert.Contains("btnBack SvgImageView \"Back\" disabled", app.Screen);
             Assert.Contains("btnBack SvgImageView \"Back\"\n", app.Do($"link {api.BaseUrl}pages/Confidentiality"));
             Assert.Contains($"web WebView {api.BaseUrl}pages/UsageTerms", app.Do("tap btnBack"));

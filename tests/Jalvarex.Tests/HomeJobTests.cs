@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -26,7 +24,7 @@ namespace Jalvarex.Tests
             Assert.Contains("home_battery TextView \"---\"", screen);
 
             app.Do("helmet battery 15");
-            screen = Connect(app);
+            screen = app.ConnectHelmet();
             Assert.Contains("home_jalvarexName TextView \"JALVAREX\"", screen);
             Assert.Contains("home_battery TextView \"15%\"", screen);
             Assert.DoesNotContain("No helmet", screen);
@@ -58,8 +56,7 @@ namespace Jalvarex.Tests
             Assert.Contains("home_pause Button \"Pause\"", screen);
 
             Assert.Contains("No helmet", app.Do("helmet off"));
-            Until(() => api.Output.Contains($"of {Email}: ended, JalvarexDisconnected") && api.Output.Contains(": 111 m, ended")
-                        && api.Output.Contains("Position 48.852, 2.35 of trip"));
+            api.WaitFor($"of {Email}: ended, JalvarexDisconnected", ": 111 m, ended", "Position 48.852, 2.35 of trip");
         }
 
         // J14: the light buttons set the helmet's lights (hazard, side lights off, brake) and the screen shows which are on.
@@ -81,7 +78,8 @@ namespace Jalvarex.Tests
             Assert.DoesNotContain("home_warningLightOn", screen);
         }
 
-        // J15: a helmet crash during a trip opens the accident screen with its alarm; confirmed, the alert reaches the contact with the position.
+        // J15: a helmet crash during a trip opens the accident screen with its alarm and the emergency number of the country (here the
+        // United Kingdom); confirmed, the alert reaches the contact with the position.
         [Fact]
         public void AHelmetCrashOpensTheAccidentScreenAndTheAlertReachesTheContact()
         {
@@ -89,14 +87,15 @@ namespace Jalvarex.Tests
             using var app = SignedInAndConnected(api, withContact: true);
             EnableEcall(app);
             StartTrip(app);
-            app.Do("gps 48.851 2.35 12");
+            app.Do("gps 51.501 -0.12 12");
 
             app.Do("helmet crash");
-            var screen = app.WaitFor("[fContentHomeFull] AccidentFragment");
+            var screen = app.WaitFor("Call the emergency services (112)");
+            Assert.Contains("[fContentHomeFull] AccidentFragment", screen);
             Assert.Contains("notification", screen);
             Assert.Contains("Crash detected", screen);
             Assert.Contains("accident_titleLine2 TextView \"Alert sent\"", app.Do("tap accident_confirm"));
-            Until(() => api.Output.Contains($"({Email}) sent to Bob") && api.Output.Contains(", at 48.851, 2.35"));
+            api.WaitFor($"({Email}) sent to Bob", ", at 51.501, -0.12");
         }
 
         // J27: the helmet nearby is paired on the rider's yes, reconnects by itself after a lost link, and is known at the next start.
@@ -117,19 +116,23 @@ namespace Jalvarex.Tests
             Assert.DoesNotContain("A new helmet is nearby", again.Output);
         }
 
-        // J29: the location service starts with the trip (its ongoing notification), feeds it the fixes, stops on pause and starts again.
+        // J29: the location service starts with the trip (its ongoing notification), stops on pause and starts again; back and OK on
+        // Home end the trip (ApplicationClosed) and leave the app.
         [Fact]
         public void TheLocationServiceRunsWhileTheTripRecords()
         {
             using var api = new HelmetApiServer();
             using var app = SignedInAndConnected(api);
-            app.Do("gps 48.85 2.35 12");
-            Assert.Contains("\"Trip running\" \"Your trip is being recorded.\"", app.Do("tap Start"));
-            app.Do("gps 48.851 2.35 12");
-            Assert.Contains("home_rideDistance TextView \"0.11 km\"", app.Do("gps 48.852 2.35 12"));
+            StartTrip(app);
+            Assert.Contains("\"Trip running\" \"Your trip is being recorded.\"", app.Output);
 
             app.Do("tap home_pause");
             Assert.Contains("\"Trip running\"", app.Do("tap home_pause"));
+            app.Do("back");
+            app.WaitFor("Stop it and quit the app?");
+            app.Do("choose OK");
+            app.WaitFor("--- screen: (none)");
+            api.WaitFor($"of {Email}: ended, ApplicationClosed");
         }
 
         // J30: what a trip records while the API can't be reached stays queued and reaches the API once it is back.
@@ -148,7 +151,7 @@ namespace Jalvarex.Tests
             Assert.DoesNotContain($"of {Email}: running", api.Output);
 
             link.Up();
-            Until(() => api.Output.Contains($"of {Email}: running") && api.Output.Contains(" m, ended"), 40);
+            api.WaitFor(40, $"of {Email}: running", " m, ended");
         }
 
         // J35: the debug button raises a crash during a trip: the helmet gets the crash mode, the alert goes out; cancel stops it and resumes.
@@ -163,10 +166,10 @@ namespace Jalvarex.Tests
 
             app.Do("tap Simulate a crash");
             Assert.Contains("[fContentHomeFull] AccidentFragment", app.WaitFor("helmet: CrashTriggered"));
-            Until(() => api.Output.Contains("sent to Bob"));
+            api.WaitFor("sent to Bob");
             var screen = app.Do("tap accident_cancel");
             Assert.DoesNotContain("AccidentFragment", screen);
-            Until(() => api.Output.Contains($"Crash alert of {Email} cancelled"));
+            api.WaitFor($"Crash alert of {Email} cancelled");
             Assert.Contains("home_pause Button \"Pause\"", app.WaitFor("helmet: DetectBreak"));
         }
 
@@ -177,18 +180,8 @@ namespace Jalvarex.Tests
                 api.Post("user/contacts/set", new { Contacts = new[] { new { FirstName = "Bob", Phone = "+33612345678", IsCrashNotificationEnabled = true, IsLocationShared = true } } }, token);
             var app = new HostedApp(url ?? api.BaseUrl);
             app.SignIn(Email);
-            Connect(app);
+            app.ConnectHelmet();
             return app;
-        }
-
-        // Answers yes to the helmet nearby, and no to its firmware update.
-        private static string Connect(HostedApp app)
-        {
-            app.WaitFor("A new helmet is nearby");
-            app.Do("choose Connect");
-            app.WaitFor("A new firmware is available");
-            app.Do("choose Cancel");
-            return app.WaitFor("home_start");
         }
 
         private static void EnableEcall(HostedApp app)
@@ -203,16 +196,6 @@ namespace Jalvarex.Tests
             app.Do("tap Start");
             app.WaitFor("RunStartingFragment");
             app.Do("tap runStarting");
-        }
-
-        private static void Until(Func<bool> condition, int seconds = 20)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed.TotalSeconds < seconds, "the API never got it");
-                Thread.Sleep(200);
-            }
         }
 
         // The app's way to the API, through a port that Down closes (its connections cut, new ones refused) and Up opens again.

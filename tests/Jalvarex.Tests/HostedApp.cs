@@ -89,6 +89,22 @@ namespace Jalvarex.Tests
             return WaitFor("--- screen: HomeActivity");
         }
 
+        // Answers Home's question about the nearby simulated helmet (asked on the first Home of a run) with the button given.
+        public string AnswerHelmet(string button)
+        {
+            WaitFor("A new helmet is nearby");
+            return Do("choose " + button);
+        }
+
+        // Answers yes to the nearby helmet, and no to its firmware update; returns Home once it shows the trip's Start.
+        public string ConnectHelmet()
+        {
+            AnswerHelmet("Connect");
+            WaitFor("A new firmware is available");
+            Do("choose Cancel");
+            return WaitFor("home_start");
+        }
+
         public void Dispose()
         {
             try

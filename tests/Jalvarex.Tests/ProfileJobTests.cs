@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -17,8 +19,7 @@ namespace Jalvarex.Tests
             var app = new HostedApp(api.BaseUrl, dataFolder, locale);
             if (dataFolder == null)
                 app.SignIn(Email);
-            app.WaitFor("A new helmet is nearby");
-            app.Do("choose " + helmet);
+            app.AnswerHelmet(helmet);
             return app;
         }
 
@@ -30,7 +31,7 @@ namespace Jalvarex.Tests
 
         // J16: the menu shows the version and the photo picked in My info, and shuts the connected helmet down (logout: SignInJobTests J02).
         [Fact]
-        public void J16_SideMenu()
+        public void SideMenuShowsTheVersionAndThePhotoAndShutsTheHelmetDown()
         {
             using var api = new HelmetApiServer();
             api.CreateAccount(Email);
@@ -55,10 +56,10 @@ namespace Jalvarex.Tests
             Assert.DoesNotContain("menu_shutdownDevice Button", app.WaitFor("home_noDevice TextView \"No helmet\""));
         }
 
-        // J17: My info rejects a bad plate until fixed, saves the E.164 phone and the names to the API, and shows after a restart
-        // what the API holds then.
+        // J17: My info rejects a bad plate until fixed, keeps the birth date in the range offered, saves the E.164 phone and the
+        // names to the API, and shows after a restart what the API holds then.
         [Fact]
-        public void J17_EditMyInfo()
+        public void MyInfoRejectsABadPlateKeepsTheBirthDateInRangeAndSavesThePhoneAndTheNames()
         {
             using var api = new HelmetApiServer();
             var token = api.CreateAccount(Email);
@@ -74,6 +75,10 @@ namespace Jalvarex.Tests
                 Assert.Contains("Some fields have errors", app.Do("back"));
                 app.Do("choose Fix");
                 app.Do("type myInfo_vehiculePlate AB-123");
+                app.Do("tap myInfo_inputBirthDate");
+                app.Do("type datePicker_date 2020-01-01");
+                var youngest = DateTime.Today.AddYears(-10).ToString("d", CultureInfo.InvariantCulture);
+                Assert.Contains($"myInfo_inputBirthDate TextInputEditText \"{youngest}\"", app.Do("tap datePicker_done"));
                 Assert.DoesNotContain("MyInfoFragment", app.Do("back"));
                 data = app.DataFolder;
             }
@@ -90,7 +95,7 @@ namespace Jalvarex.Tests
         // J18: a subscriber with an unconfirmed phone confirms it with the SMS code: a wrong code and an expired one show their
         // errors (the expired one sends a new code), the right one confirms the phone on the API.
         [Fact]
-        public void J18_ConfirmPhoneBySms()
+        public void ThePhoneIsConfirmedByTheSmsCodeAfterAWrongAndAnExpiredOne()
         {
             using var api = new HelmetApiServer("--SmsCodeLifetimeSeconds", "4");
             var token = api.CreateAccount(Email);
@@ -121,7 +126,7 @@ namespace Jalvarex.Tests
         // J19: a contact added from the phone book, with its switches and relationship, is saved with the required display name;
         // the list shows it again from the API, and deleting it empties the API's list.
         [Fact]
-        public void J19_ManageEmergencyContacts()
+        public void AnEmergencyContactFromThePhoneBookIsSavedShownAndDeleted()
         {
             using var api = new HelmetApiServer();
             var token = api.CreateAccount(Email);
@@ -157,7 +162,7 @@ namespace Jalvarex.Tests
 
         // J20: the contact picker filters by name, refuses a 4th e-mail contact and an invalid number, and adds a valid phone.
         [Fact]
-        public void J20_ImportContactFromPhoneBook()
+        public void TheContactPickerFiltersRefusesBadContactsAndAddsAValidPhone()
         {
             using var api = new HelmetApiServer();
             var token = api.CreateAccount(Email);
@@ -187,7 +192,7 @@ namespace Jalvarex.Tests
 
         // J21: eCall settings turn eCall on (kept by the app across a restart) and send the chosen language to the API.
         [Fact]
-        public void J21_EcallSettings()
+        public void EcallSettingsTurnEcallOnAndSendTheLanguage()
         {
             using var api = new HelmetApiServer();
             var token = api.CreateAccount(Email);
@@ -212,7 +217,7 @@ namespace Jalvarex.Tests
 
         // J22: a wrong current password shows its error; the right one changes the password used by the next sign-in.
         [Fact]
-        public void J22_ChangePassword()
+        public void AWrongCurrentPasswordIsRefusedAndTheRightOneChangesIt()
         {
             using var api = new HelmetApiServer();
             api.CreateAccount(Email);
@@ -236,7 +241,7 @@ namespace Jalvarex.Tests
         // J23: Settings has no password item for a Google account and opens the eCall settings; About shares the app (its legal pages:
         // HelmetJobTests J11).
         [Fact]
-        public void J23_SettingsLists()
+        public void SettingsListTheirItemsAndAboutSharesTheApp()
         {
             using var api = new HelmetApiServer();
             using var app = new HostedApp(api.BaseUrl);
@@ -245,8 +250,7 @@ namespace Jalvarex.Tests
             app.Do("tap Google");
             app.Do("signin " + Email + " Ana Silva");
             app.Do("choose OK");
-            app.WaitFor("A new helmet is nearby");
-            app.Do("choose Don't connect");
+            app.AnswerHelmet("Don't connect");
 
             var settings = Open(app, "menu_settings");
             Assert.Contains("setting_title TextView \"eCall language\"", settings);
@@ -261,7 +265,7 @@ namespace Jalvarex.Tests
 
         // J24: My subscription reads unpaid, then after the back office sets a subscription shows its dates and opens the shop page.
         [Fact]
-        public void J24_ViewMySubscription()
+        public void MySubscriptionReadsUnpaidThenShowsTheDatesAndTheShop()
         {
             using var api = new HelmetApiServer();
             api.CreateAccount(Email);
@@ -277,7 +281,7 @@ namespace Jalvarex.Tests
 
         // J25: in France a non-subscriber gets the ad on Home; its link opens the vendor's page.
         [Fact]
-        public void J25_AdForNonSubscribersInFrance()
+        public void ANonSubscriberInFranceGetsTheAdAndItsLinkOpensTheVendor()
         {
             using var api = new HelmetApiServer();
             api.CreateAccount(Email);

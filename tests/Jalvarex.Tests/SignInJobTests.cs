@@ -14,24 +14,42 @@ namespace Jalvarex.Tests
         private const string Welcome = "--- screen: SignInActivity";
         private static readonly string Expired = $"dialog \"{Texts.SignIn_SessionExpired_Title}\" \"{Texts.SignIn_SessionExpired_Body}\"";
 
-        // J02: signing out, and a token the API no longer accepts, both end on the welcome screen with the session-expired alert.
+        // J02: signing out, and a token the API no longer accepts, both end on the welcome screen with the session-expired alert;
+        // an expired token is renewed once on 401; an API that finds the app too old has the welcome screen ask for its update.
         [Fact]
         public void SignOutAndALostSessionEndOnTheWelcomeScreenWithItsAlert()
         {
-            using var api = new HelmetApiServer();
-            api.CreateAccount("ana@example.com");
-            using var app = new HostedApp(api.BaseUrl);
-            app.SignIn("ana@example.com");
-            OpenMenu(app);
-            Assert.Contains(Welcome, app.Do("tap menu_logout"));
-            app.WaitFor(Expired);
-            app.Do("choose OK");
+            using (var api = new HelmetApiServer("--TokenLifetimeSeconds", "3"))
+            {
+                api.CreateAccount("ana@example.com");
+                using var app = new HostedApp(api.BaseUrl);
+                app.SignIn("ana@example.com");
+                OpenMenu(app);
+                Assert.Contains(Welcome, app.Do("tap menu_logout"));
+                app.WaitFor(Expired);
+                app.Do("choose OK");
 
-            app.SignIn("ana@example.com");
-            api.Post("cms/delete-test-user", new { Email = "ana@example.com" });
-            app.Do("tap home_menu");
-            app.Do("tap menu_myInfo");
-            Assert.Contains(Welcome, app.WaitFor(Expired));
+                app.SignIn("ana@example.com");
+                app.Do("wait 3500");
+                app.Do("tap home_menu");
+                app.Do("tap menu_myInfo");
+                Assert.Contains("[content_frame] MyInfoFragment", app.Do("wait 1000"));
+                Assert.Contains("triggering TryRefreshAccessToken", app.Output);
+                Assert.DoesNotContain(Welcome, app.Do("back"));
+
+                api.Post("cms/delete-test-user", new { Email = "ana@example.com" });
+                app.Do("tap home_menu");
+                app.Do("tap menu_myInfo");
+                Assert.Contains(Welcome, app.WaitFor(Expired));
+            }
+
+            using var tooNew = new HelmetApiServer("--MinimumClientVersion", "6.0");
+            using var old = new HostedApp(tooNew.BaseUrl);
+            old.WaitFor(Welcome);
+            foreach (var command in new[] { "tap signIn_signIn", "tap E-mail", "type signInWithEmail_email ana@example.com", "tap signInWithEmail_next" })
+                old.Do(command);
+            old.WaitFor($"dialog \"{Texts.App_UpdateRequired_Title}\"");
+            Assert.Contains("outside the app: android.intent.action.VIEW market://details?id=", old.Do("choose OK"));
         }
 
         // J03: the welcome screen shows its three sub-headlines; Sign in opens the choice of method.
@@ -157,8 +175,7 @@ namespace Jalvarex.Tests
         // The first Home of a run asks to connect the simulated helmet: decline it (it is not asked again), then open the menu.
         private static void OpenMenu(HostedApp app)
         {
-            app.WaitFor("Connect to it?");
-            app.Do("choose Don't connect");
+            app.AnswerHelmet("Don't connect");
             app.Do("tap home_menu");
         }
     }

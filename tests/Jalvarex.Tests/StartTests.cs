@@ -7,17 +7,6 @@ namespace Jalvarex.Tests
     // The start as a person sees it: the app on the Android host, pointed at the replacement API.
     public class StartTests
     {
-        [Fact]
-        public void TheAppStartsOnTheWelcomeScreen()
-        {
-            using var api = new HelmetApiServer();
-            using var app = new HostedApp(api.BaseUrl);
-
-            var screen = app.WaitFor("--- screen: SignInActivity");
-
-            Assert.Contains("signIn_signIn Button \"Sign in\"", screen);
-        }
-
         // The README's example script signs up a new user (J07: the API holds the account) and reaches Home; the next start finds the session and opens Home.
         [Fact]
         public void TheReadmeScriptSignsUpAndTheNextStartIsHome()

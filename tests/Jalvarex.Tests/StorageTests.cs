@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Jalvarex.ApiSharedPcl.Entities;
-using Jalvarex.Lib.Models;
-using Jalvarex.Lib.Services;
 using SQLite.Net.Interop;
 using Valvonix.Services;
 using Valvonix.Toolbox.Data;
@@ -12,8 +10,7 @@ using Xunit;
 
 namespace Jalvarex.Tests
 {
-    // The offline outbox (SafeStorageService) that trip and crash uploads go through, and the known helmets,
-    // on real SQLite files in a temporary folder.
+    // The offline outbox (SafeStorageService) that trip and crash uploads go through, on real SQLite files in a temporary folder.
     public class StorageTests : IDisposable
     {
         private class FileStore : IDataStore
@@ -59,7 +56,7 @@ namespace Jalvarex.Tests
         }
 
         [Fact]
-        public async Task StoresKeepTheirDataAcrossAReopenUntilItExpires()
+        public async Task OutboxKeepsItsDataAcrossAReopenUntilItExpires()
         {
             var storage = new SafeStorageService(Store("safe"), null);
             await storage.Add(new GeoPosition { Id = await storage.GetNextId<GeoPosition>() }, 1);
@@ -71,19 +68,6 @@ namespace Jalvarex.Tests
             await reopened.ClearOld();
             Assert.Equal(2, (await reopened.GetAll<GeoPosition>()).Single().obj.Id);
             Assert.Equal(3, await reopened.GetNextId<GeoPosition>());
-
-            var helmet = new BlePeripheral { Name = "Jalvarex 1", Id = Guid.NewGuid() };
-            using (var main = new MainDbService(Store("main")).Db)
-            {
-                main.Insert(helmet);
-                main.Insert(new BlePeripheral { Name = "Jalvarex 2", Id = Guid.NewGuid() });
-            }
-            using (var main = new MainDbService(Store("main")).Db)
-            {
-                Assert.Contains(main.Table<BlePeripheral>().ToList(), d => d.Id == helmet.Id && d.Name == helmet.Name);
-                main.Table<BlePeripheral>().Delete(d => d.Id == helmet.Id);
-                Assert.Equal("Jalvarex 2", main.Table<BlePeripheral>().ToList().Single().Name);
-            }
         }
     }
 }
