@@ -11,10 +11,9 @@
 //    resumed, the previous one stops; Finish pauses the activity, gives its result to the one that started it for a result,
 //    resumes the one below and destroys it. Back is PressBack(). Intents no app class answers (links, dialer, settings,
 //    sign-in screens) are kept in ExternalIntents; the host answers one with DeliverResult.
-//  - RequestPermissions grants every permission asked for. Dialogs shown are in Dialogs. Broadcasts reach registered receivers
-//    and the app's [BroadcastReceiver] classes whose [IntentFilter] names the action.
+//  - RequestPermissions grants every permission asked for. Dialogs shown are in Dialogs.
 //  - The host taps and types into views as a user: view.DispatchTouchEvent(down/up MotionEvents) or PerformClick(),
-//    textView.Text = "...", editText.OnEditorAction(ImeAction.Done), compoundButton.Checked, menu.PerformIdentifierAction(id, 0),
+//    textView.Text = "...", compoundButton.Checked, menu.PerformIdentifierAction(id, 0),
 //    toolbar.PerformNavigationClick(), dialog.GetButton((int)DialogButtonType.Positive).PerformClick(), dialog.Items[i].PerformClick()
 //    (a list dialog), ((EditText)dialog.View).Text = "..." (an input dialog), dialog.Cancel() (back, when dialog.Cancelable).
 //  - Devices and outside services (part 2): the helmet is ((BluetoothManager)GetSystemService(Context.BluetoothService)).Adapter.Helmet
@@ -188,16 +187,6 @@ namespace Android.App
         public virtual void ShowDialog(AlertDialog dialog) => Dialogs.Add(dialog);
 
         public virtual void DismissDialog(AlertDialog dialog) => Dialogs.Remove(dialog);
-
-        public virtual void SendBroadcast(Intent intent) => Looper.MainLooper.Post(() =>
-        {
-            var receivers = Receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver)
-                .Concat(AppTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null
-                                              && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
-                    .Select(t => (BroadcastReceiver)Activator.CreateInstance(t)));
-            foreach (var receiver in receivers.ToList())
-                receiver.OnReceive(Application.Context, intent);
-        });
 
         /// <summary>The public types of the loaded assemblies and of all they reference, but .NET's own.</summary>
         internal static IEnumerable<Type> AppTypes()

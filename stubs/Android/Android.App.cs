@@ -53,7 +53,6 @@ namespace Android.App
             void OnActivityDestroyed(Activity activity);
             void OnActivityPaused(Activity activity);
             void OnActivityResumed(Activity activity);
-            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
             void OnActivityStarted(Activity activity);
             void OnActivityStopped(Activity activity);
         }
@@ -62,7 +61,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
     }
 
@@ -88,8 +86,6 @@ namespace Android.App
 
         public Window Window => window ??= new Window(this);
 
-        public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-
         /// <summary>The options menu (action bar items), built again on each resume and fragment change.</summary>
         public IMenu OptionsMenu { get; private set; }
 
@@ -99,21 +95,9 @@ namespace Android.App
         internal Result ResultCode { get; private set; }
         internal Intent ResultData { get; private set; }
 
-        public void SetContentView(int layoutResID)
-        {
-            Window.DecorView.RemoveAllViews();
-            LayoutInflater.Inflate(layoutResID, Window.DecorView, true);
-        }
-
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
-
-        public void SetResult(Result resultCode, Intent data = null)
-        {
-            ResultCode = resultCode;
-            ResultData = data;
-        }
 
         public void Finish()
         {
@@ -284,15 +268,12 @@ namespace Android.App
     public enum StartCommandResult
     {
         Sticky = 1,
-        NotSticky = 2,
-        RedeliverIntent = 3
+        NotSticky = 2
     }
 
     [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2
     }
 
     /// <summary>A dialog: the host lists open ones (<see cref="AndroidHost.Dialogs"/>) and taps their buttons (GetButton(...).PerformClick()).</summary>
@@ -448,8 +429,6 @@ namespace Android.App
     public enum NotificationDefaults
     {
         Sound = 1,
-        Vibrate = 2,
-        Lights = 4,
         All = -1
     }
 
@@ -484,49 +463,38 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        UpdateCurrent = 0x8000000
     }
 
     public class PendingIntent : Java.Lang.Object
     {
-        private readonly Context context;
-
-        private PendingIntent(Context context, Intent intent)
+        private PendingIntent(Intent intent)
         {
-            this.context = context;
             Intent = intent;
         }
 
         public Intent Intent { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent);
-
-        /// <summary>What a tap on the notification does: starts its activity.</summary>
-        public void Send() => context.StartActivity(Intent);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
-        public string Label { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public bool MainLauncher { get; set; }
         public string Name { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
         public bool Debuggable { get; set; }
-        public string Label { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

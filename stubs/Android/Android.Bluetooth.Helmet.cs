@@ -16,7 +16,7 @@ namespace Android.Bluetooth
     /// The helmet, on and in range at <see cref="AppAddress"/> named <see cref="Name"/>, advertising the 0x1550 service while
     /// nothing is connected. It answers reads (firmware revision, battery level, mode, name), applies writes (modes: lights,
     /// Sleep switches it off; firmware options; name), and notifies the app when the host calls <see cref="ChangeMode"/>,
-    /// <see cref="Crash"/>, <see cref="SendState"/> or <see cref="SendAccelerometerPacket"/>. Writing 0x01 to its DFU
+    /// <see cref="Crash"/>. Writing 0x01 to its DFU
     /// characteristic reboots it into its bootloader ("DfuJALVAREX" at <see cref="DfuAddress"/>, service 0xFE59), which takes an
     /// init packet and a firmware over Secure DFU; a second after the firmware is executed it boots it, its revision being the
     /// version that ends the init packet. <see cref="IsOn"/> = false switches it off (links lost), true on again;
@@ -91,12 +91,6 @@ namespace Android.Bluetooth
         });
 
         public void Crash() => ChangeMode(JalvarexMode.CrashTriggered);
-
-        /// <summary>A raw state notification, e.g. the break light: 8, then its duration in tenths of a second (2 bytes, big-endian).</summary>
-        public void SendState(params byte[] data) => BluetoothAdapter.Stack.Post(() => NotifyAll(State, data));
-
-        /// <summary>An accelerometer packet (the app takes 20 bytes).</summary>
-        public void SendAccelerometerPacket(byte[] packet) => BluetoothAdapter.Stack.Post(() => NotifyAll(Acc, packet));
 
         internal string NameAt(string address) => address == AppAddress ? Name : address == DfuAddress ? "DfuJALVAREX" : null;
 

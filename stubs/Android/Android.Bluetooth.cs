@@ -41,15 +41,12 @@ namespace Android.Bluetooth
     public enum GattFormat
     {
         Uint8 = 17,
-        Uint16 = 18,
         Uint32 = 20
     }
 
     public enum Bond
     {
-        None = 10,
-        Bonding = 11,
-        Bonded = 12
+        None = 10
     }
 
     /// <summary>The "bluetooth" system service.</summary>
@@ -351,10 +348,6 @@ namespace Android.Bluetooth.LE
 {
     public enum ScanFailure
     {
-        AlreadyStarted = 1,
-        ApplicationRegistrationFailed = 2,
-        InternalError = 3,
-        FeatureUnsupported = 4
     }
 
     public enum ScanCallbackType
@@ -364,14 +357,11 @@ namespace Android.Bluetooth.LE
 
     public enum ScanMode
     {
-        LowPower = 0,
-        Balanced = 1,
-        LowLatency = 2
+        Balanced = 1
     }
 
     public enum BluetoothScanMatchMode
     {
-        Aggressive = 1,
         Sticky = 2
     }
 

@@ -147,10 +147,8 @@ namespace Android.Content.Res
     [Flags]
     public enum ScreenLayout
     {
-        SizeSmall = 1,
         SizeNormal = 2,
         SizeLarge = 3,
-        SizeXlarge = 4,
         SizeMask = 15
     }
 

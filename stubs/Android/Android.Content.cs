@@ -59,8 +59,6 @@ namespace Android.Content
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) =>
             AndroidHost.Current.Receivers.RemoveAll(r => r.Receiver == receiver);
 
-        public virtual void SendBroadcast(Intent intent) => AndroidHost.Current.SendBroadcast(intent);
-
         public string GetString(int resId) => Resources.GetString(resId);
 
         /// <summary>Styled attributes are not resolved: every value read is the caller's default.</summary>
@@ -83,8 +81,7 @@ namespace Android.Content
         ResetTaskIfNeeded = 0x200000,
         ExcludeFromRecents = 0x800000,
         ClearTop = 0x4000000,
-        NewTask = 0x10000000,
-        SingleTop = 0x20000000
+        NewTask = 0x10000000
     }
 
     public enum FileCreationMode
@@ -167,8 +164,6 @@ namespace Android.Content
 
         public string GetStringExtra(string name) => Extras.GetString(name);
 
-        public Java.Lang.Object GetParcelableExtra(string name) => Extras.GetParcelable(name);
-
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
 
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
@@ -184,8 +179,6 @@ namespace Android.Content
         {
             actions.Add(action);
         }
-
-        public bool HasAction(string action) => actions.Contains(action);
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -193,13 +186,10 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    /// <summary>Declares a receiver to the manifest; with its IntentFilter attributes it receives matching broadcasts.</summary>
+    /// <summary>Declares a receiver to the manifest.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; } = true;
-        public bool Exported { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>Queries go to the providers that the Android stand-in's part 2 adds to this partial class.</summary>
@@ -226,23 +216,17 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
+        SingleTask = 2
     }
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1
     }
 
     public class PackageInfo : Java.Lang.Object

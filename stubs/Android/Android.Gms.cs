@@ -40,7 +40,6 @@ namespace Android.Gms.Common.Apis
 
     public interface IResult : IJavaObject
     {
-        Statuses Status { get; }
     }
 
     public class Statuses : Java.Lang.Object, IResult
@@ -52,11 +51,9 @@ namespace Android.Gms.Common.Apis
 
         public int StatusCode { get; }
         public string StatusMessage => null;
-        public bool IsSuccess => StatusCode == 0;
         public bool IsCanceled => StatusCode == 12501;
         public bool IsInterrupted => false;
         public bool HasResolution => false;
-        public Statuses Status => this;
 
         public void StartResolutionForResult(Activity activity, int requestCode)
         {
@@ -249,7 +246,6 @@ namespace Android.Gms.Location
 
     public class LocationRequest : Java.Lang.Object
     {
-        public const int PriorityHighAccuracy = 100;
         public const int PriorityBalancedPowerAccuracy = 102;
 
         public float SmallestDisplacement { get; private set; }

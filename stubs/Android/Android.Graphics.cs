@@ -21,8 +21,6 @@ namespace Android.Graphics
         public static Color White => new Color(-1);
         public static Color Transparent => new Color(0);
 
-        public int ToArgb() => argb;
-
         public bool Equals(Color other) => other.argb == argb;
 
         public override bool Equals(object obj) => obj is Color other && Equals(other);
@@ -145,9 +143,7 @@ namespace Android.Graphics
 
         public enum Align
         {
-            Left,
-            Center,
-            Right
+            Left
         }
     }
 

@@ -14,8 +14,6 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
-        public string Scheme => text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null;
-
         /// <summary>The decoded value of the query's first parameter named key; null when there is none.</summary>
         public string GetQueryParameter(string key) => text.Split('#')[0].Split('?', 2).Skip(1).SelectMany(q => q.Split('&')).Select(p => p.Split('=', 2))
             .Where(p => Decode(p[0]) == key).Select(p => p.Length > 1 ? Decode(p[1]) : "").FirstOrDefault();
@@ -34,10 +32,6 @@ namespace Android.Net.Http
 {
     public enum SslErrorType
     {
-        Notyetvalid = 0,
-        Expired = 1,
-        Idmismatch = 2,
-        Untrusted = 3
     }
 
     public class SslError : Java.Lang.Object

@@ -10,13 +10,7 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        LollipopMr1 = 22,
         M = 23,
-        N = 24,
-        NMr1 = 25,
-        O = 26,
-        OMr1 = 27,
         P = 28
     }
 
@@ -44,17 +38,11 @@ namespace Android.OS
 
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
 
-        public void PutInt(string key, int value) => values[key] = value;
-
         public int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
-
-        public void PutBoolean(string key, bool value) => values[key] = value;
 
         public bool GetBoolean(string key, bool defaultValue = false) => values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
 
         public void PutParcelable(string key, IParcelable value) => values[key] = value;
-
-        public Java.Lang.Object GetParcelable(string key) => values.TryGetValue(key, out var value) ? value as Java.Lang.Object : null;
     }
 
     /// <summary>An object that can be put in a Bundle (Intent, Uri).</summary>
@@ -111,8 +99,6 @@ namespace Android.OS
         }
 
         public static Looper MainLooper { get; } = new Looper();
-
-        public static Looper MyLooper() => current;
 
         public SynchronizationContext SynchronizationContext { get; }
 
@@ -208,10 +194,6 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper)
-        {
-        }
-
         public Handler(Looper looper)
         {
             Looper = looper;

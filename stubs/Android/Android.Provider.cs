@@ -105,51 +105,33 @@ namespace Android.Provider
     public enum PhoneDataKind
     {
         Custom = 0,
-        Home = 1,
-        Mobile = 2,
-        Work = 3,
-        Other = 7
+        Mobile = 2
     }
 
     public enum AddressDataKind
     {
-        Custom = 0,
-        Home = 1,
-        Work = 2,
-        Other = 3
+        Custom = 0
     }
 
     public enum EmailDataKind
     {
         Custom = 0,
-        Home = 1,
-        Work = 2,
-        Other = 3,
-        Mobile = 4
+        Home = 1
     }
 
     public enum WebsiteDataKind
     {
-        Custom = 0,
-        Homepage = 1,
-        Home = 4,
-        Work = 5,
-        Other = 7
+        Custom = 0
     }
 
     public enum IMTypeDataKind
     {
-        Custom = 0,
-        Home = 1,
-        Work = 2,
-        Other = 3
+        Custom = 0
     }
 
     public enum IMProtocolDataKind
     {
-        Custom = -1,
-        Skype = 3,
-        Jabber = 7
+        Custom = -1
     }
 
     public enum NicknameDataKind
@@ -165,8 +147,7 @@ namespace Android.Provider
     public enum OrganizationDataKind
     {
         Custom = 0,
-        Work = 1,
-        Other = 2
+        Work = 1
     }
 }
 

@@ -5,21 +5,16 @@ namespace Android.Runtime
 {
     public interface IJavaObject
     {
-        IntPtr Handle { get; }
     }
 
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
     }
 
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers { get; set; }
-        public bool Conditional { get; set; }
     }
 
     /// <summary>The Java name of a class; LayoutInflater also finds views and fragments by it.</summary>

@@ -21,17 +21,12 @@ namespace Android.Support.V4.App
         {
         }
 
-        public Fragment(IntPtr javaReference, JniHandleOwnership transfer)
-        {
-        }
-
         public FragmentActivity Activity { get; internal set; }
         public Context Context => Activity;
         public FragmentManager FragmentManager { get; internal set; }
         public View View { get; internal set; }
         public int Id { get; internal set; }
         public string Tag { get; internal set; }
-        public Bundle Arguments { get; set; }
         public bool HasOptionsMenu { get; set; }
         public bool IsAdded { get; internal set; }
         public bool IsVisible => IsAdded && View != null && View.Visibility == ViewStates.Visible && State >= Started;
@@ -171,8 +166,6 @@ namespace Android.Support.V4.App
             }
             return any;
         }
-
-        public void PopBackStack() => Looper.MainLooper.Post(() => PopBackStackImmediate());
 
         public bool PopBackStackImmediate() => PopBackStackImmediate(null, 0);
 
@@ -376,8 +369,6 @@ namespace Android.Support.V4.App
         internal bool AddToBackStackCalled { get; private set; }
         internal string BackStackName { get; private set; }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag = null) => Command('a', containerViewId, fragment, tag);
-
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag = null) => Command('p', containerViewId, fragment, tag);
 
         public FragmentTransaction Remove(Fragment fragment) => Command('r', fragment.Id, fragment, null);
@@ -394,8 +385,6 @@ namespace Android.Support.V4.App
             manager.Commit(this, false);
             return 0;
         }
-
-        public int CommitAllowingStateLoss() => Commit();
 
         public void CommitNow() => manager.Commit(this, true);
 

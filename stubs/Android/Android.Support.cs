@@ -361,11 +361,6 @@ namespace Android.Support.Transitions
 
         public interface ITransitionListener : IJavaObject
         {
-            void OnTransitionCancel(Transition transition);
-            void OnTransitionEnd(Transition transition);
-            void OnTransitionPause(Transition transition);
-            void OnTransitionResume(Transition transition);
-            void OnTransitionStart(Transition transition);
         }
     }
 

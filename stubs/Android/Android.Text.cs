@@ -7,7 +7,6 @@ namespace Android.Text
 {
     public enum SpanTypes
     {
-        InclusiveExclusive = 17
     }
 
     public interface ISpanned : ICharSequence
@@ -54,8 +53,6 @@ namespace Android.Text
         {
             this.text.Append(text);
         }
-
-        public int Length() => text.Length;
 
         public SpannableStringBuilder Append(ICharSequence text)
         {

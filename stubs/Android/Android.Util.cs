@@ -13,9 +13,6 @@ namespace Android.Util
 
         string GetAttributeName(int index);
 
-        /// <summary>The attribute's namespace URI, e.g. http://schemas.android.com/apk/res-auto for "local:MvxBind".</summary>
-        string GetAttributeNamespace(int index);
-
         string GetAttributeValue(int index);
 
         string GetAttributeValue(string namespaceUri, string attribute);
@@ -36,8 +33,6 @@ namespace Android.Util
         public int AttributeCount => attributes.Count;
 
         public string GetAttributeName(int index) => attributes[index].Name.LocalName;
-
-        public string GetAttributeNamespace(int index) => attributes[index].Name.NamespaceName;
 
         public string GetAttributeValue(int index) => attributes[index].Value;
 

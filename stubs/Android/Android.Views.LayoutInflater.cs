@@ -35,8 +35,6 @@ namespace Android.Views
         /// <summary>Called with each view made and its element's attributes, before the view joins its parent (e.g. to read local:MvxBind).</summary>
         public Action<View, IAttributeSet> ViewCreated { get; set; }
 
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
-
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             var view = CreateTree(Resources.Instance.GetLayout(resource), root);

@@ -24,7 +24,6 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
         Left = 3,
         Right = 5,
         Top = 48,
@@ -35,13 +34,11 @@ namespace Android.Views
 
     public enum LayoutDirection
     {
-        Ltr = 0,
-        Rtl = 1
+        Ltr = 0
     }
 
     public enum FocusSearchDirection
     {
-        Backward = 1,
         Forward = 2,
         Down = 130
     }
@@ -55,7 +52,6 @@ namespace Android.Views
     [Flags]
     public enum ShowAsAction
     {
-        Never = 0,
         IfRoom = 1,
         Always = 2,
         WithText = 4
@@ -66,7 +62,6 @@ namespace Android.Views
         Down = 0,
         Up = 1,
         Move = 2,
-        Cancel = 3,
         Mask = 255
     }
 
@@ -78,8 +73,6 @@ namespace Android.Views
 
     public interface IViewParent : IJavaObject
     {
-        IViewParent Parent { get; }
-
         void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
     }
 
@@ -114,14 +107,6 @@ namespace Android.Views
             Clickable = Flag(attrs, "clickable", Clickable);
         }
 
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
-        {
-        }
-
-        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs)
-        {
-        }
-
         protected View(IntPtr javaReference, JniHandleOwnership transfer)
         {
         }
@@ -142,7 +127,6 @@ namespace Android.Views
 
         public Context Context { get; }
         public int Id { get; set; }
-        public Java.Lang.Object Tag { get; set; }
         public ViewStates Visibility { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Focusable { get; set; }
@@ -558,13 +542,6 @@ namespace Android.Views.InputMethods
 
     public enum ImeAction
     {
-        Unspecified = 0,
-        None = 1,
-        Go = 2,
-        Search = 3,
-        Send = 4,
-        Next = 5,
-        Done = 6
     }
 
     public class InputMethodManager : Java.Lang.Object

@@ -129,10 +129,6 @@ namespace Android.Webkit
 
     public enum ClientError
     {
-        Unknown = -1,
-        HostLookup = -2,
-        Connect = -6,
-        Timeout = -8
     }
 
     public class ConsoleMessage : Java.Lang.Object

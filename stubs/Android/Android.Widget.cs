@@ -8,7 +8,6 @@ using Android.Runtime;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using Android.Views.InputMethods;
 
 namespace Android.Widget
 {
@@ -71,7 +70,7 @@ namespace Android.Widget
                     return;
                 text = value;
                 SelectionStart = SelectionEnd = Math.Min(SelectionEnd, text.Length);
-                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new SpannableStringBuilder(text)));
+                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
             }
         }
 
@@ -95,19 +94,13 @@ namespace Android.Widget
 
         public void SetTextColor(Color color) => CurrentTextColor = color;
 
-        /// <summary>The keyboard's action key (Done, Next…).</summary>
-        public void OnEditorAction(ImeAction actionCode) => EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode));
-
-        public class EditorActionEventArgs(bool handled, ImeAction actionId) : EventArgs
+        public class EditorActionEventArgs : EventArgs
         {
-            public bool Handled { get; set; } = handled;
-            public ImeAction ActionId { get; } = actionId;
         }
     }
 
-    public class AfterTextChangedEventArgs(IEditable editable) : EventArgs
+    public class AfterTextChangedEventArgs : EventArgs
     {
-        public IEditable Editable { get; } = editable;
     }
 
     /// <summary>Editable text: focusable in touch mode, with a key listener (null when it may not be typed into).</summary>

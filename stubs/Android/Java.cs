@@ -12,12 +12,6 @@ namespace Java.Lang
         {
         }
 
-        public Object(IntPtr handle, JniHandleOwnership transfer)
-        {
-        }
-
-        public IntPtr Handle => IntPtr.Zero;
-
         public Class Class => new Class(GetType());
 
         public void Dispose()
@@ -50,7 +44,6 @@ namespace Java.Lang
 
     public interface ICharSequence : IJavaObject
     {
-        int Length();
     }
 
     public class Throwable : System.Exception
@@ -183,12 +176,6 @@ namespace Java.IO
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 
         public File AbsoluteFile => new File(AbsolutePath);
-
-        public string Name => System.IO.Path.GetFileName(Path);
-
-        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
-
-        public bool Mkdirs() => System.IO.Directory.CreateDirectory(Path).Exists;
 
         public override string ToString() => Path;
     }

@@ -51,7 +51,6 @@ namespace MvvmCross.Base
     public interface IMvxMainThreadDispatcher
     {
         bool RequestMainThreadAction(Action action, bool maskExceptions = true);
-        bool IsOnMainThread { get; }
     }
 
     public abstract class MvxMainThreadDispatchingObject

@@ -9,23 +9,18 @@ namespace MvvmCross.Logging
         Debug,
         Info,
         Warn,
-        Error,
-        Fatal
+        Error
     }
 
     public interface IMvxLog
     {
         bool Log(MvxLogLevel logLevel, Func<string> messageFunc, Exception exception = null, params object[] formatParameters);
-        bool IsLogLevelEnabled(MvxLogLevel logLevel);
     }
 
     public interface IMvxLogProvider
     {
         IMvxLog GetLogFor(Type type);
-        IMvxLog GetLogFor<T>();
         IMvxLog GetLogFor(string name);
-        IDisposable OpenNestedContext(string message);
-        IDisposable OpenMappedContext(string key, string value);
     }
 
     // The message goes to IMvxLog.Log as given; the log formats it with the arguments, if any.

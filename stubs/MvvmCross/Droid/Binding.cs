@@ -293,8 +293,6 @@ namespace MvvmCross.Platforms.Android.Binding.Target
         protected virtual void Dispose(bool isDisposing)
         {
         }
-
-        protected void FireValueChanged(TValue newValue) => ValueChanged?.Invoke(this, new MvxTargetChangedEventArgs(newValue));
     }
 
     /// <summary>Checked of a CompoundButton, two-way (CheckedChange).</summary>

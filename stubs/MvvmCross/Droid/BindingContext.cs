@@ -145,7 +145,7 @@ namespace MvvmCross.Binding.BindingContext
         }
     }
 
-    /// <summary>Bindings to the owner's DataContext (a TSource): Bind(view).For(target).To(vm => path).WithConversion(name).Apply().</summary>
+    /// <summary>Bindings to the owner's DataContext (a TSource): Bind(view).For(target).To(vm => path).</summary>
     public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource>
         where TOwningTarget : class, IMvxBindingContextOwner
     {
@@ -164,9 +164,6 @@ namespace MvvmCross.Binding.BindingContext
             descriptions.Add(description.Apply);
             return description;
         }
-
-        /// <summary>Applies the descriptions not applied yet.</summary>
-        public void Apply() => descriptions.ForEach(apply => apply());
     }
 
     public class MvxFluentBindingDescription<TTarget, TSource>
@@ -194,13 +191,6 @@ namespace MvvmCross.Binding.BindingContext
         public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty)
         {
             description.SourcePath = MvxBindingDescription.PathOf(sourceProperty.Body);
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
-        {
-            description.ConverterName = converterName;
-            description.ConverterParameter = converterParameter;
             return this;
         }
 

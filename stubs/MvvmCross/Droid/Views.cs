@@ -40,8 +40,7 @@ namespace MvvmCross.Platforms.Android.Views
         OnResume,
         OnPause,
         OnStop,
-        OnDestroy,
-        OnSaveInstanceState
+        OnDestroy
     }
 
     public class MvxActivityEventArgs : EventArgs
@@ -141,8 +140,6 @@ namespace MvvmCross.Platforms.Android.Views
 
         public void OnActivityStopped(Activity activity) => Raise(activity, MvxActivityState.OnStop);
 
-        public void OnActivitySaveInstanceState(Activity activity, Bundle outState) => Raise(activity, MvxActivityState.OnSaveInstanceState);
-
         public void OnActivityDestroyed(Activity activity)
         {
             if (Activity == activity)
@@ -164,10 +161,6 @@ namespace MvvmCross.Droid.Support.V4
     public class MvxFragment : Fragment, IMvxBindingContextOwner
     {
         public MvxFragment()
-        {
-        }
-
-        public MvxFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -233,10 +226,6 @@ namespace MvvmCross.Droid.Support.V4
         {
         }
 
-        public MvxFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public new TViewModel ViewModel
         {
             get => (TViewModel)base.ViewModel;
@@ -283,7 +272,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         internal virtual Type ViewModelType => null;
 
         /// <summary>The layout, bound, as the activity's content.</summary>
-        public new void SetContentView(int layoutResID)
+        public void SetContentView(int layoutResID)
         {
             Window.DecorView.RemoveAllViews();
             BindingInflate(layoutResID, Window.DecorView, true);

@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Specialized;
 
 namespace Valvonix.Toolbox.Tools
 {
     public interface INotifyCollectionChangedEx : INotifyCollectionChanged
     {
-        event EventHandler<EventArgs> BeginChange;
     }
 
     /// <summary>

@@ -16,10 +16,6 @@ namespace Valvonix
         private const double EquatorMetresPerDp = 40075016.686 / 256;
         private const double MaxWidthDp = 100;
 
-        public MapScaleView(Context context) : base(context)
-        {
-        }
-
         public MapScaleView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
