@@ -75,7 +75,7 @@ using Valvonix.Toolbox.Tools;
 var app = WebApplication.CreateBuilder(args).Build();
 var tokenLifetime = TimeSpan.FromSeconds(app.Configuration.GetValue("TokenLifetimeSeconds", 3600));
 var smsCodeLifetime = TimeSpan.FromSeconds(app.Configuration.GetValue("SmsCodeLifetimeSeconds", 300));
-var minimumClientVersion = app.Configuration.GetValue<string>("MinimumClientVersion");
+var minimumClientVersion = app.Configuration.GetValue<string>("MinimumClientVersion") is { } minimum ? Version.Parse(minimum) : null;
 var firmwareFile = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "firmware"), "*.zip")
                             .OrderBy(f => Version.Parse(Path.GetFileNameWithoutExtension(f))).Last();
 var firmwareVersion = Version.Parse(Path.GetFileNameWithoutExtension(firmwareFile));
@@ -98,7 +98,7 @@ void Post<TRequest>(string path, bool signedIn, Func<TRequest, Account, object> 
         lock (accounts)
         {
             var account = signedIn && authorization.StartsWith("Bearer ") ? Find(tokens, authorization.Substring(7).Trim()) : null;
-            if (minimumClientVersion != null && !(Version.TryParse(client.Substring(client.LastIndexOf('-') + 1), out var version) && version >= Version.Parse(minimumClientVersion)))
+            if (minimumClientVersion != null && !(Version.TryParse(client.Substring(client.LastIndexOf('-') + 1), out var version) && version >= minimumClientVersion))
             {
                 json = JsonConvert.SerializeObject(Error(ApiErrorCode.ClientUpdateRequired, "client update required"), jsonSettings);
             }

@@ -15,7 +15,6 @@ namespace Valvonix.Toolbox.Data.Services
         private static readonly TimeSpan RetryPeriod = TimeSpan.FromSeconds(5);
 
         private readonly INetworkInfo networkInfo;
-        private readonly CancellationTokenSource stop = new CancellationTokenSource();
         private TaskCompletionSource<bool> wakeUp = new TaskCompletionSource<bool>();
         private IDisposable networkSubscription;
         private bool flush;
@@ -58,7 +57,7 @@ namespace Valvonix.Toolbox.Data.Services
 
         private async Task SendLoop()
         {
-            while (!stop.IsCancellationRequested)
+            while (true)
             {
                 // a wake-up from now on starts the next run as soon as this one ends
                 wakeUp = new TaskCompletionSource<bool>();
@@ -67,16 +66,15 @@ namespace Valvonix.Toolbox.Data.Services
                 flush = false;
                 try
                 {
-                    await SendQueueItems(stop.Token, flushNow).ConfigureAwait(false);
+                    await SendQueueItems(CancellationToken.None, flushNow).ConfigureAwait(false);
                 }
                 catch (OperationCanceledException)
                 {
                 }
 
                 if (last)
-                    stop.Cancel();
-                else
-                    await Task.WhenAny(wakeUp.Task, Task.Delay(RetryPeriod, stop.Token)).ConfigureAwait(false);
+                    break;
+                await Task.WhenAny(wakeUp.Task, Task.Delay(RetryPeriod)).ConfigureAwait(false);
             }
         }
 
