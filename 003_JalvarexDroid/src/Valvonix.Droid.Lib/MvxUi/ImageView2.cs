@@ -230,7 +230,7 @@ namespace Valvonix.Droid.Lib.MvxUi
                     else
                     {
                         if (!cancel.IsCancellationRequested)
-                            await SetImageUrlAsync2(value, cancelLoad.Token, shouldThrottle).ConfigureAwait(false);
+                            await SetImageUrlAsync2(value, cancel.Token, shouldThrottle).ConfigureAwait(false);
                     }
                 }, cancelLoad.Token);
             }
@@ -328,7 +328,7 @@ namespace Valvonix.Droid.Lib.MvxUi
 
         private void RecycleBitmap(Bitmap replacedImage)
         {
-            if (replacedImage == null)
+            if (replacedImage == null || replacedImage == DefaultThrottleImage)
                 return;
             replacedImage.Recycle();
             replacedImage.Dispose();
