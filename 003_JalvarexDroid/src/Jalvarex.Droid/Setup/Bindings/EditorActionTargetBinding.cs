@@ -37,6 +37,7 @@ namespace Jalvarex.Droid.Lib.MvxUi
 
             weakCommand = new WeakReference<ICommand>(command);
 
+            editText.EditorAction -= OnEditTextOnEditorAction;
             editText.EditorAction += OnEditTextOnEditorAction;
         }
 

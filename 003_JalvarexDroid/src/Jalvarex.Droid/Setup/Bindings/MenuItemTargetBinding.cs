@@ -49,6 +49,8 @@ namespace Jalvarex.Droid.Lib.MvxUi
             if (command == null)
                 return;
 
+            if (weakCommand != null && weakCommand.TryGetTarget(out var oldCommand))
+                oldCommand.CanExecuteChanged -= OnCommandOnCanExecuteChanged;
             weakCommand = new WeakReference<ICommand>(command);
 
             command.CanExecuteChanged += OnCommandOnCanExecuteChanged;
