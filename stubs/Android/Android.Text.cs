@@ -66,7 +66,18 @@ namespace Android.Text
 
 namespace Android.Text.Style
 {
-    public class TextAppearanceSpan : Java.Lang.Object
+    public abstract class CharacterStyle : Java.Lang.Object
+    {
+        /// <summary>A distinct span with the style's effect, so that one style can be set on several ranges.</summary>
+        public static CharacterStyle Wrap(CharacterStyle cs) => new Passthrough(cs);
+
+        private sealed class Passthrough(CharacterStyle style) : CharacterStyle
+        {
+            public CharacterStyle Underlying { get; } = style;
+        }
+    }
+
+    public class TextAppearanceSpan : CharacterStyle
     {
         public TextAppearanceSpan(Android.Content.Context context, int appearance)
         {

@@ -21,11 +21,11 @@ namespace Jalvarex.Droid.Lib.MvxUi.Converters
             {
                 try
                 {
-                    ss.SetSpan(tas, 0, ss.Length(), default(SpanTypes));
+                    ss.SetSpan(CharacterStyle.Wrap(tas), 0, ss.Length(), default(SpanTypes));
                 }
                 catch (Java.Lang.IndexOutOfBoundsException)
                 {
-                    ss.SetSpan(tas, 0, ss.Length() - 1, default(SpanTypes));
+                    ss.SetSpan(CharacterStyle.Wrap(tas), 0, ss.Length() - 1, default(SpanTypes));
                 }
             }
         }
