@@ -146,6 +146,7 @@ namespace Android.Webkit
     public interface IWebResourceRequest : Android.Runtime.IJavaObject
     {
         Android.Net.Uri Url { get; }
+        bool IsForMainFrame { get; }
     }
 
     public class WebResourceError : Java.Lang.Object

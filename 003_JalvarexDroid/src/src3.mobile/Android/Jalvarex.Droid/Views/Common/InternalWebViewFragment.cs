@@ -202,6 +202,8 @@ namespace Jalvarex.Droid.Views.Common
             public override void OnReceivedError(WebView webView, IWebResourceRequest request, WebResourceError error)
             {
                 Vap.Trace("OnReceivedError code={0}, desc={1}, url={2}", error.ErrorCode, error.Description, request.Url);
+                if (!request.IsForMainFrame)
+                    return;
                 HideWaitIndicator();
                 btnBack.Enabled = webView.CanGoBack();
                 btnForward.Enabled = webView.CanGoForward();
