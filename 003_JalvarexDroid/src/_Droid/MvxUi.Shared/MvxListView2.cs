@@ -18,7 +18,7 @@ namespace MvxUi
         {
             var templates = Enumerable.Range(0, attrs?.AttributeCount ?? 0).Where(i => attrs.GetAttributeName(i) == "MvxItemTemplates")
                 .SelectMany(i => attrs.GetAttributeValue(i).Split(',')).Select(t => t.Trim())
-                .Select(t => context.Resources.GetIdentifier(t.Substring(t.IndexOf('/') + 1), "layout")).ToArray();
+                .Select(t => context.Resources.GetIdentifier(t.Substring(t.IndexOf('/') + 1), "layout", context.PackageName)).ToArray();
             ItemTemplateSelector = Adapter = new TemplatesAdapter(this, templates);
         }
 
