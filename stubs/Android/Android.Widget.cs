@@ -23,6 +23,14 @@ namespace Android.Widget
         public LinearLayout(Context context, IAttributeSet attrs = null) : base(context, attrs)
         {
         }
+
+        public Orientation Orientation { get; set; }
+    }
+
+    public enum Orientation
+    {
+        Horizontal,
+        Vertical
     }
 
     public class RelativeLayout : ViewGroup

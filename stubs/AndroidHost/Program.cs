@@ -15,6 +15,7 @@
 // Commands:
 //   tap <id or text>          a touch on the view (id name, else its text, hint or description; the topmost match; while a dialog
 //                             is open, only the dialog takes touches)
+//   swipe <px up> <id or text>  a finger put on the view like tap, moved up by that many pixels (down if negative), then lifted
 //   type <id> <text>          a tap on the text field, then the text typed in it (replacing what was there)
 //   check <id>                a tap on a check box or switch that is not checked
 //   back                      the back key (leaves a screen outside the app first, then cancels an open dialog)
@@ -140,6 +141,9 @@ namespace Host
                 case "tap":
                     Tap(Screen.Find(rest));
                     break;
+                case "swipe":
+                    Tap(Screen.Find(rest.Substring(words.FirstOrDefault()?.Length ?? 0).Trim()), (float)Number(words.FirstOrDefault() ?? ""));
+                    break;
                 case "type":
                     var field = Screen.Find(words.FirstOrDefault() ?? "") as EditText ?? throw new HostException(words.FirstOrDefault() + " is not a text field");
                     Tap(field);
@@ -201,12 +205,12 @@ namespace Host
                     Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.Parse(new Uri(Path.GetFullPath(rest)).AbsoluteUri)));
                     break;
                 default:
-                    throw new HostException($"unknown command \"{verb}\": tap, type, check, back, choose, input, menu, helmet, gps, signin, open, link, pick, wait, screen, quit");
+                    throw new HostException($"unknown command \"{verb}\": tap, swipe, type, check, back, choose, input, menu, helmet, gps, signin, open, link, pick, wait, screen, quit");
             }
         }
 
-        /// <summary>A finger on the view: down then up, on the view or the nearest one around it that takes touches.</summary>
-        private static void Tap(View view)
+        /// <summary>A finger on the view: down then up (moved up by that many pixels), on the view or the nearest one around it that takes touches.</summary>
+        private static void Tap(View view, float up = 0)
         {
             if (view is Android.Support.V7.Widget.Toolbar toolbar)
             {
@@ -220,7 +224,7 @@ namespace Host
             if (!target.Enabled)
                 throw new HostException("cannot tap, disabled: " + Screen.Describe(target));
             target.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, MetaKeyStates.None));
-            target.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, MetaKeyStates.None));
+            target.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, -up, MetaKeyStates.None));
         }
 
         private static void Back()

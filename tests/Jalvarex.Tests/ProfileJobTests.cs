@@ -190,7 +190,8 @@ namespace Jalvarex.Tests
             Assert.Contains("contact_notifyAccident Switch \"Alert after a crash\" [x]", added);
         }
 
-        // J21: eCall settings turn eCall on (kept by the app across a restart) and send the chosen language to the API.
+        // J21: eCall settings turn eCall on (kept by the app across a restart) and send the chosen language to the API; a swipe up
+        // over the wheel's items turns it by the items swiped over.
         [Fact]
         public void EcallSettingsTurnEcallOnAndSendTheLanguage()
         {
@@ -203,6 +204,7 @@ namespace Jalvarex.Tests
                 app.Do("tap eCall language");
                 app.Do("check ecallInfo_enableEcall");
                 app.Do("tap tvLanguage");
+                Assert.Contains("CheckedTextView \"English\" [x]", app.Do("swipe 120 Deutsch"));
                 app.Do("tap Español");
                 Assert.Contains("tvLanguage TextInputEditText \"Español\"", app.Do("tap wheelPicker_done"));
                 app.Do("back");

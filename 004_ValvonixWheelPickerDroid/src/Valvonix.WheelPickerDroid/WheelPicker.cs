@@ -90,15 +90,16 @@ namespace Valvonix
 
         private View CreateWheelView(Wheel wheel)
         {
-            var wheelView = new LinearLayout(Context);
+            var wheelView = new LinearLayout(Context) { Orientation = Orientation.Vertical };
+            var detector = new GestureDetector(Context, new FlingListener(distanceY => SelectItem(wheel.WheelIndex, wheel.SelectedItemIndex + (int)Math.Round(distanceY / wheel.ItemHeight))));
             for (var i = 0; i < VisibleItemCount; i++)
             {
                 var position = wheel.VisibleItems[i];
                 var itemView = new CheckedTextView(Context);
                 itemView.Click += (sender, args) => SelectItem(wheel.WheelIndex, position.ItemIndex);
+                itemView.Touch += (sender, args) => args.Handled = detector.OnTouchEvent(args.Event) && args.Event.ActionMasked == MotionEventActions.Up;
                 wheelView.AddView(itemView);
             }
-            var detector = new GestureDetector(Context, new FlingListener(distanceY => SelectItem(wheel.WheelIndex, wheel.SelectedItemIndex + (int)Math.Round(distanceY / wheel.ItemHeight))));
             wheelView.Touch += (sender, args) => args.Handled = detector.OnTouchEvent(args.Event);
             return wheelView;
         }
