@@ -40,7 +40,7 @@ namespace Valvonix
 	        
 	        public DimensionConverter()
 	        {
-	            dimensionPattern = new Regex(@"^\s*(\d+(\.\d+)*)\s*([a-zA-Z]+)\s*$");
+	            dimensionPattern = new Regex(@"^\s*(\d+(\.\d+)?)\s*([a-zA-Z]+)\s*$");
 
 	            dimensionConstantLookup = new Dictionary<string, ComplexUnitType>
 	            {
