@@ -200,6 +200,8 @@ namespace Jalvarex.Droid.Lib.MvxUi
 
         private void CreateShaderPaint(int w, int h)
         {
+            original?.Recycle();
+            original?.Dispose();
             original = Bitmap.CreateBitmap(w, h, Bitmap.Config.Argb8888);
             shaderPaint = new Paint(PaintFlags.AntiAlias);
 

@@ -161,7 +161,7 @@ namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings {
                         animIn = ValueAnimator.OfInt(0, 255);
                         animIn.Update += (sender, args) => {
                             var val = (int) args.Animation.AnimatedValue;
-                            view.SetTextColor(new Android.Graphics.Color((val << 24) | endColor));
+                            view.SetTextColor(new Android.Graphics.Color((val << 24) | (endColor & 0xFFFFFF)));
                         };
                         animIn.AnimationCancel += (sender, args) => { view.SetTextColor(new Android.Graphics.Color(endColor)); };
                     }

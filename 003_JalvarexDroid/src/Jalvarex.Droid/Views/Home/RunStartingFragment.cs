@@ -28,6 +28,7 @@ namespace Jalvarex.Droid.Views.Home
         {
             base.OnViewCreated(view, savedInstanceState);
 
+            detector?.Dispose();
             detector = Context.DetectGesture(view, tapAction: new Action<MotionEvent>(me => ViewModel.CloseCommand.Execute()));
         }
 

@@ -21,6 +21,7 @@ namespace Jalvarex.Droid.Lib
 				SwipeRightAction = swipeRightAction,
 				SwipeBottomAction = swipeBottomAction,
 				SwipeTopAction = swipeTopAction,
+				Density = context.Resources.DisplayMetrics.Density,
                 TapAction = tapAction
 			};
 
