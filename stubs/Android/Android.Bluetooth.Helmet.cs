@@ -16,7 +16,7 @@ namespace Android.Bluetooth
     /// The helmet, on and in range at <see cref="AppAddress"/> named <see cref="Name"/>, advertising the 0x1550 service while
     /// nothing is connected. It answers reads (firmware revision, battery level, mode, name), applies writes (modes: lights,
     /// Sleep switches it off; firmware options; name), and notifies the app when the host calls <see cref="ChangeMode"/>,
-    /// <see cref="Crash"/>. Writing 0x01 to its DFU
+    /// <see cref="Crash"/>, <see cref="Accelerate"/>. Writing 0x01 to its DFU
     /// characteristic reboots it into its bootloader ("DfuJALVAREX" at <see cref="DfuAddress"/>, service 0xFE59), which takes an
     /// init packet and a firmware over Secure DFU; a second after the firmware is executed it boots it, its revision being the
     /// version that ends the init packet. <see cref="IsOn"/> = false switches it off (links lost), true on again;
@@ -91,6 +91,13 @@ namespace Android.Bluetooth
         });
 
         public void Crash() => ChangeMode(JalvarexMode.CrashTriggered);
+
+        /// <summary>Streams that many acceleration packets (20 bytes each) on the 0x1556 characteristic.</summary>
+        public void Accelerate(int packets) => BluetoothAdapter.Stack.Post(() =>
+        {
+            for (var i = 0; i < packets; i++)
+                NotifyAll(Acc, new byte[20]);
+        });
 
         internal string NameAt(string address) => address == AppAddress ? Name : address == DfuAddress ? "DfuJALVAREX" : null;
 

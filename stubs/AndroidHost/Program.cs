@@ -22,6 +22,7 @@
 //   input <text>              types into the open dialog's text field
 //   menu <item>               a tap on an item of the options menu (action bar)
 //   helmet <event>            crash | mode <mode> | battery <percent> | disconnect | off | on (reconnect) | firmware <version>
+//                             | acc <packets> (acceleration packets it streams)
 //   helmet show               prints the helmet's name, firmware, battery and mode, and the init packet and firmware of its last update
 //   gps <lat> <lon> <speed>   a GPS fix (speed in m/s)
 //   signin <email> <first> <last>   answers the Google or Facebook sign-in screen with that account ("signin cancel" cancels it)
@@ -269,12 +270,15 @@ namespace Host
                 case "firmware" when value != null:
                     helmet.FirmwareRevision = value;
                     break;
+                case "acc" when int.TryParse(value, out var packets):
+                    helmet.Accelerate(packets);
+                    break;
                 case "show":
                     Print($"  helmet \"{helmet.Name}\" firmware {helmet.FirmwareRevision} battery {helmet.BatteryLevel}% mode {Screen.ModeName(helmet.Mode)}" + (helmet.DfuFirmware == null ? ""
                         : $", updated with init packet {Convert.ToHexString(helmet.DfuInitPacket)} and firmware {Convert.ToHexString(helmet.DfuFirmware)}"));
                     break;
                 default:
-                    throw new HostException("helmet crash | mode <" + string.Join("|", Enum.GetNames<JalvarexMode>()) + "> | battery <percent> | disconnect | off | on | firmware <version> | show");
+                    throw new HostException("helmet crash | mode <" + string.Join("|", Enum.GetNames<JalvarexMode>()) + "> | battery <percent> | disconnect | off | on | firmware <version> | acc <packets> | show");
             }
         }
 

@@ -135,20 +135,32 @@ namespace Jalvarex.Tests
             api.WaitFor($"of {Email}: ended, ApplicationClosed");
         }
 
-        // J30: what a trip records while the API can't be reached stays queued and reaches the API once it is back.
+        // J30: what a trip records while the API can't be reached stays queued and reaches the API once it is back; the helmet's
+        // speeds, before and after a crash, wait for their trip instead of being sent again and again meanwhile.
         [Fact]
         public void ATripRecordedWhileTheApiIsDownReachesItOnceBack()
         {
             using var api = new HelmetApiServer();
             using var link = new Link(api.BaseUrl);
             using var app = SignedInAndConnected(api, link.Url);
+            EnableEcall(app);
+            int Runs(string send) => app.Output.Split(send).Length - 1;
 
             link.Down();
             StartTrip(app);
             app.Do("gps 48.851 2.35 12");
+            app.Do("helmet acc 3");
             app.Do("tap home_pause");
             app.Do("wait 1000");
             Assert.DoesNotContain($"of {Email}: running", api.Output);
+            app.Do("tap home_pause");
+            app.Do("gps 48.852 2.35 12");
+            app.Do("helmet crash");
+            app.WaitFor("AccidentFragment");
+            app.Do("helmet acc 3");
+            app.Do("wait 1000");
+            Assert.InRange(Runs("SAC SendMaybeSpeeds"), 1, 20);
+            Assert.InRange(Runs("SAC SendCrashSpeeds"), 1, 20);
 
             link.Up();
             api.WaitFor(40, $"of {Email}: running", " m, ended");

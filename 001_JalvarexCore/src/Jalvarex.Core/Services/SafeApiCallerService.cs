@@ -218,6 +218,8 @@ namespace Jalvarex.Lib.Services
             var notSentTripIds = trips.Select(t=>t.Item3.UniqueId).ToList();
 
             items = items.Where(o => !notSentTripIds.Contains(o.Item3.TripUniqueId)).Take(50).ToList();
+            if (items.Count == 0)
+                return false;
 
             var result = await api.SetSpeeds(items.Select(o => o.Item3).ToList(), cancel).ConfigureAwait(false);
             if (result.IsSuccess)
@@ -248,6 +250,8 @@ namespace Jalvarex.Lib.Services
             var notSentTripIds = trips.Select(t => t.Item3.UniqueId).ToList();
 
             items = items.Where(o => !notSentTripIds.Contains(o.Item3.Speed.TripUniqueId)).Take(50).ToList();
+            if (items.Count == 0)
+                return false;
 
             var result = await api.SetSpeeds(items.Select(o => o.Item3.Speed).ToList(), cancel).ConfigureAwait(false);
             if (result.IsSuccess)
