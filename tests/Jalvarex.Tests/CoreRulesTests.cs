@@ -1,12 +1,16 @@
+using System;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalvarex.Lib.Resources;
 using Jalvarex.Lib.Services;
+using Valvonix.Toolbox.Tools;
 using Xunit;
 
 namespace Jalvarex.Tests
 {
-    // The rules of the core's phone validation that the sign-in and profile screens rest on.
+    // The rules of the core that the screens rest on: phone validation (sign-in and profile), errors of the REST client.
     public class CoreRulesTests
     {
         [Fact]
@@ -25,6 +29,22 @@ namespace Jalvarex.Tests
             Assert.Equal("+33 6 12 34 56 78", full);
             Assert.False(validation.TryParsePhoneNumber("12", "fr", out full));
             Assert.Equal(System.Tuple.Create("612345678", "+33"), validation.SeparatePhoneParts("+33612345678", false));
+        }
+
+        // A server's broken JSON answer to a signed-in call fails it without the access token in the error's text.
+        [Fact]
+        public async Task ABrokenJsonAnswerFailsTheCallWithoutTheAccessToken()
+        {
+            var rest = new Rest(() => new HttpClient(new BrokenJsonServer())) { BaseAddress = new Uri("http://127.0.0.1/") };
+            var result = await rest.Request<ApiResult>("user/get", new RequestOptions { AccessToken = "a1b2c3d4" });
+            Assert.DoesNotContain("a1b2c3d4", result.ErrorText);
+            Assert.Contains("bad json received from user/get", result.ErrorText);
+        }
+
+        private sealed class BrokenJsonServer : HttpMessageHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancel) =>
+                Task.FromResult(new HttpResponseMessage { Content = new StringContent("{\"User\":", Encoding.UTF8, "application/json") });
         }
     }
 }

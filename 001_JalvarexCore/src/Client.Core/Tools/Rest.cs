@@ -215,7 +215,7 @@ namespace Valvonix.Toolbox.Tools
                             }
                             catch (Exception ex)
                             {
-                                throw new RestResponseErrorException($"bad json received from {message}", ex, requestBody, responseBody);
+                                throw new RestResponseErrorException($"bad json received from {path}", ex, requestBody, responseBody);
                             }
                     }
                     else if (response.Content.Headers?.ContentType?.MediaType == "text/html")
@@ -225,7 +225,7 @@ namespace Valvonix.Toolbox.Tools
                     else
                     {
                         result = new JObject();
-                        foreach (var kp in responseBody.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(g => g.Split('=').Select(Uri.UnescapeDataString).ToList()).Where(kp => kp.Count != 0 && kp[0] != null))
+                        foreach (var kp in responseBody.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(g => g.Split(new[] { '=' }, 2).Select(Uri.UnescapeDataString).ToList()).Where(kp => kp.Count != 0 && kp[0] != null))
                         {
                             result[kp[0]] = kp.Count > 1 ? kp[1] : null;
                         }
@@ -242,7 +242,7 @@ namespace Valvonix.Toolbox.Tools
             }
             catch (JsonReaderException rEx)
             {
-                throw new RestResponseException("bad json received from " + message, rEx, requestBody, responseBody);
+                throw new RestResponseException("bad json received from " + path, rEx, requestBody, responseBody);
             }
             catch (TaskCanceledException)
             {
