@@ -107,7 +107,8 @@ namespace Jalvarex.Lib.Services
 				if (hwInfo.Manufacturer.ToLowerInvariant() == "apple")
 				{
 					await ui.Alert(Texts.FirmwareUpgrade_InvalidVersion, "", Texts.OK).ConfigureAwait(false);
-					return true;
+					firmware = (await CheckUpdateFirmware(peripheralConnection, true, cancel).ConfigureAwait(false))?.Firmware;
+					return firmware != null;
 				}
 
 				if (cancel.IsCancellationRequested)
@@ -200,6 +201,7 @@ namespace Jalvarex.Lib.Services
 			var percentIndicator = ui.WaitIndicator(dismissIndicator.Token, Texts.FirmwareUpgrade_PreparingUpgrade,
 			                                        Texts.FirmwareUpgrade_WaitTitle, 0);
 
+			IDisposable updateFirmwareSubscription = null;
 			try //await task:any exception will trigger
 			{
 				//get mac address from peripehral because HardwaerInfio property is setted much later
@@ -209,7 +211,6 @@ namespace Jalvarex.Lib.Services
 
 				var dfu = Mvx.Resolve<IBleDfuService>();
 				int lastPercentDone = -1;
-				IDisposable updateFirmwareSubscription = null;
 				updateFirmwareSubscription = dfu.UpdateFirmware(firmware, macAddress)
 				                                .Subscribe(async status =>
 				                                {
@@ -259,6 +260,10 @@ namespace Jalvarex.Lib.Services
 				                                },
 				                                                   async exception =>
 				                                                   {
+					                                                   timeout?.Dispose();
+					                                                   timeout = null;
+					                                                   updateFirmwareSubscription?.Dispose();
+					                                                   updateFirmwareSubscription = null;
 					                                                   dismissIndicator.Cancel();
 					                                                   log.Error($"Firmware update failed: {exception.Message}");
 					                                                   await ui.Alert(
@@ -267,6 +272,7 @@ namespace Jalvarex.Lib.Services
 						                                                   exception.Message,
 						                                                   Texts.FirmwareUpgrade_UpgradeFailedTitle,
 						                                                   Texts.OK);
+					                                                   onFinished();
 				                                                   });
 
 				//event handler
@@ -306,6 +312,8 @@ namespace Jalvarex.Lib.Services
 			catch (Exception e)
 			{
 				log.Error(e.ToLongString(true));
+				updateFirmwareSubscription?.Dispose();
+				updateFirmwareSubscription = null;
 				dismissIndicator.Cancel();
 				await ui.Alert(Texts.FirmwareUpgrade_UpgradeFailed + " technical error:" + e.Message,
 				               Texts.FirmwareUpgrade_UpgradeFailedTitle, Texts.OK);
