@@ -30,7 +30,7 @@ namespace Valvonix.Toolbox.Tools
 
         public static Dictionary<string, string> GetCountries()
         {
-            var countries = new Dictionary<string, string>(CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
+            var countries = new Dictionary<string, string>(CultureInfo.GetCultures(CultureTypes.SpecificCultures)
                 .Distinct(new FuncEqualityComparer<CultureInfo>((info, cultureInfo) => info.LCID == cultureInfo.LCID))
                 .Select(ci => new RegionInfo(ci.Name))
                 .Distinct(new FuncEqualityComparer<RegionInfo>((ri1, ri2) => ri1.TwoLetterISORegionName == ri2.TwoLetterISORegionName))
