@@ -73,7 +73,7 @@ namespace Valvonix.Toolbox.Tools
         {
             try
             {
-                return JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(settingsFile, Encoding.UTF8));
+                return JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(settingsFile, Encoding.UTF8)) ?? new Dictionary<string, string>();
             }
             catch (Exception ex)
             {

@@ -54,7 +54,8 @@ namespace Valvonix.Toolbox.Tools
         
         private async Task RunAction(TimeSpan delay, string key, Action action, CancellationToken cancel)
         {
-            var linkedCancel = CancellationTokenSource.CreateLinkedTokenSource(cancel, this.cancelAll).Token;
+            using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancel, this.cancelAll);
+            var linkedCancel = linkedSource.Token;
             try
             {
                 await Task.Delay(delay, linkedCancel);

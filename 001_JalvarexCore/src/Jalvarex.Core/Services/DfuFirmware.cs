@@ -31,8 +31,8 @@ namespace Jalvarex.Lib.Services
         {
             try
             {
-                var client = new HttpClient();
-                using (var zipStream = await client.GetStreamAsync(url))
+                using (var client = new HttpClient())
+                using (var zipStream = await client.GetStreamAsync(url, cancel))
                 {
                     return await LoadFromStream(zipStream);
                 }

@@ -448,6 +448,7 @@ namespace Jalvarex.Lib.Services
                     {
                         log.Trace($"OnLocationChanged sending new point distanceToLast:{distanceToLastSent}m");
                         distanceToLastSent = 0d;
+                        isFirstPoint = false;
                         geoPosition.TripId = trip.Id;
                         geoPosition.TripUniqueId = trip.UniqueId;
                         geoPosition.UniqueId = Guid.NewGuid();

@@ -59,6 +59,7 @@ namespace Valvonix.Services
 			if (!IsLogging)
 				return;
 
+			var caller = safeApiCallerService;
 			var log = new LogEntry
 				{
 					Id = await safeStorageService.GetNextId<LogEntry>(), 
@@ -66,7 +67,7 @@ namespace Valvonix.Services
 					Message = message
 				};
 
-			safeApiCallerService.Send(log, log.Id, false);
+			caller.Send(log, log.Id, false);
 		}
 	}
 }

@@ -62,8 +62,7 @@ namespace Valvonix.Toolbox.Data.Services
                 // a wake-up from now on starts the next run as soon as this one ends
                 wakeUp = new TaskCompletionSource<bool>();
                 var last = stopping;
-                var flushNow = flush;
-                flush = false;
+                var flushNow = Interlocked.Exchange(ref flush, false);
                 try
                 {
                     await SendQueueItems(CancellationToken.None, flushNow).ConfigureAwait(false);

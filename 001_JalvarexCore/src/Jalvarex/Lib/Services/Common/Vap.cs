@@ -22,10 +22,18 @@ namespace Valvonix.Services
 			}
 			else
 			{
-				LogQueue.Enqueue(new TraceItem
+				lock (LogQueue)
 				{
-					Exception = exception, FormatParameters = formatParameters, Level = level, Message = message
-				});
+					if (logProvider == null)
+					{
+						LogQueue.Enqueue(new TraceItem
+						{
+							Exception = exception, FormatParameters = formatParameters, Level = level, Message = message
+						});
+						return;
+					}
+				}
+				Log(level, message, exception, formatParameters);
 			}
 		}
 		public static void Trace(string message, params object[] formatParameters) => Log(MvxLogLevel.Trace, message, null, formatParameters);
@@ -40,12 +48,15 @@ namespace Valvonix.Services
 		{
 			Mvx.CallbackWhenRegistered<IMvxLog>(service =>
 			{
-				logProvider = service;
-				// empty the queue
-				while (LogQueue.Count > 0)
+				lock (LogQueue)
 				{
-					var trace = LogQueue.Dequeue();
-					logProvider.Log(trace.Level, () => trace.Message, trace.Exception, trace.FormatParameters);
+					logProvider = service;
+					// empty the queue
+					while (LogQueue.Count > 0)
+					{
+						var trace = LogQueue.Dequeue();
+						logProvider.Log(trace.Level, () => trace.Message, trace.Exception, trace.FormatParameters);
+					}
 				}
 			});
 		}
