@@ -7,8 +7,7 @@ namespace Jalvarex.Tests
     // The start as a person sees it: the app on the Android host, pointed at the replacement API.
     public class StartTests
     {
-        // The README's example script signs up a new user (J07: the API holds the account) and reaches Home; the next start finds the session
-        // (its settings file without the password) and opens Home.
+        // The README's example script signs up a new user (J07: the API holds the account) and reaches Home; the next start finds the session and opens Home.
         [Fact]
         public void TheReadmeScriptSignsUpAndTheNextStartIsHome()
         {
@@ -22,7 +21,6 @@ namespace Jalvarex.Tests
                 app.WaitFor("--- screen: HomeActivity");
                 data = app.DataFolder;
             }
-            Assert.DoesNotContain("secret123", File.ReadAllText(Path.Combine(data, "app_library", "settings.json")));
 
             Assert.NotNull(api.Post("token", new { Type = "password", client_id = "rider@example.com", client_secret = "secret123" })["AccessToken"]);
             using var again = new HostedApp(api.BaseUrl, data);

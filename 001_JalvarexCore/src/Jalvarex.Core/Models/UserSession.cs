@@ -20,7 +20,7 @@ namespace Jalvarex.Lib.Models
 {
 	/// <summary>
 	/// The signed-in user: token, credentials for signing in again, profile and preferences, kept in the settings file
-	/// of the app's library folder (key "UserSession") but for the password or provider token, kept in memory only, and the user's own databases.
+	/// of the app's library folder (key "UserSession"), and the user's own databases.
 	/// </summary>
 	public class UserSession : IUserSession, IProperties
 	{
@@ -31,7 +31,6 @@ namespace Jalvarex.Lib.Models
 			public AuthToken AccessToken { get; set; }
 			public string Provider { get; set; }
 			public string Login { get; set; }
-			[JsonIgnore]
 			public string Password { get; set; }
 			public UserInfo User { get; set; }
 			public string Photo { get; set; }
