@@ -31,13 +31,13 @@ namespace Valvonix.Toolbox.Tools
         public static Dictionary<string, string> GetCountries()
         {
             var countries = new Dictionary<string, string>(CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-                .Distinct(new FuncEqualityComparer<CultureInfo>((info, cultureInfo) => info.LCID == cultureInfo.LCID))
+                .Distinct(new FuncEqualityComparer<CultureInfo>((info, cultureInfo) => info.Name == cultureInfo.Name))
                 .Select(ci => new RegionInfo(ci.Name))
                 .Distinct(new FuncEqualityComparer<RegionInfo>((ri1, ri2) => ri1.TwoLetterISORegionName == ri2.TwoLetterISORegionName))
                 .ToDictionary(ri => ri.TwoLetterISORegionName, ri => ri.DisplayName));
 
             foreach (var pair in Regions.AdditionalRegionDisplayName)
-                countries.Add(pair.Key, pair.Value);
+                countries[pair.Key] = pair.Value;
             return countries;
         }
 
