@@ -279,13 +279,20 @@ namespace Jalvarex.Tests
             Assert.Contains("web WebView " + api.BaseUrl + "subscriptions", app.Do("tap manageSubscription_openWebsite"));
         }
 
-        // J25: in France a non-subscriber gets the ad on Home; its link opens the vendor's page.
+        // J25: in France a non-subscriber gets the ad on Home, at the next start when the app was left before it showed; its link
+        // opens the vendor's page.
         [Fact]
         public void ANonSubscriberInFranceGetsTheAdAndItsLinkOpensTheVendor()
         {
             using var api = new HelmetApiServer();
             api.CreateAccount(Email);
-            using var app = Home(api, locale: "fr_FR.UTF-8");
+            string data;
+            using (var left = Home(api, locale: "fr_FR.UTF-8"))
+            {
+                Assert.Contains("--- screen: (none)", left.Do("back"));
+                data = left.DataFolder;
+            }
+            using var app = Home(api, dataFolder: data, locale: "fr_FR.UTF-8");
             app.WaitFor("[fContentHomeFull] AdFragment");
             Assert.Contains("web WebView https://www.vendor.example/fr/lalerte-secours-assistance", app.Do("tap ad_open"));
         }

@@ -405,9 +405,16 @@ namespace Jalvarex.ViewModels.Home
             {
                 if (userSession.DateLastAdDisplayed < DateTimeOffset.Now.AddHours(-72.0))
                 {
+                    try
+                    {
+                        await Task.Delay(2000, BackCancel.Token);
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        return;
+                    }
                     userSession.DateLastAdDisplayed = DateTimeOffset.Now;
                     userSession.SaveSession();
-                    await Task.Delay(2000, BackCancel.Token);
                     await Navigation.Navigate<AdViewModel>(PresentationConstants.PresentModalBundle);
                 }
             }
@@ -664,6 +671,7 @@ namespace Jalvarex.ViewModels.Home
                     workerService.HomeStateChanging -= WorkerServiceOnHomeStateChanging;
                     workerService.RideChanged -= WorkerServiceOnRideChanged;
                 }
+                StopTimer();
                 workerServiceFactory.StopService();
             }
         }
