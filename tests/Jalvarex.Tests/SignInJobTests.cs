@@ -120,9 +120,9 @@ namespace Jalvarex.Tests
         [Fact]
         public void FacebookSignsUpThenSignsIn() => SignUpThenSignIn("Facebook", "facebook");
 
-        // J09: the same with Google.
+        // J09: the same with Google; a new user whose first name is too long for the API gets its error.
         [Fact]
-        public void GoogleSignsUpThenSignsIn() => SignUpThenSignIn("Google", "google");
+        public void GoogleSignsUpThenSignsIn() => SignUpThenSignIn("Google", "google", new string('A', 51));
 
         // J10: the reset mail's link opens the new password screen; different passwords show their error; Save sets the new password once.
         [Fact]
@@ -148,7 +148,7 @@ namespace Jalvarex.Tests
             app.WaitFor($"error \"{Texts.ApiServer_GenericError}\"");
         }
 
-        private static void SignUpThenSignIn(string button, string provider)
+        private static void SignUpThenSignIn(string button, string provider, string refusedName = null)
         {
             using var api = new HelmetApiServer();
             using var app = new HostedApp(api.BaseUrl);
@@ -170,6 +170,16 @@ namespace Jalvarex.Tests
             foreach (var command in new[] { "choose OK", "tap signIn_signIn", "tap " + button, "signin ana@example.com Ana Lopez" })
                 app.Do(command);
             app.WaitFor("--- screen: HomeActivity");
+            if (refusedName == null)
+                return;
+
+            using var other = new HostedApp(api.BaseUrl);
+            other.WaitFor(Welcome);
+            foreach (var command in new[] { "tap signIn_signIn", "tap " + button, $"signin bob@example.com {refusedName} Lopez" })
+                other.Do(command);
+            other.WaitFor(Texts.SignUpWithEmail_AcceptUsageConditions);
+            other.Do("choose OK");
+            other.WaitFor(Texts.ApiServer_GenericError);
         }
 
         // The first Home of a run asks to connect the simulated helmet: decline it (it is not asked again), then open the menu.

@@ -73,8 +73,16 @@ namespace Jalvarex.ViewModels.Signup
 
 				await Navigation.Navigate<HomeViewModel>();
 			}
+			else
+			{
+				dismissWaiter.Cancel();
+				var errorModel = new ModelState(BackCancel.Token);
+				errorModel.AddApiError(ModelState.GlobalError, result);
+				await ui.Alert(errorModel.Errors[ModelState.GlobalError][0], "", Texts.OK);
+			}
 
 			dismissWaiter.Cancel();
+			dismissWaiter.Dispose();
 		}
 
 		public ICommand FacebookCommand => MakeCommand(async () =>
