@@ -56,7 +56,7 @@ namespace Valvonix.Toolbox
 
         public static IDisposable Subscribe<T>(this IObservable<T> observable, Func<T, Task> action, Action<Exception> onErrorAction = null)
         {
-            return observable.Subscribe(new ActionObserver<T>(t => { action(t); }, onErrorAction));
+            return observable.Subscribe(new ActionObserver<T>(async t => { try { await action(t); } catch (Exception e) { onErrorAction?.Invoke(e); } }, onErrorAction));
         }
 
         public static IDisposable Subscribe<T>(this Observable<T> observable, Action<T> action, Action<Exception> onErrorAction = null, bool triggerWhenSubscribedActions = true)
@@ -66,7 +66,7 @@ namespace Valvonix.Toolbox
 
         public static IDisposable Subscribe<T>(this Observable<T> observable, Func<T, Task> action, Action<Exception> onErrorAction = null, bool triggerWhenSubscribedActions = true)
         {
-            return observable.Subscribe(new ActionObserver<T>(t => { action(t); }, onErrorAction), triggerWhenSubscribedActions);
+            return observable.Subscribe(new ActionObserver<T>(async t => { try { await action(t); } catch (Exception e) { onErrorAction?.Invoke(e); } }, onErrorAction), triggerWhenSubscribedActions);
         }
 
         public static Observable<T> First<T>(this Observable<T> observable)

@@ -91,7 +91,8 @@ namespace Valvonix.Toolbox
 			foreach (var action in whenSubscribed.ToList())
 				action(subscriber.TriggerObserver);
 			foreach (var action in whenSubscribedWithError.ToList())
-				action(subscriber.TriggerObserver, subscriber.TriggerError);
+				action(subscriber.TriggerObserver, subscriber.TriggerError)
+					.ContinueWith(t => subscriber.TriggerError(t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		public void Dispose()
