@@ -133,10 +133,15 @@ namespace Jalvarex.ViewModels.Home
 
 				if (save.IsSuccess && userSession.User.DisplayName != displayName)
 				{
-					userSession.User.DisplayName = displayName;
-					userSession.SaveSession();
+					var user = userSession.User.Clone();
+					user.DisplayName = displayName;
 
-					save = await apiClient.SetUserInfo(userSession.User, BackCancel.Token);
+					save = await apiClient.SetUserInfo(user, BackCancel.Token);
+					if (save.IsSuccess)
+					{
+						userSession.User.DisplayName = displayName;
+						userSession.SaveSession();
+					}
 				}
 
 				dismiss.Cancel();

@@ -120,9 +120,14 @@ namespace Jalvarex.ViewModels.Home
                 {
                     userSession.User = result.User;
                     userSession.SaveSession();
-                    User = userSession.User.Clone();
-                    RaiseAllPropertiesChanged();
-                    ValidateForm(validationService.InitTask.IsCompleted);
+                    await InvokeOnMainThreadAsync(() =>
+                    {
+                        if (this.formHash != this.User.GetHashCode())
+                            return;//edited meanwhile => keep the edits
+                        User = userSession.User.Clone();
+                        RaiseAllPropertiesChanged();
+                        ValidateForm(validationService.InitTask.IsCompleted);
+                    });
                 }
             });
             

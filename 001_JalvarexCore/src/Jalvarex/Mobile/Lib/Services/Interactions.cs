@@ -16,6 +16,7 @@ namespace Valvonix.Mvvmcross.Interactions
 	public class Interaction<TRequest, TResult>: IDisposable
 	{
 		private WeakReference<Func<TRequest, Task<TResult>>> action;
+		private Func<TRequest, Task<TResult>> registered;//keeps the block alive: often nothing else holds it
 
 		/// <summary>
 		/// Registers a block that is called when an inputrequest is raised.
@@ -24,6 +25,7 @@ namespace Valvonix.Mvvmcross.Interactions
 		{
 			set
 			{
+				registered = value;
 				if (value == null)
 				{
 					action?.SetTarget(null);

@@ -22,10 +22,11 @@ namespace Jalvarex.Lib.Tools
             if (!string.IsNullOrEmpty(emailAddress))
             {
                 var options = CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? RegexOptions.RightToLeft : RegexOptions.None;
-                if (Regex.IsMatch(email, @"^[\p{L}\p{M}\p{N}\p{P}]*$", options) &&
-                    Regex.IsMatch(email, @"^[\p{L}\p{M}\p{N}\p{P}]+@", options) &&
-                    !email.EndsWith(".") &&
-                    Regex.IsMatch(email, @"@[\p{L}\p{M}\p{N}]+\.[\p{L}\p{M}\p{N}\p{P}]+", options)
+                var address = mayHaveDisplayName ? emailAddress : email;
+                if (Regex.IsMatch(address, @"^[\p{L}\p{M}\p{N}\p{P}]*$", options) &&
+                    Regex.IsMatch(address, @"^[\p{L}\p{M}\p{N}\p{P}]+@", options) &&
+                    !address.EndsWith(".") &&
+                    Regex.IsMatch(address, @"@[\p{L}\p{M}\p{N}]+\.[\p{L}\p{M}\p{N}\p{P}]+", options)
                     )
                 {
                     return true;
