@@ -175,14 +175,14 @@ namespace Jalvarex
             this.authenticatedService = authenticatedService;
         }
 
-        protected override void NavigateToFirstViewModel(object hint = null)
+        protected override async void NavigateToFirstViewModel(object hint = null)
         {
             try
             {
                 if (authenticatedService.IsAuthenticated)
-                    NavigationService.Navigate<HomeViewModel>();
+                    await NavigationService.Navigate<HomeViewModel>();
                 else
-                    NavigationService.Navigate<SignInViewModel>();
+                    await NavigationService.Navigate<SignInViewModel>();
             }
             catch (Exception ex)
             {

@@ -23,6 +23,7 @@ namespace Jalvarex.ViewModels.Home
     public class CallToActionManager
     {
         private List<CallToActionItem> Items { get; } = new List<CallToActionItem>();
+        private CallToActionItem displayedItem;
 
         public Action OnChange { get; set; }
 
@@ -42,7 +43,11 @@ namespace Jalvarex.ViewModels.Home
                             || item.IsVisibleOnRunning && state == HomeState.Running)
                 .OrderByDescending(item => item.Priority).FirstOrDefault();
 
-            ctaItem?.ActionOnDisplayed?.Invoke();
+            if (ctaItem != displayedItem)
+            {
+                displayedItem = ctaItem;
+                ctaItem?.ActionOnDisplayed?.Invoke();
+            }
 
             return ctaItem;
         }

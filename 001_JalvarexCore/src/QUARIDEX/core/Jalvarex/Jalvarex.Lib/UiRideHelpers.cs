@@ -17,7 +17,7 @@ namespace Jalvarex.Lib
             if (isMetric)
             {
                 distance = distanceMeters / 1000.0f;
-                speed = (int)Math.Ceiling(speedMeterPerSecond * 3.6f);
+                speed = (int)Math.Floor(speedMeterPerSecond * 3.6f);
                 distanceUnitString = "km";
                 speedUnitString = "km/h";
             }

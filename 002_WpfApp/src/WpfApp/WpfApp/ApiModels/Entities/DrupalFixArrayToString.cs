@@ -43,6 +43,7 @@ namespace Jalvarex.ApiModels.Entities
                     }
                 }
 
+                reader.Skip();
                 // ReSharper disable once ExpressionIsAlwaysNull
                 return null;
             }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System;
 using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 using SQLite;
 
@@ -121,6 +122,7 @@ namespace Jalvarex.ApiModels.Entities
                 Email = this.Email,
                 Phone = this.Phone,
                 EcallLanguage = this.EcallLanguage,
+                Claims = this.Claims,
                 Language = this.Language,
                 IsPhoneConfirmed = this.IsPhoneConfirmed,
                 DatePhoneValidationExpires = this.DatePhoneValidationExpires,
@@ -145,7 +147,7 @@ namespace Jalvarex.ApiModels.Entities
                     Model = this.VehiculeInfo.Model
                 },
                 Subscription = this.Subscription,
-                Contacts = this.Contacts
+                Contacts = this.Contacts?.ToList()
             };
         }
     }
