@@ -37,7 +37,8 @@ namespace Jalvarex.Tests
             return app;
         }
 
-        // J26: the helmets screen renames (11 characters shown, 11 UTF-8 bytes written), shows the device infos, forgets and connects again.
+        // J26: the helmets screen renames (11 characters shown, 11 UTF-8 bytes written), shows the device infos, forgets and connects again;
+        // left at once, it leaves no scan behind.
         [Fact]
         public void ManageHelmetsRenamesShowsInfosForgetsAndConnects()
         {
@@ -66,6 +67,19 @@ namespace Jalvarex.Tests
             app.Do("tap bleDevice_name");
             app.Do("choose Connect");
             app.WaitFor("bleDevice_style TextView \"Connected\"");
+
+            // Left within the first second of its scan, the screen leaves no scan running: only the reconnection's scan reports the helmet.
+            for (var i = 0; i < 50 && app.Do("wait 200").Contains("\"Please wait\""); i++)
+            {
+            }
+            app.Do("back");
+            app.Do("tap home_menu");
+            app.Do("tap menu_devices");
+            app.Do("back");
+            app.Do("helmet disconnect");
+            app.WaitFor("No helmet");
+            app.WaitFor("home_battery TextView \"87%\"");
+            Assert.DoesNotContain("notifying 0 subscriber(s)", app.Output);
         }
 
         // J28: the firmware the API offers reaches the helmet by Secure DFU as the zip's init packet and firmware; the helmet boots

@@ -102,6 +102,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 bleScanner.FlushPendingScanResults(scanCallback);
 
                 await Task.Delay(1000);
+                if (whenNearbyPeripheralDiscoveredActions.Count == 0) // the last subscriber left during the delay
+                    return;
 
                 // should be done just before Android.Bluetooth.LE.BluetoothLeScanner.StartScan (http://stackoverflow.com/questions/20442957/realize-scanning-in-bluetooth-4-0-on-android/22466958#comment-38068463)
                 isScanning = true;
@@ -126,6 +128,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 {
                     isScanning = false;
                     log.Error(ex, $"scanner bleScanner.StartScan exception mt:{!Thread.CurrentThread.IsBackground}");
+                    mainThread.ExecuteOnMainThreadAsync(() => whenNearbyPeripheralDiscoveredActions.FireError(ex), false);
                 }
             }
             finally
