@@ -74,7 +74,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                     return;
 				}
 
-				await readWriteLock.WaitAsync(5000);
+				var locked = await readWriteLock.WaitAsync(5000);
                 try
                 {
                     var devices = ((BluetoothManager) Android.App.Application.Context.GetSystemService("bluetooth")).GetConnectedDevices(ProfileType.Gatt);
@@ -90,7 +90,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 }
                 finally
                 {
-					readWriteLock.Release();
+                    if (locked)
+                        readWriteLock.Release();
 				}
 
 
@@ -99,7 +100,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 await mainThread.ExecuteOnMainThreadAsync(
                     async () =>
                     {
-						await readWriteLock.WaitAsync(5000);
+						var lockedOnMain = await readWriteLock.WaitAsync(5000);
 						try
                         {
                             this.tcsConnect = new TaskCompletionSource<ConnectionStateChangeEventArgs>();
@@ -127,7 +128,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                         {
                             this.connection.Dispose();
                             this.connection = null;
-                            readWriteLock.Release();
+                            if (lockedOnMain)
+                                readWriteLock.Release();
                         }
                     }, false); //it will be thread safe since we called from main
             }
@@ -139,12 +141,15 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
         public void Dispose()
         {
-            this.Disconnect().GetAwaiter().GetResult();
+            _ = this.Disconnect(); // blocking here would deadlock on the main thread, which Disconnect needs
         }
 
         public async Task<ConnectionStateChangeEventArgs> ConnectAsync(Android.Content.Context context)
         {
-			await readWriteLock.WaitAsync(5000);
+            if (!await readWriteLock.WaitAsync(5000))
+            {
+                return null;
+            }
 
 			try
             {
@@ -364,7 +369,10 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
         public async Task<bool> WriteValue(BluetoothGattCharacteristic charac, GattWriteType writeType)
         {
-			await readWriteLock.WaitAsync(5000);
+            if (!await readWriteLock.WaitAsync(5000))
+            {
+                return false;
+            }
 
 			try
             {
@@ -392,7 +400,10 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
         public async Task<bool> EnableNotification(BluetoothGattCharacteristic charac)
         {
-			await readWriteLock.WaitAsync(5000);
+            if (!await readWriteLock.WaitAsync(5000))
+            {
+                return false;
+            }
 
             try
             {
@@ -471,7 +482,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 return () =>
                 {
                     remove();
-                    if (disableOnDispose)
+                    if (disableOnDispose && actions.Count == 0)
                     {
                         connection?.SetCharacteristicNotification(charac, false);
                     }
