@@ -65,7 +65,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 if (i != maxCalls)
                 {
                     log.Trace("FWU Awaiting notification");
-                    if (!await tcs.Task)
+                    if (await Task.WhenAny(tcs.Task, Task.Delay(5000)) != tcs.Task || !tcs.Task.Result)
                     {
                         log.Trace("FWU Awaiting notification failed");
                         notificationSubscription.Dispose();
@@ -113,9 +113,13 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
             this.Characteristic.SetValue(request.Data);
 
-            await this.peripheralController.WriteValue(this.Characteristic, GattWriteType.Default);
+            if (!await this.peripheralController.WriteValue(this.Characteristic, GattWriteType.Default))
+            {
+                tcs.TrySetResult(null);
+            }
 
-            var result = await tcs.Task;
+            // the device answers by a notification; none within 5 s fails the request
+            var result = await Task.WhenAny(tcs.Task, Task.Delay(5000)) == tcs.Task ? tcs.Task.Result : null;
             updateSubscription.Dispose();
             return (result);
         }

@@ -119,7 +119,17 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 							return;
 
 						connectDfuSubscription = ConnectDfu(peripheral)
-							.Subscribe(tuple => OnDfuConnectionChanged(tuple), OnDfuConnectError, true);
+							.Subscribe(async tuple =>
+							{
+								try
+								{
+									await OnDfuConnectionChanged(tuple);
+								}
+								catch (Exception exception)
+								{
+									HandleException(exception);
+								}
+							}, OnDfuConnectError, true);
 					}
 
 					void OnDfuConnectError(Exception exception)
@@ -253,7 +263,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 												// the init packet or a part of it already sent
 												state = (resumeOffset >= firmware.InitPacket.Length)
 													? FirmwareUpdateState.ExecuteCommandForInitPacket
-													: FirmwareUpdateState.SendInitPacket;
+													: FirmwareUpdateState.SendInitPacketCreateCommand;
 											}
 											else
 											{
@@ -421,6 +431,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
 								case FirmwareUpdateState.SendDataObject:
 									state = await SendDataObject(dfuPacket, resumeOffset, packetSize, firmware, action);
+									if (state == FirmwareUpdateState.Failed)
+										error = "UpdateFirmware: SendDataObject failed";
 									break;
 
 								case FirmwareUpdateState.ExecuteCommand:
