@@ -14,7 +14,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
         public override bool Equals(object obj)
         {
-            return Equals(obj as UUID);
+            return Equals((obj as ComparableUuid)?.Uuid ?? obj as UUID);
         }
 
         public bool Equals(UUID o)
