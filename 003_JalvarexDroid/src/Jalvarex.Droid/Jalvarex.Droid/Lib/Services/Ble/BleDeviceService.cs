@@ -191,6 +191,11 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                                 await action(peripheralConnection);
                                 this.batteryLevelChangedSubscribers.Fire(tuple2.Item2);
                             }
+                            else
+                            {
+                                onErrorAction(new Exception("BleService.ConnectPeripheral InitJalvarexCharacteristics failed. Disconnecting."));
+                                await peripheralConnectionController.Disconnect();
+                            }
                         }
                         else if (state == ProfileState.Disconnected || state == ProfileState.Disconnecting)
                         {
@@ -578,7 +583,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
         private Task<bool> SendState(BlePeripheralConnectionAndroid blePeripheral, byte[] data, [System.Runtime.CompilerServices.CallerMemberName] string caller = null)
         {
-            var peripheralController = blePeripheral.PeripheralConnection;
+            var peripheralController = blePeripheral?.PeripheralConnection;
             if (peripheralController == null)
                 return Task.FromResult(false);
 
