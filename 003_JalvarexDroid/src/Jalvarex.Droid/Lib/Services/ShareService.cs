@@ -14,7 +14,7 @@ namespace Jalvarex.Droid.Lib.Services
             var intent = new Intent(Intent.ActionSend).SetType("text/plain")
                 .PutExtra(Intent.ExtraText, url == null ? content : $"{content} {url}")
                 .PutExtra(Intent.ExtraSubject, emailSubject);
-            Application.Context.StartActivity(Intent.CreateChooser(intent, null).AddFlags(ActivityFlags.NewTask));
+            Application.Context.StartActivity(Intent.CreateChooser(intent, (string)null).AddFlags(ActivityFlags.NewTask));
         }
     }
 }
