@@ -429,6 +429,7 @@ namespace Android.App
     public enum NotificationDefaults
     {
         Sound = 1,
+        Lights = 4,
         All = -1
     }
 

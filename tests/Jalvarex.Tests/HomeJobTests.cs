@@ -79,7 +79,8 @@ namespace Jalvarex.Tests
         }
 
         // J15: a helmet crash during a trip opens the accident screen with its alarm and the emergency number of the country (here the
-        // United Kingdom); confirmed, the alert reaches the contact with the position.
+        // United Kingdom); confirmed, the alert reaches the contact with the position; left unanswered, the alert goes at the end of the
+        // countdown with a silent notification.
         [Fact]
         public void AHelmetCrashOpensTheAccidentScreenAndTheAlertReachesTheContact()
         {
@@ -96,6 +97,10 @@ namespace Jalvarex.Tests
             Assert.Contains("Crash detected", screen);
             Assert.Contains("accident_titleLine2 TextView \"Alert sent\"", app.Do("tap accident_confirm"));
             api.WaitFor($"({Email}) sent to Bob", ", at 51.501, -0.12");
+
+            app.Do("tap accident_close");
+            app.Do("helmet crash");
+            Assert.DoesNotContain("sound:", app.WaitFor("\"Crash alert sent\"", 130));
         }
 
         // J27: the helmet nearby is paired on the rider's yes, reconnects by itself after a lost link, and is known at the next start.

@@ -45,7 +45,7 @@ namespace Jalvarex.Droid.Lib.Services
 			}
 			else
 			{
-				notification.SetDefaults((int) NotificationDefaults.All);
+				notification.SetDefaults((int) NotificationDefaults.Lights);
 			}
 
 			var builtNotification = notification.Build();
