@@ -184,6 +184,14 @@ namespace Android.App
                 service.OnDestroy();
         });
 
+        /// <summary>A system broadcast, to the app's receivers whose [IntentFilter] names its action.</summary>
+        public void SendBroadcast(Intent intent) => Looper.MainLooper.Post(() =>
+        {
+            foreach (var type in AppTypes().Where(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))
+                                                        && t.IsDefined(typeof(BroadcastReceiverAttribute))))
+                ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent);
+        });
+
         public virtual void ShowDialog(AlertDialog dialog) => Dialogs.Add(dialog);
 
         public virtual void DismissDialog(AlertDialog dialog) => Dialogs.Remove(dialog);

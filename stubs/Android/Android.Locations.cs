@@ -1,5 +1,5 @@
-// Stand-in for Mono.Android's Android.Locations namespace: providers all enabled, fixes given by the host, a geocoder over a short
-// table of countries.
+// Stand-in for Mono.Android's Android.Locations namespace: providers enabled unless the host turns location off, fixes given by the
+// host, a geocoder over a short table of countries.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,7 +46,10 @@ namespace Android.Locations
 
         public IList<string> AllProviders => new List<string> { PassiveProvider, GpsProvider, NetworkProvider };
 
-        public IList<string> GetProviders(bool enabledOnly) => AllProviders;
+        /// <summary>The phone's location setting: off, only the passive provider is enabled.</summary>
+        public bool Enabled { get; set; } = true;
+
+        public IList<string> GetProviders(bool enabledOnly) => enabledOnly && !Enabled ? new List<string> { PassiveProvider } : AllProviders;
 
         public Location GetLastKnownLocation(string provider) => last;
 

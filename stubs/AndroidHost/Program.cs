@@ -23,7 +23,7 @@
 //   menu <item>               a tap on an item of the options menu (action bar)
 //   helmet <event>            crash | mode <mode> | battery <percent> | disconnect | off | on (reconnect) | firmware <version>
 //   helmet show               prints the helmet's name, firmware, battery and mode, and the init packet and firmware of its last update
-//   gps <lat> <lon> <speed>   a GPS fix (speed in m/s)
+//   gps <lat> <lon> <speed>   a GPS fix (speed in m/s); gps off | on turns the phone's location off or on
 //   signin <email> <first> <last>   answers the Google or Facebook sign-in screen with that account ("signin cancel" cancels it)
 //   open <url>                a link handed to the app (the activity whose intent filter views that scheme)
 //   link <url>                a tap on a link to the URL in the web view on the screen
@@ -170,9 +170,13 @@ namespace Host
                 case "helmet":
                     Helmet(words);
                     break;
+                case "gps" when rest == "on" || rest == "off":
+                    ((LocationManager)Os.GetSystemService(Context.LocationService)).Enabled = rest == "on";
+                    Os.SendBroadcast(new Intent(LocationManager.ProvidersChangedAction));
+                    break;
                 case "gps":
                     if (words.Length != 3)
-                        throw new HostException("gps <lat> <lon> <speed in m/s>");
+                        throw new HostException("gps <lat> <lon> <speed in m/s>, or gps on|off");
                     ((LocationManager)Os.GetSystemService(Context.LocationService)).SetLocation(Number(words[0]), Number(words[1]), (float)Number(words[2]));
                     break;
                 case "signin":

@@ -12,7 +12,8 @@ namespace Jalvarex.Tests
     {
         private const string Email = "rider@example.com";
 
-        // J12: Home shows no helmet, then the paired helmet's name and battery, the map follows the rider, the call to action opens My info.
+        // J12: Home shows no helmet, then the paired helmet's name and battery, the map follows the rider, the call to action opens My info;
+        // with the phone's location turned off it asks for location.
         [Fact]
         public void HomeShowsTheHelmetItsBatteryTheMapAndTheCallToAction()
         {
@@ -34,6 +35,7 @@ namespace Jalvarex.Tests
             screen = app.Do("tap home_cto");
             Assert.Contains("[content_frame] MyInfoFragment", screen);
             Assert.Contains("home_cto Button \"Turn on eCall\"", screen);
+            Assert.Contains("home_cto Button \"Allow location access\"", app.Do("gps off"));
         }
 
         // J13: a trip starts, counts, pauses, resumes, stops on the run ended screen, resumes on Close, ends with the helmet; the API gets it.

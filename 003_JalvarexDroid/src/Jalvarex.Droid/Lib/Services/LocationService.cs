@@ -124,7 +124,7 @@ namespace Jalvarex.Droid.Lib.Services
 			whenGeolocAuthorizationChangedActions.Fire(IsGeolocAuthorized);
 		}
 
-		bool IsGeolocEnabled => locationManager.AllProviders.Except(IgnoredProviders).Any();
+		bool IsGeolocEnabled => locationManager.GetProviders(true).Except(IgnoredProviders).Any();
 
 		public Observable<IList<GeoPosition>> LocationChanged => new Observable<IList<GeoPosition>>(action =>
 		{
