@@ -39,7 +39,7 @@ namespace Android.App
 {
     public class AndroidHost
     {
-        public const string ExtraEmail = "email", ExtraFirstName = "first_name", ExtraLastName = "last_name";
+        public const string ExtraEmail = "email", ExtraFirstName = "first_name", ExtraLastName = "last_name", ExtraBirthday = "birthday";
 
         private static List<Type> appTypes;
         private static int assembliesSeen;
@@ -136,13 +136,13 @@ namespace Android.App
 
         /// <summary>
         /// Answers a sign-in screen of ExternalIntents (Google's or Facebook's) as the person would: with the account (the app gets a
-        /// token the replacement API accepts for it), or cancelled when email is null.
+        /// token the replacement API accepts for it, and the birthday if given), or cancelled when email is null.
         /// </summary>
-        public void AnswerSignIn((Activity From, Intent Intent, int RequestCode) request, string email, string firstName, string lastName)
+        public void AnswerSignIn((Activity From, Intent Intent, int RequestCode) request, string email, string firstName, string lastName, string birthday = null)
         {
             ExternalIntents.Remove(request);
-            DeliverResult(request.From, request.RequestCode, email == null ? Result.Canceled : Result.Ok,
-                email == null ? null : new Intent().PutExtra(ExtraEmail, email).PutExtra(ExtraFirstName, firstName).PutExtra(ExtraLastName, lastName));
+            DeliverResult(request.From, request.RequestCode, email == null ? Result.Canceled : Result.Ok, email == null ? null
+                : new Intent().PutExtra(ExtraEmail, email).PutExtra(ExtraFirstName, firstName).PutExtra(ExtraLastName, lastName).PutExtra(ExtraBirthday, birthday));
         }
 
         /// <summary>The provider token of a sign-in answer: base64 of the UTF-8 JSON {"Email","FirstName","LastName"}.</summary>

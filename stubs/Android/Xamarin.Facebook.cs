@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK (Xamarin.Facebook.Android, Xamarin.Facebook.Login): the login screen asks the person at the host
-// (AndroidHost.AnswerSignIn); the token is one the replacement API accepts for that account, the "me" request answers from it.
+// (AndroidHost.AnswerSignIn); the token is one the replacement API accepts for that account, the "me" request answers from it
+// (and the birthday the person gave).
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -44,7 +45,7 @@ namespace Xamarin.Facebook
                 return true;
             }
             AccessToken.CurrentAccessToken = new AccessToken(AndroidHost.ProviderToken(data), email,
-                data.GetStringExtra(AndroidHost.ExtraFirstName), data.GetStringExtra(AndroidHost.ExtraLastName));
+                data.GetStringExtra(AndroidHost.ExtraFirstName), data.GetStringExtra(AndroidHost.ExtraLastName), data.GetStringExtra(AndroidHost.ExtraBirthday));
             LoginCallback?.OnSuccess(new LoginResult(AccessToken.CurrentAccessToken));
             return true;
         }
@@ -59,12 +60,13 @@ namespace Xamarin.Facebook
 
     public class AccessToken : Java.Lang.Object
     {
-        internal AccessToken(string token, string email, string firstName, string lastName)
+        internal AccessToken(string token, string email, string firstName, string lastName, string birthday)
         {
             Token = token;
             Email = email;
             FirstName = firstName;
             LastName = lastName;
+            Birthday = birthday;
             Expires = new Java.Util.Date(DateTimeOffset.UtcNow.AddDays(60).ToUnixTimeMilliseconds());
         }
 
@@ -77,6 +79,7 @@ namespace Xamarin.Facebook
         internal string Email { get; }
         internal string FirstName { get; }
         internal string LastName { get; }
+        internal string Birthday { get; }
     }
 
     /// <summary>No profile server here: the current profile stays unknown and the app reads the names from the "me" request.</summary>
@@ -109,7 +112,7 @@ namespace Xamarin.Facebook
         public Org.Json.JSONObject JSONObject { get; }
     }
 
-    /// <summary>The "me" request, answered on the main thread with the account's e-mail and names.</summary>
+    /// <summary>The "me" request, answered on the main thread with the account's e-mail, names and birthday (null: none given).</summary>
     public class GraphRequest : Java.Lang.Object
     {
         private readonly AccessToken accessToken;
@@ -129,7 +132,7 @@ namespace Xamarin.Facebook
         {
             var me = new Org.Json.JSONObject(JsonSerializer.Serialize(new Dictionary<string, string>
             {
-                ["email"] = accessToken.Email, ["first_name"] = accessToken.FirstName, ["last_name"] = accessToken.LastName
+                ["email"] = accessToken.Email, ["first_name"] = accessToken.FirstName, ["last_name"] = accessToken.LastName, ["birthday"] = accessToken.Birthday
             }));
             Looper.MainLooper.Post(() => callback.OnCompleted(me, new GraphResponse(me)));
         }

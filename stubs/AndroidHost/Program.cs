@@ -24,7 +24,8 @@
 //   helmet <event>            crash | mode <mode> | battery <percent> | disconnect | off | on (reconnect) | firmware <version>
 //   helmet show               prints the helmet's name, firmware, battery and mode, and the init packet and firmware of its last update
 //   gps <lat> <lon> <speed>   a GPS fix (speed in m/s); gps off | on turns the phone's location off or on
-//   signin <email> <first> <last>   answers the Google or Facebook sign-in screen with that account ("signin cancel" cancels it)
+//   signin <email> <first> <last> [<birthday>]   answers the Google or Facebook sign-in screen with that account (Facebook gives
+//                             the birthday, MM/dd/yyyy, as its Graph API does; "signin cancel" cancels it)
 //   open <url>                a link handed to the app (the activity whose intent filter views that scheme)
 //   link <url>                a tap on a link to the URL in the web view on the screen
 //   pick <file>               answers the open gallery or camera screen with that picture
@@ -186,10 +187,10 @@ namespace Host
                         throw new HostException("no sign-in screen is open");
                     if (words.FirstOrDefault() == "cancel")
                         Os.AnswerSignIn(request, null, null, null);
-                    else if (words.Length == 3)
-                        Os.AnswerSignIn(request, words[0], words[1], words[2]);
+                    else if (words.Length == 3 || words.Length == 4)
+                        Os.AnswerSignIn(request, words[0], words[1], words[2], words.ElementAtOrDefault(3));
                     else
-                        throw new HostException("signin <email> <first name> <last name>, or signin cancel");
+                        throw new HostException("signin <email> <first name> <last name> [<birthday MM/dd/yyyy>], or signin cancel");
                     break;
                 case "open":
                     Open(rest);

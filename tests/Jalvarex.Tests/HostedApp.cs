@@ -9,7 +9,7 @@ namespace Jalvarex.Tests
 {
     // Runs the app on the Android host (stubs/AndroidHost, built with this project) as a person uses it: pointed at the given API,
     // with a data folder of its own (pass DataFolder again, after Dispose, to start the app a second time on the same data), in the
-    // phone's language and region when a locale is given (e.g. "fr_FR.UTF-8").
+    // phone's language and region when a locale is given (e.g. "fr_FR.UTF-8"), in its time zone when one is given (e.g. "America/New_York").
     // Do sends a command and returns what the host printed for it: "! …" lines, then the screen ("--- screen: …" to "--- end").
     public sealed class HostedApp : IDisposable
     {
@@ -19,7 +19,7 @@ namespace Jalvarex.Tests
         private readonly List<string> log = new List<string>();
         private int screens;
 
-        public HostedApp(string apiUrl, string dataFolder = null, string locale = null)
+        public HostedApp(string apiUrl, string dataFolder = null, string locale = null, string timeZone = null)
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("jalvarex-app").FullName;
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
@@ -33,6 +33,8 @@ namespace Jalvarex.Tests
             start.Environment["JALVAREX_API_URL"] = apiUrl;
             if (locale != null)
                 start.Environment["LC_ALL"] = locale;
+            if (timeZone != null)
+                start.Environment["TZ"] = timeZone;
             process = new Process { StartInfo = start };
             process.OutputDataReceived += (s, e) => Received(output, e.Data);
             process.ErrorDataReceived += (s, e) => Received(log, e.Data);

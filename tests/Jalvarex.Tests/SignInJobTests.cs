@@ -116,13 +116,14 @@ namespace Jalvarex.Tests
             Assert.Contains("Password reset mail to ana@example.com: jalvarex://recover-password?id=", api.Output);
         }
 
-        // J08: Facebook signs up a new user with the names it gives (after the terms of use), and signs the same user in again.
+        // J08: Facebook signs up a new user with the names and birthday it gives (after the terms of use; My info shows the same date
+        // west of UTC), and signs the same user in again.
         [Fact]
-        public void FacebookSignsUpThenSignsIn() => SignUpThenSignIn("Facebook", "facebook");
+        public void FacebookSignsUpThenSignsIn() => SignUpThenSignIn("Facebook", "facebook", "01/15/1990");
 
-        // J09: the same with Google.
+        // J09: the same with Google, which gives no birthday.
         [Fact]
-        public void GoogleSignsUpThenSignsIn() => SignUpThenSignIn("Google", "google");
+        public void GoogleSignsUpThenSignsIn() => SignUpThenSignIn("Google", "google", "");
 
         // J10: the reset mail's link opens the new password screen; different passwords show their error; Save sets the new password once.
         [Fact]
@@ -148,14 +149,14 @@ namespace Jalvarex.Tests
             app.WaitFor($"error \"{Texts.ApiServer_GenericError}\"");
         }
 
-        private static void SignUpThenSignIn(string button, string provider)
+        private static void SignUpThenSignIn(string button, string provider, string birthday)
         {
             using var api = new HelmetApiServer();
-            using var app = new HostedApp(api.BaseUrl);
+            using var app = new HostedApp(api.BaseUrl, timeZone: "America/New_York");
             app.WaitFor(Welcome);
             app.Do("tap signIn_signIn");
             app.Do("tap " + button);
-            app.Do("signin ana@example.com Ana Lopez");
+            app.Do("signin ana@example.com Ana Lopez " + birthday);
             app.WaitFor(Texts.SignUpWithEmail_AcceptUsageConditions);
             app.Do("choose OK");
             app.WaitFor("--- screen: HomeActivity");
@@ -165,6 +166,9 @@ namespace Jalvarex.Tests
             Assert.Equal(("Ana", "Lopez"), ((string)user["FirstName"], (string)user["LastName"]));
 
             OpenMenu(app);
+            Assert.Contains($"myInfo_inputBirthDate TextInputEditText \"{birthday}\"", app.Do("tap menu_myInfo"));
+            app.Do("back");
+            app.Do("tap home_menu");
             app.Do("tap menu_logout");
             app.WaitFor(Expired);
             foreach (var command in new[] { "choose OK", "tap signIn_signIn", "tap " + button, "signin ana@example.com Ana Lopez" })

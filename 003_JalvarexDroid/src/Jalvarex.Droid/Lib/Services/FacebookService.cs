@@ -164,7 +164,7 @@ namespace Jalvarex.Droid.Lib.Services
             string email = jsonResult.IsNull("email") ? null : jsonResult.GetString("email");
             string birthdayStr = jsonResult.IsNull("birthday") ? null : jsonResult.GetString("birthday");
             DateTime dateOfBirth = DateTime.Now;
-            bool dateOfBirthParsed = birthdayStr!=null && System.DateTime.TryParse(birthdayStr, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.AssumeUniversal, out dateOfBirth);
+            bool dateOfBirthParsed = birthdayStr!=null && System.DateTime.TryParse(birthdayStr, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None, out dateOfBirth);
 
             string firstName = jsonResult.IsNull("first_name") ? null : jsonResult.GetString("first_name");
             string lastName = jsonResult.IsNull("last_name") ? null : jsonResult.GetString("last_name");
