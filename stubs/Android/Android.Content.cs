@@ -77,6 +77,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
+        GrantWriteUriPermission = 0x2,
         ClearTask = 0x8000,
         ResetTaskIfNeeded = 0x200000,
         ExcludeFromRecents = 0x800000,
@@ -163,6 +164,8 @@ namespace Android.Content
         public bool HasExtra(string name) => Extras.ContainsKey(name);
 
         public string GetStringExtra(string name) => Extras.GetString(name);
+
+        public IParcelable GetParcelableExtra(string name) => Extras.GetParcelable(name);
 
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
 

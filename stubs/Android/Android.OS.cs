@@ -43,6 +43,8 @@ namespace Android.OS
         public bool GetBoolean(string key, bool defaultValue = false) => values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
 
         public void PutParcelable(string key, IParcelable value) => values[key] = value;
+
+        public IParcelable GetParcelable(string key) => values.TryGetValue(key, out var value) ? value as IParcelable : null;
     }
 
     /// <summary>An object that can be put in a Bundle (Intent, Uri).</summary>

@@ -1,5 +1,5 @@
-// Stand-in for Mono.Android's Android.Provider namespace (MediaStore, Settings, ContactsContract and its data kinds) and for the contacts
-// provider behind ContentResolver.Query: a few contacts in a table.
+// Stand-in for Mono.Android's Android.Provider namespace (MediaStore, Settings, ContactsContract and its data kinds), for the contacts
+// provider behind ContentResolver.Query (a few contacts in a table) and for the files behind content URIs (gallery, FileProvider).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,6 +15,7 @@ namespace Android.Provider
     public static class MediaStore
     {
         public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+        public const string ExtraOutput = "output";
     }
 
     public static class Settings
@@ -211,7 +212,7 @@ namespace Android.Content
             return new MatrixCursor(columns, ordered.Select(r => columns.Select(c => r.GetValueOrDefault(c)).ToArray()).ToList());
         }
 
-        /// <summary>No provider here holds files.</summary>
+        /// <summary>No provider here holds contact photos.</summary>
         public AssetFileDescriptor OpenAssetFileDescriptor(Android.Net.Uri uri, string mode) => throw new FileNotFoundException($"No content provider: {uri}");
 
         private static IEnumerable<Dictionary<string, object>> EntityRows()
@@ -233,6 +234,38 @@ namespace Android.Content
                         ["mimetype"] = mimeType, ["data1"] = data1, ["data2"] = data2, ["data3"] = data3
                     };
             }
+        }
+    }
+}
+
+namespace Android.Content
+{
+    /// <summary>
+    /// The files behind content URIs: the gallery's pictures (content://media/external/images/media/n, see <see cref="AddImage"/>) and
+    /// the files a FileProvider shares.
+    /// </summary>
+    public partial class ContentResolver
+    {
+        private static readonly Dictionary<string, string> Files = new Dictionary<string, string>();
+
+        /// <summary>Puts the picture in the gallery and gives its content URI.</summary>
+        public static Android.Net.Uri AddImage(string path) => Share($"content://media/external/images/media/{Files.Count + 1}", path);
+
+        internal static Android.Net.Uri Share(string uri, string path)
+        {
+            lock (Files)
+                Files[uri] = Path.GetFullPath(path);
+            return Android.Net.Uri.Parse(uri);
+        }
+
+        public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(FilePath(uri));
+
+        public Stream OpenOutputStream(Android.Net.Uri uri) => File.Create(FilePath(uri));
+
+        private static string FilePath(Android.Net.Uri uri)
+        {
+            lock (Files)
+                return Files.TryGetValue(uri.ToString(), out var path) ? path : throw new FileNotFoundException($"No content provider: {uri}");
         }
     }
 }

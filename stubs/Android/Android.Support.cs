@@ -14,6 +14,13 @@ namespace Android.Support.V4.Content
     public static class ContextCompat
     {
     }
+
+    /// <summary>Shares an app's file with other apps by a content URI (the paths resource is not read: any file may be shared).</summary>
+    public class FileProvider : Java.Lang.Object
+    {
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
+            ContentResolver.Share($"content://{authority}/files/{System.IO.Path.GetFileName(file.Path)}", file.Path);
+    }
 }
 
 namespace Android.Support.V4.Text

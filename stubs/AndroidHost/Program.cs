@@ -203,7 +203,20 @@ namespace Host
                     if (picker.Intent == null || !File.Exists(rest))
                         throw new HostException("pick <picture file>, while the gallery or the camera is open");
                     Os.ExternalIntents.Remove(picker);
-                    Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.Parse(new Uri(Path.GetFullPath(rest)).AbsoluteUri)));
+                    // The gallery answers the picture's content URI. The camera writes it to the output the app gave, and answers no URI
+                    // (without an output, only a thumbnail, left out here).
+                    if (picker.Intent.Action == Intent.ActionGetContent)
+                        Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent().SetData(ContentResolver.AddImage(rest)));
+                    else
+                    {
+                        if (picker.Intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output)
+                        {
+                            using var picture = File.OpenRead(rest);
+                            using var target = Application.Context.ContentResolver.OpenOutputStream(output);
+                            picture.CopyTo(target);
+                        }
+                        Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent());
+                    }
                     break;
                 default:
                     throw new HostException($"unknown command \"{verb}\": tap, type, check, back, choose, input, menu, helmet, gps, signin, open, link, pick, wait, screen, quit");

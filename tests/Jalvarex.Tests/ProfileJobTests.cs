@@ -56,8 +56,8 @@ namespace Jalvarex.Tests
             Assert.DoesNotContain("menu_shutdownDevice Button", app.WaitFor("home_noDevice TextView \"No helmet\""));
         }
 
-        // J17: My info rejects a bad plate until fixed, keeps the birth date in the range offered, saves the E.164 phone and the
-        // names to the API, and shows after a restart what the API holds then.
+        // J17: My info takes a photo with the camera, rejects a bad plate until fixed, keeps the birth date in the range offered, saves
+        // the E.164 phone and the names to the API, and shows after a restart what the API holds then.
         [Fact]
         public void MyInfoRejectsABadPlateKeepsTheBirthDateInRangeAndSavesThePhoneAndTheNames()
         {
@@ -68,6 +68,11 @@ namespace Jalvarex.Tests
             {
                 Open(app, "menu_myInfo");
                 app.WaitFor("myInfo_inputPhoneRegion TextInputEditText \"+33\"");
+                var photo = Path.Combine(app.DataFolder, "me.png");
+                File.WriteAllBytes(photo, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+                app.Do("tap myInfo_addPicture");
+                app.Do("choose Take a photo");
+                Assert.Contains("myInfo_photo MvxPhotoView image", app.Do("pick " + photo));
                 app.Do("type myInfo_firstName Ana");
                 app.Do("type myInfo_phone 06 12 34 56 78");
                 Assert.Contains("myInfo_vehiculePlate EditText \"AB 12!\" hint \"Number plate\" error \"Letters, digits and dashes only\"",

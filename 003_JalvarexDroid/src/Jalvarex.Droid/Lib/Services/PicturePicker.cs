@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Provider;
+using Android.Support.V4.Content;
 using Jalvarex.Droid.Lib.Services;
 using MvvmCross;
 using MvvmCross.Platforms.Android;
@@ -12,7 +13,8 @@ using MvvmCross.Platforms.Android;
 namespace Valvonix.Mvvmcross.PicturePicker.Droid
 {
     /// <summary>
-    /// Asks the camera or the gallery app for a picture through the top activity and copies the file it answers to the target file.
+    /// Asks the camera or the gallery app for a picture through the top activity: the camera writes it to the target file (shared by
+    /// the app's file provider), the picture the gallery answers is copied to the target file.
     /// </summary>
     public class PicturePicker : IPicturePicker
     {
@@ -25,7 +27,8 @@ namespace Valvonix.Mvvmcross.PicturePicker.Droid
 
         public Task<bool> TakePicture(string targetFile, CancellationToken? cancel, int maxPixelWidth, int maxPixelHeight, int percentQuality, bool useFrontCamera, bool saveToGallery)
         {
-            return Pick(new Intent(MediaStore.ActionImageCapture), targetFile);
+            var output = FileProvider.GetUriForFile(Application.Context, Application.Context.PackageName + ".fileprovider", new Java.IO.File(targetFile));
+            return Pick(new Intent(MediaStore.ActionImageCapture).PutExtra(MediaStore.ExtraOutput, output).AddFlags(ActivityFlags.GrantWriteUriPermission), targetFile);
         }
 
         private static async Task<bool> Pick(Intent intent, string targetFile)
@@ -33,9 +36,13 @@ namespace Valvonix.Mvvmcross.PicturePicker.Droid
             if (!(Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity is IActivityWithCallback activity))
                 return false;
             var (result, data) = await activity.StartActivityForResult(intent);
+            if (intent.HasExtra(MediaStore.ExtraOutput))
+                return result == Result.Ok;
             if (result != Result.Ok || data?.Data == null)
                 return false;
-            File.Copy(new Uri(data.Data.ToString()).LocalPath, targetFile, true);
+            using (var input = Application.Context.ContentResolver.OpenInputStream(data.Data))
+            using (var output = File.Create(targetFile))
+                input.CopyTo(output);
             return true;
         }
     }
