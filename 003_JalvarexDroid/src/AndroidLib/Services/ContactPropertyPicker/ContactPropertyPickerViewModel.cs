@@ -124,7 +124,7 @@ namespace Jalvarex.Droid.Lib.Services
 
         private async Task ReadContacts(CancellationToken cancel)
         {
-            await InvokeOnMainThreadAsync(() => Items.Clear());
+            await InvokeOnMainThreadAsync(() => allItems.Clear());
             
             if (cancel.IsCancellationRequested) return;
 
@@ -133,8 +133,8 @@ namespace Jalvarex.Droid.Lib.Services
                 ContactPickerObject itemToAdd = null;
                 int insertPos = -1;
 
-                var itemPos = Items.FindIndex(c => c.ContactId == id && c is ContactPickerItem);
-                var item = itemPos == -1 ? null : (ContactPickerItem)Items[itemPos];
+                var itemPos = allItems.FindIndex(c => c.ContactId == id && c is ContactPickerItem);
+                var item = itemPos == -1 ? null : (ContactPickerItem)allItems[itemPos];
 
                 switch (data)
                 {
@@ -166,8 +166,8 @@ namespace Jalvarex.Droid.Lib.Services
                     }
                     else if (itemToAdd != null)
                     {
-                        insertPos = itemPos + 1 + Items.Skip(itemPos + 1).TakeWhile(item_ => item_.ContactId == id).Count();
-                        if (insertPos >= Items.Count)
+                        insertPos = itemPos + 1 + allItems.Skip(itemPos + 1).TakeWhile(item_ => item_.ContactId == id).Count();
+                        if (insertPos >= allItems.Count)
                         {
                             insertPos = -1;
                         }
@@ -177,8 +177,8 @@ namespace Jalvarex.Droid.Lib.Services
 
                     await InvokeOnMainThreadAsync(() =>
                     {
-                        if (insertPos == -1) Items.AddRange(items);
-                        else Items.InsertRange(insertPos, items);
+                        if (insertPos == -1) allItems.AddRange(items);
+                        else allItems.InsertRange(insertPos, items);
                     });
                 }
             }
