@@ -122,6 +122,13 @@ namespace Jalvarex.Droid.Lib.Services
             return Navigation.Close(this, new ContactPropertyPickerViewModelResult());
         }
 
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+                contactsServiceWhenAuthorizedObserver?.Dispose();
+            base.ViewDestroy(viewFinishing);
+        }
+
         private async Task ReadContacts(CancellationToken cancel)
         {
             await InvokeOnMainThreadAsync(() => allItems.Clear());
