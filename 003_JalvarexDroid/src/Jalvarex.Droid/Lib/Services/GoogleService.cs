@@ -199,22 +199,24 @@ namespace Jalvarex.Droid.Lib.Services
 			};
 		}
 
-		public void Logout()
+		public async Task Logout()
 		{
 			var gso = new GoogleSignInOptions.Builder(GoogleSignInOptions.DefaultSignIn)
 				.Build();
 
+			var tcsConnect = new TaskCompletionSource<bool>();
 			var apiClient = new GoogleApiClient.Builder(Android.App.Application.Context)
 				.AddApi(Auth.GOOGLE_SIGN_IN_API, gso)
+				.AddOnConnectionFailedListener(result => { tcsConnect.TrySetResult(false); })
+				.AddConnectionCallbacks(connected => { tcsConnect.TrySetResult(true); })
 				.Build()
 				;
 			
 			try
 			{
-				var signOutAsync = Auth.GoogleSignInApi.SignOut(apiClient).AsAsync<IResult>();
-#pragma warning disable VAP2001
-				_ = signOutAsync.Result;
-#pragma warning restore VAP2001
+				apiClient.Connect();
+				if (await tcsConnect.Task)
+					await Auth.GoogleSignInApi.SignOut(apiClient).AsAsync<IResult>();
 			}
 			finally
 			{
