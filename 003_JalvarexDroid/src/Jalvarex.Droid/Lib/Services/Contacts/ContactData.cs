@@ -210,7 +210,12 @@ namespace Jalvarex.Droid.Lib.Services.Contacts
         public string FileNiceId { get; set; }
         public byte[] Thumbnail { get; set; }
         public Bitmap ThumbnailAsBitmap() => BitmapFactory.DecodeStream(new System.IO.MemoryStream(Thumbnail));
-        public Bitmap FileIdAsBitmap(Android.Content.ContentResolver contentResolver) => BitmapFactory.DecodeStream(contentResolver.OpenAssetFileDescriptor(Android.Net.Uri.Parse(FileId), "r").CreateInputStream());
+        public Bitmap FileIdAsBitmap(Android.Content.ContentResolver contentResolver)
+        {
+            using (var descriptor = contentResolver.OpenAssetFileDescriptor(Android.Net.Uri.Parse(FileId), "r"))
+            using (var stream = descriptor.CreateInputStream())
+                return BitmapFactory.DecodeStream(stream);
+        }
         public ContactDataType DataType => ContactDataType.Photo;
         public bool IsEmpty => string.IsNullOrWhiteSpace(FileId) && (Thumbnail == null || Thumbnail.Length == 0);
 
