@@ -282,6 +282,8 @@ namespace Jalvarex.Droid
                     catch (Exception ex)
                     {
                         Vap.Error(ex.ToLongString());
+                        if (!maskExceptions)
+                            tcs.TrySetException(ex);
                     }
                     finally
                     {
@@ -310,6 +312,8 @@ namespace Jalvarex.Droid
                     catch (Exception ex)
                     {
                         Vap.Error(ex.ToLongString());
+                        if (!maskExceptions)
+                            tcs.TrySetException(ex);
                     }
                     finally
                     {
