@@ -139,13 +139,14 @@ namespace Jalvarex.Droid.Lib.Services
 		{
 			if (thread != null)
 			{
+				var stoppedThread = thread;
+				thread = null;
 				StopForeground(true);
 				LocationServices.FusedLocationApi.RemoveLocationUpdatesAsync(createGoogleClientTask.Result, this)
 					.ContinueWith(t =>
 					{
-						thread.Quit();
-						thread.Dispose();
-						thread = null;
+						stoppedThread.Quit();
+						stoppedThread.Dispose();
 					});
 			}
 		}
