@@ -214,7 +214,10 @@ namespace Jalvarex.Droid.Lib.Services
 			isDestroyed = true;
 			this.locationServiceControlSubscription?.Dispose();
 			this.locationServiceControlSubscription = null;
+			StopLocationUpdates();
 			StopForeground(true);
+			if (createGoogleClientTask.IsCompleted)
+				createGoogleClientTask.Result?.Disconnect();
 		}
 
 		protected override void Dispose(bool disposing)
