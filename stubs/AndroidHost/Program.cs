@@ -25,8 +25,9 @@
 //   helmet <event>            crash | mode <mode> | battery <percent> | disconnect | off | on (reconnect) | firmware <version>
 //                             | acc <packets> (acceleration packets it streams)
 //   helmet show               prints the helmet's name, firmware, battery and mode, and the init packet and firmware of its last update
-//   gps <lat> <lon> <speed>   a GPS fix (speed in m/s)
-//   signin <email> <first> <last>   answers the Google or Facebook sign-in screen with that account ("signin cancel" cancels it)
+//   gps <lat> <lon> <speed>   a GPS fix (speed in m/s); gps off | on turns the phone's location off or on
+//   signin <email> <first> <last> [<birthday>]   answers the Google or Facebook sign-in screen with that account (Facebook gives
+//                             the birthday, MM/dd/yyyy, as its Graph API does; "signin cancel" cancels it)
 //   open <url>                a link handed to the app (the activity whose intent filter views that scheme)
 //   link <url>                a tap on a link to the URL in the web view on the screen
 //   pick <file>               answers the open gallery or camera screen with that picture
@@ -175,9 +176,13 @@ namespace Host
                 case "helmet":
                     Helmet(words);
                     break;
+                case "gps" when rest == "on" || rest == "off":
+                    ((LocationManager)Os.GetSystemService(Context.LocationService)).Enabled = rest == "on";
+                    Os.SendBroadcast(new Intent(LocationManager.ProvidersChangedAction));
+                    break;
                 case "gps":
                     if (words.Length != 3)
-                        throw new HostException("gps <lat> <lon> <speed in m/s>");
+                        throw new HostException("gps <lat> <lon> <speed in m/s>, or gps on|off");
                     ((LocationManager)Os.GetSystemService(Context.LocationService)).SetLocation(Number(words[0]), Number(words[1]), (float)Number(words[2]));
                     break;
                 case "signin":
@@ -187,10 +192,10 @@ namespace Host
                         throw new HostException("no sign-in screen is open");
                     if (words.FirstOrDefault() == "cancel")
                         Os.AnswerSignIn(request, null, null, null);
-                    else if (words.Length == 3)
-                        Os.AnswerSignIn(request, words[0], words[1], words[2]);
+                    else if (words.Length == 3 || words.Length == 4)
+                        Os.AnswerSignIn(request, words[0], words[1], words[2], words.ElementAtOrDefault(3));
                     else
-                        throw new HostException("signin <email> <first name> <last name>, or signin cancel");
+                        throw new HostException("signin <email> <first name> <last name> [<birthday MM/dd/yyyy>], or signin cancel");
                     break;
                 case "open":
                     Open(rest);
@@ -203,7 +208,20 @@ namespace Host
                     if (picker.Intent == null || !File.Exists(rest))
                         throw new HostException("pick <picture file>, while the gallery or the camera is open");
                     Os.ExternalIntents.Remove(picker);
-                    Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.Parse(new Uri(Path.GetFullPath(rest)).AbsoluteUri)));
+                    // The gallery answers the picture's content URI. The camera writes it to the output the app gave, and answers no URI
+                    // (without an output, only a thumbnail, left out here).
+                    if (picker.Intent.Action == Intent.ActionGetContent)
+                        Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent().SetData(ContentResolver.AddImage(rest)));
+                    else
+                    {
+                        if (picker.Intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output)
+                        {
+                            using var picture = File.OpenRead(rest);
+                            using var target = Application.Context.ContentResolver.OpenOutputStream(output);
+                            picture.CopyTo(target);
+                        }
+                        Os.DeliverResult(picker.From, picker.RequestCode, Result.Ok, new Intent());
+                    }
                     break;
                 default:
                     throw new HostException($"unknown command \"{verb}\": tap, swipe, type, check, back, choose, input, menu, helmet, gps, signin, open, link, pick, wait, screen, quit");

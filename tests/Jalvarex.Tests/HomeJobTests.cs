@@ -12,7 +12,8 @@ namespace Jalvarex.Tests
     {
         private const string Email = "rider@example.com";
 
-        // J12: Home shows no helmet, then the paired helmet's name and battery, the map follows the rider, the call to action opens My info.
+        // J12: Home shows no helmet, then the paired helmet's name and battery, the map follows the rider, the call to action opens My info;
+        // with the phone's location turned off it asks for location.
         [Fact]
         public void HomeShowsTheHelmetItsBatteryTheMapAndTheCallToAction()
         {
@@ -34,6 +35,7 @@ namespace Jalvarex.Tests
             screen = app.Do("tap home_cto");
             Assert.Contains("[content_frame] MyInfoFragment", screen);
             Assert.Contains("home_cto Button \"Turn on eCall\"", screen);
+            Assert.Contains("home_cto Button \"Allow location access\"", app.Do("gps off"));
         }
 
         // J13: a trip starts, counts, pauses, resumes, stops on the run ended screen, resumes on Close, ends with the helmet; the API gets it.
@@ -79,7 +81,8 @@ namespace Jalvarex.Tests
         }
 
         // J15: a helmet crash during a trip opens the accident screen with its alarm and the emergency number of the country (here the
-        // United Kingdom); confirmed, the alert reaches the contact with the position.
+        // United Kingdom); confirmed, the alert reaches the contact with the position; left unanswered, the alert goes at the end of the
+        // countdown with a silent notification.
         [Fact]
         public void AHelmetCrashOpensTheAccidentScreenAndTheAlertReachesTheContact()
         {
@@ -96,6 +99,10 @@ namespace Jalvarex.Tests
             Assert.Contains("Crash detected", screen);
             Assert.Contains("accident_titleLine2 TextView \"Alert sent\"", app.Do("tap accident_confirm"));
             api.WaitFor($"({Email}) sent to Bob", ", at 51.501, -0.12");
+
+            app.Do("tap accident_close");
+            app.Do("helmet crash");
+            Assert.DoesNotContain("sound:", app.WaitFor("\"Crash alert sent\"", 130));
         }
 
         // J27: the helmet nearby is paired on the rider's yes, reconnects by itself after a lost link, and is known at the next start.

@@ -139,13 +139,14 @@ namespace Jalvarex.Droid.Lib.Services
 		{
 			if (thread != null)
 			{
+				var stoppedThread = thread;
+				thread = null;
 				StopForeground(true);
 				LocationServices.FusedLocationApi.RemoveLocationUpdatesAsync(createGoogleClientTask.Result, this)
 					.ContinueWith(t =>
 					{
-						thread.Quit();
-						thread.Dispose();
-						thread = null;
+						stoppedThread.Quit();
+						stoppedThread.Dispose();
 					});
 			}
 		}
@@ -213,7 +214,10 @@ namespace Jalvarex.Droid.Lib.Services
 			isDestroyed = true;
 			this.locationServiceControlSubscription?.Dispose();
 			this.locationServiceControlSubscription = null;
+			StopLocationUpdates();
 			StopForeground(true);
+			if (createGoogleClientTask.IsCompleted)
+				createGoogleClientTask.Result?.Disconnect();
 		}
 
 		protected override void Dispose(bool disposing)
