@@ -27,8 +27,7 @@ namespace Valvonix.Toolbox.Tools
 
         public static T NokResult<T>() where T : ApiResult, new()
         {
-            var result = new T { ErrorCode = ApiErrorCode.Generic, ErrorText = "Generic nok" };
-            return result;
+            return new T { ErrorCode = ApiErrorCode.Generic, ErrorText = "Generic nok" };
         }
 
         public ApiErrorCode ErrorCode { get; set; }
@@ -44,7 +43,7 @@ namespace Valvonix.Toolbox.Tools
         [JsonIgnore] public HttpStatusCode ResponseStatusCode { get; set; }
         [JsonIgnore] public HttpResponseHeaders ResponseHeaders { get; set; }
 
-        public bool IsSuccess => (int) ErrorCode >= (int) ApiErrorCode.Success;
+        public bool IsSuccess => ErrorCode >= ApiErrorCode.Success;
 
         public bool IsCancelled => ErrorCode == ApiErrorCode.Cancelled;
 
