@@ -60,14 +60,14 @@ namespace Valvonix.Services
 				return;
 
 			var caller = safeApiCallerService;
-			var log = new LogEntry
+			var entry = new LogEntry
 				{
 					Id = await safeStorageService.GetNextId<LogEntry>(), 
 					Date = System.DateTimeOffset.Now, 
 					Message = message
 				};
 
-			caller.Send(log, log.Id, false);
+			caller.Send(entry, entry.Id, false);
 		}
 	}
 }

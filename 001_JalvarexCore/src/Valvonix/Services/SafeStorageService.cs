@@ -331,7 +331,7 @@ namespace Valvonix.Services
 			}
 		}
 		
-		public async Task SetMultipleDateCreated(IEnumerable<int> storedObjectId, DateTimeOffset dateCreated)
+		public async Task SetMultipleDateCreated(IEnumerable<int> storedObjectIds, DateTimeOffset dateCreated)
 		{
 			await syncDb.WaitAsync();
 			
@@ -340,7 +340,7 @@ namespace Valvonix.Services
 				db.BeginTransaction();
 				try
 				{
-					foreach (var objectId in storedObjectId)
+					foreach (var objectId in storedObjectIds)
 					{
 						var obj = db.Find<StoredObject>(objectId);
 						if (obj != null)

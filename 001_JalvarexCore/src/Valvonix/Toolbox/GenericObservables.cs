@@ -12,8 +12,7 @@ namespace Valvonix.Toolbox
             {
                 subscriber = (Subscriber<T>)observable.Subscribe(t =>
                 {
-                    var newT = action(t);
-                    outAction(newT);
+                    outAction(action(t));
                 }, onErrorAction,  false);
                 return () =>
                 {

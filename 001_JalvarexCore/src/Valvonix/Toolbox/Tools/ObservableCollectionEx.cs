@@ -130,7 +130,7 @@ namespace Valvonix.Toolbox.Tools
             if (notifyChanged)
             {
                 OnPropertyChanged("Item[]");
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, (object)item, newIndex, oldIndex));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, item, newIndex, oldIndex));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Valvonix.Toolbox.Tools
         public sealed class NoLogger : IBestLogger
         {
             public bool TraceEnabled => false;
-            private static readonly NoLogger BestLogger = new NoLogger();
+            private static readonly NoLogger Instance = new NoLogger();
             public void Trace(Func<string> s, bool traceEnabled = true, string method = null, int lineNumber = 0)
             {
             }
@@ -194,8 +194,7 @@ namespace Valvonix.Toolbox.Tools
 
                 if (response.Content != null)
                 {
-                    var r = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    responseBody = r;
+                    responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (log.TraceEnabled)
                     {
                         log.Trace(() => $"Response:\r\nStatus-Code: {response.StatusCode}\r\nContent-Type: {response.Content.Headers?.ContentType?.MediaType}\r\n"

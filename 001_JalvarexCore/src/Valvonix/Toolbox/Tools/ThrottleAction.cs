@@ -13,7 +13,7 @@ namespace Valvonix.Toolbox.Tools
         private readonly ConcurrentDictionary<string, CancellationTokenSource> actions
             = new ConcurrentDictionary<string, CancellationTokenSource>();
 
-        private readonly ConcurrentDictionary<string, CancellationTokenSource> actions2
+        private readonly ConcurrentDictionary<string, CancellationTokenSource> addedActions
             = new ConcurrentDictionary<string, CancellationTokenSource>();
 
         public ThrottleAction(TimeSpan delayBeforeAction, CancellationToken cancelAll)
@@ -26,7 +26,7 @@ namespace Valvonix.Toolbox.Tools
         {
             CancellationTokenSource cts;
             if (this.actions.TryRemove(key, out cts)) cts.Cancel();
-            if (this.actions2.TryRemove(key, out cts)) cts.Cancel();
+            if (this.addedActions.TryRemove(key, out cts)) cts.Cancel();
 
             cts = new CancellationTokenSource();
             this.actions[key] = cts;
@@ -36,10 +36,10 @@ namespace Valvonix.Toolbox.Tools
         public void AddThrottle(string key, TimeSpan delay, Action action)
         {
             CancellationTokenSource cts;
-            if (this.actions2.TryRemove(key, out cts)) cts.Cancel();
+            if (this.addedActions.TryRemove(key, out cts)) cts.Cancel();
 
             cts = new CancellationTokenSource();
-            this.actions2[key] = cts;
+            this.addedActions[key] = cts;
             RunAction(delay, key, action, cts.Token);
         }
 
@@ -47,7 +47,7 @@ namespace Valvonix.Toolbox.Tools
         {
             CancellationTokenSource cts;
             if(this.actions.TryRemove(key, out cts)) cts.Cancel();
-            if(this.actions2.TryRemove(key, out cts)) cts.Cancel();
+            if(this.addedActions.TryRemove(key, out cts)) cts.Cancel();
 
             action();
         }
@@ -70,7 +70,7 @@ namespace Valvonix.Toolbox.Tools
                 action();
             }
             if (this.actions.TryGetValue(key, out var current) && current.Token == cancel)
-                this.actions.TryRemove(key, out var cts2);
+                this.actions.TryRemove(key, out _);
         }
     }
 }
