@@ -46,9 +46,7 @@ namespace Jalvarex.Lib.Services
         private async Task<DfuStreamZipResult> LoadFromStream(Stream zipStream)
         {
             var zip = new System.IO.Compression.ZipArchive(zipStream, System.IO.Compression.ZipArchiveMode.Read);
-            var entry = (System.IO.Compression.ZipArchiveEntry)null;
-
-            entry = zip.GetEntry("manifest.json");
+            var entry = zip.GetEntry("manifest.json");
             if (entry == null)
                 return DfuStreamZipResult.NoManifest;
 

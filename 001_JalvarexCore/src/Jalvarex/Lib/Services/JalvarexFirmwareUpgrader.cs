@@ -77,8 +77,7 @@ namespace Jalvarex.Lib.Services
 
 
 			log.Trace("JalvarexFirmwareUpgrader new firmware starting flash process");
-			var gotResult = await UpdateFirmware(peripheralConnection, dfuFirmware, onFinished);
-			return gotResult;
+			return await UpdateFirmware(peripheralConnection, dfuFirmware, onFinished);
 		}
 
 
@@ -120,8 +119,7 @@ namespace Jalvarex.Lib.Services
 			if (hwInfo.Manufacturer.ToLowerInvariant() != "apple")
 			{
 				//avoid disturbing the user if already cancelled recently
-				var dateLastCancelled = userSession.DateLastUpdateCancelled;
-				if (dateLastCancelled.AddHours(24) > DateTime.Now)
+				if (userSession.DateLastUpdateCancelled.AddHours(24) > DateTime.Now)
 				{
 					return false;
 				}
@@ -292,9 +290,7 @@ namespace Jalvarex.Lib.Services
 				});
 
 
-				var result = await jalvarexService.SwitchToDfu(peripheralConnection);
-
-				if (!result)
+				if (!await jalvarexService.SwitchToDfu(peripheralConnection))
 				{
 					log.Error($"Updatefirmware SwitchToDfu failed");
 

@@ -9,7 +9,6 @@ using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Resources;
 using Jalvarex.ViewModels;
 using Jalvarex.ViewModels.Home;
-using Home = Jalvarex.ViewModels.Home;
 using MvvmCross;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
@@ -94,24 +93,24 @@ namespace Jalvarex.Lib.Services
             return subscription.Dispose;
         }, true);
 
-        public async Task SetJalvarexLightMode(Home.LightMode oldLighMode, Home.LightMode newLighMode)
+        public async Task SetJalvarexLightMode(LightMode oldLightMode, LightMode newLightMode)
         {
             if (CurrentConnection == null || !isJalvarexConnected)
                 return;
 
-            var oldOn = (oldLighMode & Home.LightMode.On) != 0;
-            var newOn = (newLighMode & Home.LightMode.On) != 0;
+            var oldOn = (oldLightMode & LightMode.On) != 0;
+            var newOn = (newLightMode & LightMode.On) != 0;
 
             if (!oldOn && newOn)
                 await bleService.SetJalvarexMode(CurrentConnection, JalvarexMode.LightOn);
             else if (oldOn && !newOn)
                 await bleService.SetJalvarexMode(CurrentConnection, JalvarexMode.LightOff);
 
-            oldLighMode &= ~Home.LightMode.On;
-            newLighMode &= ~Home.LightMode.On;
+            oldLightMode &= ~LightMode.On;
+            newLightMode &= ~LightMode.On;
 
-            if (oldLighMode != newLighMode)
-                await bleService.SetJalvarexMode(CurrentConnection, newLighMode == Home.LightMode.Warning ? JalvarexMode.Error : JalvarexMode.Charging);
+            if (oldLightMode != newLightMode)
+                await bleService.SetJalvarexMode(CurrentConnection, newLightMode == LightMode.Warning ? JalvarexMode.Error : JalvarexMode.Charging);
         }
 
         public JalvarexService(IUserSession userSession, IBleService bleService, IMvxLog logger, IMvxMessenger messenger)
@@ -195,8 +194,7 @@ namespace Jalvarex.Lib.Services
         {
             if (currentConnection != null)
             {
-                var device = currentConnection.Peripheral;
-                ignoreDevices.Add(device.Id);
+                ignoreDevices.Add(currentConnection.Peripheral.Id);
                 deviceDisconnectedTask = new TaskCompletionSource<object>();
                 await bleService.DisconnectPeripheral(currentConnection);
                 log.Trace("jalvarexService: bleService.DisconnectPeripheral awaiting disconnected");

@@ -149,18 +149,18 @@ namespace Jalvarex.Lib.Services
         async Task<bool> SendLogs(CancellationToken cancel)
         {
             var items = await SafeStorageService.GetLastCreated<LogEntry>(50);
-            var notes = items.OrderBy(item => item.Item1).ToList();
-            if (notes.Count == 0)
+            var sortedItems = items.OrderBy(item => item.Item1).ToList();
+            if (sortedItems.Count == 0)
                 return false;
 
-            var result = await api.SetLogs(notes.Select(o => o.Item3).ToList(), cancel).ConfigureAwait(false);
+            var result = await api.SetLogs(sortedItems.Select(o => o.Item3).ToList(), cancel).ConfigureAwait(false);
             if (result.IsSuccess)
             {
-                await SafeStorageService.RemoveStoredObjects(notes.Select(o => o.Item1).ToList());
+                await SafeStorageService.RemoveStoredObjects(sortedItems.Select(o => o.Item1).ToList());
             }
             else
             {
-                await SafeStorageService.SetMultipleDateCreated(notes.Select(o => o.Item1).ToList(), DateTimeOffset.Now.AddSeconds(30));
+                await SafeStorageService.SetMultipleDateCreated(sortedItems.Select(o => o.Item1).ToList(), DateTimeOffset.Now.AddSeconds(30));
             }
 
             return true;

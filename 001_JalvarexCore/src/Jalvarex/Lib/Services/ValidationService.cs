@@ -117,7 +117,7 @@ namespace Jalvarex.Lib.Services
         }
 
         /// <inheritdoc />
-        public List<string> ValidatePhoneNumber(string phone, Action<string> i8NPhoneAction)
+        public List<string> ValidatePhoneNumber(string phone, Action<string> internationalPhoneAction)
         {
             var messages = new List<string>();
             if (!isInitReady)
@@ -144,7 +144,7 @@ namespace Jalvarex.Lib.Services
                     }
                     else
                     {
-                        i8NPhoneAction(pnu.Format(phoneNumber, PhoneNumberFormat.E164));
+                        internationalPhoneAction(pnu.Format(phoneNumber, PhoneNumberFormat.E164));
                     }
                 }
                 catch (NumberParseException)

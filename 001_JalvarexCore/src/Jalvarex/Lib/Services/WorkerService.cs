@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Jalvarex.ApiModels.Entities;
 using Jalvarex.ApiSharedPcl.Entities;
 using Jalvarex.Lib.Models;
 using Jalvarex.Lib.Resources;
@@ -85,12 +86,12 @@ namespace Jalvarex.Lib.Services
                 if (!userSession.EnableEcall || userSession.AccessToken == null)
                     return;
 
-                var ct = currentTrip;
-                if (ct == null)
+                var trip = currentTrip;
+                if (trip == null)
                     return;
 
-                var cca = currentCrashAlert;
-                if (cca != null)
+                var crashAlert = currentCrashAlert;
+                if (crashAlert != null)
                 {
                     if (accDataReceived > 400)
                         return;
@@ -107,15 +108,15 @@ namespace Jalvarex.Lib.Services
                 var speed = new Speed
                 {
                     Id = await safeStorageService.GetNextId<Speed>(),
-                    CrashAlertId = cca?.Id,
-                    CrashAlertUniqueId = cca?.UniqueId,
-                    TripUniqueId = ct.UniqueId,
+                    CrashAlertId = crashAlert?.Id,
+                    CrashAlertUniqueId = crashAlert?.UniqueId,
+                    TripUniqueId = trip.UniqueId,
                     UniqueId = Guid.NewGuid(),
                     DateCreated = DateTimeOffset.Now,
                     DataString = dataString,
                 };
 
-                if (cca != null)
+                if (crashAlert != null)
                     safeApiCallerService.Send(new SafeApiCallerService.CrashSpeed { Speed = speed }, speed.Id);
                 else
                     safeApiCallerService.Send(speed, speed.Id);
@@ -123,13 +124,13 @@ namespace Jalvarex.Lib.Services
 
             crashDetectedSubscription = jalvarexService.CrashDetected.SubscribeSafe(async unused =>
             {
-                var ct = currentTrip;
-                var conditionsOk = userSession.EnableEcall && userSession.AccessToken != null && ct != null && lastGeoPosition != null;
+                var trip = currentTrip;
+                var conditionsOk = userSession.EnableEcall && userSession.AccessToken != null && trip != null && lastGeoPosition != null;
                 if (!CanChangeHomeStateTo(HomeState.AccidentDetected, true) || !conditionsOk)
                 {
                     if (!conditionsOk)
                     {
-                        log.Trace($"crash ignored: enableEcall:{userSession.EnableEcall} AccessToken:{(userSession.AccessToken != null ? "non null" : "null")} currentTrip:{ct?.Id} canChange:{CanChangeHomeStateTo(HomeState.AccidentDetected, true)} lastGeoPosition:{lastGeoPosition?.Id} homeState:{currentHomeState}");
+                        log.Trace($"crash ignored: enableEcall:{userSession.EnableEcall} AccessToken:{(userSession.AccessToken != null ? "non null" : "null")} currentTrip:{trip?.Id} canChange:{CanChangeHomeStateTo(HomeState.AccidentDetected, true)} lastGeoPosition:{lastGeoPosition?.Id} homeState:{currentHomeState}");
                         await Task.Delay(100);
                         StopCrashAlert();
                     }
@@ -138,10 +139,10 @@ namespace Jalvarex.Lib.Services
 
                 await RefreshLastLocation();
 
-                if (userSession.User.Claims?.Split(';').Contains("distributor") != true
+                if (userSession.User.Claims?.Split(';').Contains(UserInfo.DistributeurClaim) != true
                     && lastGeoPosition.Speed is double speed && speed < 10d / 3.6d)
                 {
-                    log.Trace($"crash ignored: speed<10Km/h ({speed}m/s) currentTrip:{ct.Id}");
+                    log.Trace($"crash ignored: speed<10Km/h ({speed}m/s) currentTrip:{trip.Id}");
                     await Task.Delay(100);
                     StopCrashAlert();
                     return;
@@ -151,24 +152,24 @@ namespace Jalvarex.Lib.Services
                 var lastGeoPositions = this.lastGeoPositions.ToList();
                 foreach (var geoPosition in lastGeoPositions)
                 {
-                    geoPosition.TripId = ct.Id;
-                    geoPosition.TripUniqueId = ct.UniqueId;
+                    geoPosition.TripId = trip.Id;
+                    geoPosition.TripUniqueId = trip.UniqueId;
                     geoPosition.UniqueId = Guid.NewGuid();
                 }
 
                 accDataReceived = 0;
 
-                var cc = currentCrashAlert = new CrashAlert
+                var crashAlert = currentCrashAlert = new CrashAlert
                 {
                     Id = await safeStorageService.GetNextId<CrashAlert>(),
                     UniqueId = Guid.NewGuid(),
-                    TripId = ct.Id,
+                    TripId = trip.Id,
                     DateCreated = DateTimeOffset.Now,
                     LastGeoPositions = lastGeoPositions,
-                    Trip = ct,
+                    Trip = trip,
                 };
 
-                safeApiCallerService.SendPriority(cc, cc.Id);
+                safeApiCallerService.SendPriority(crashAlert, crashAlert.Id);
 
                 log.Trace($"Crash detected !");
 
