@@ -102,7 +102,7 @@ namespace Jalvarex.ViewModels.Home
 				}
 				else
 				{
-					ModelState.AddApiError((int)r.ErrorCode == -999 ? nameof(CurrentPassword) : nameof(NewPassword), r);
+					ModelState.AddApiError(r.ErrorCode == ApiErrorCode.SignInUserInvalidCredentials ? nameof(CurrentPassword) : nameof(NewPassword), r);
 				}
 			}
 		}, () => ModelState.IsValid);

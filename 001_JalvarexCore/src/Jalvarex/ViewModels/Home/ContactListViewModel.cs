@@ -97,10 +97,10 @@ namespace Jalvarex.ViewModels.Home
 						RaisePropertyChanged(nameof(IsEmpty));
 					}
 
-					var refreshUserTask = await apiClient.RefreshUser(BackCancel.Token);
-					if (refreshUserTask.IsSuccess)
+					var refreshUserResult = await apiClient.RefreshUser(BackCancel.Token);
+					if (refreshUserResult.IsSuccess)
 					{
-						userSession.User = refreshUserTask.User;
+						userSession.User = refreshUserResult.User;
 						userSession.SaveSession();
 						DisplayName = userSession.User.DisplayName;
 						ValidateForm();

@@ -30,7 +30,7 @@ namespace Jalvarex.ViewModels.Home
         private readonly IMvxLog log;
 
         private readonly IDisposable userSessionChangedSubscription;
-        private readonly IDisposable geolocAuthorizationSubsbcription;
+        private readonly IDisposable geolocAuthorizationSubscription;
         private IDisposable batteryLevelChangeSubscription;
         private readonly CallToActionManager callToActionManager = new CallToActionManager();
         private IDisposable positionFoundChangedMessageSubscription;
@@ -42,7 +42,7 @@ namespace Jalvarex.ViewModels.Home
         private LightMode jalvarexLightMode;
         private string jalvarexBatteryCharge;
         private int jalvarexBatteryChargePercent;
-        private string shouldOpen;
+        private string screenToOpen;
         private bool isLightControlOn = true;
         private string statusImage = "res:images.deviceNok";
         private Timer2 timer;
@@ -245,7 +245,7 @@ namespace Jalvarex.ViewModels.Home
             };
 
 
-            geolocAuthorizationSubsbcription = locationService.GeolocAuthorizationChanged.Subscribe(isGeolocAuthorized =>
+            geolocAuthorizationSubscription = locationService.GeolocAuthorizationChanged.Subscribe(isGeolocAuthorized =>
             {
                 if (isGeolocAuthorized == true)
                 {
@@ -287,13 +287,13 @@ namespace Jalvarex.ViewModels.Home
 
         public override Task Initialize()
         {
-            shouldOpen = Parameter;
+            screenToOpen = Parameter;
             return Task.FromResult(false);
         }
 
         protected async override void ViewAppearingFirstTime()
         {
-            if (shouldOpen == "myInfo")
+            if (screenToOpen == "myInfo")
             {
                 await Navigation.Navigate<MyInfoViewModel>();
             }
@@ -332,7 +332,7 @@ namespace Jalvarex.ViewModels.Home
                     }
                 });
 
-            workerService.JalvarexLightModeChanged += WorkerServiceOnJalvarexLighModeChanged;
+            workerService.JalvarexLightModeChanged += WorkerServiceOnJalvarexLightModeChanged;
             workerService.RideChanged += WorkerServiceOnRideChanged;
 
             jalvarexService.PropertyChanged += (sender, args) =>
@@ -625,7 +625,7 @@ namespace Jalvarex.ViewModels.Home
             RideTime = timeStr;
         }
 
-        private async void WorkerServiceOnJalvarexLighModeChanged(object o, EventArgs eventArgs)
+        private async void WorkerServiceOnJalvarexLightModeChanged(object o, EventArgs eventArgs)
         {
             await SetJalvarexLightMode(workerService.JalvarexLightMode, false);
         }
@@ -659,7 +659,7 @@ namespace Jalvarex.ViewModels.Home
                 isDisposed = true;
                 BackCancel.Cancel();
 
-                geolocAuthorizationSubsbcription?.Dispose();
+                geolocAuthorizationSubscription?.Dispose();
                 batteryLevelChangeSubscription?.Dispose();
                 userSessionChangedSubscription?.Dispose();
 
@@ -667,7 +667,7 @@ namespace Jalvarex.ViewModels.Home
 
                 if (workerService != null)
                 {
-                    workerService.JalvarexLightModeChanged -= WorkerServiceOnJalvarexLighModeChanged;
+                    workerService.JalvarexLightModeChanged -= WorkerServiceOnJalvarexLightModeChanged;
                     workerService.HomeStateChanging -= WorkerServiceOnHomeStateChanging;
                     workerService.RideChanged -= WorkerServiceOnRideChanged;
                 }

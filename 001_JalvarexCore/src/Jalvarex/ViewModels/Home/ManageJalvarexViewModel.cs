@@ -41,9 +41,9 @@ namespace Jalvarex.ViewModels.Home
             adapterStatusSubscription = bleTransientService.AdapterStatus.Subscribe(status => RefreshScan(status == BluetoothActivationStatus.On));
         }
 
-        private async Task RefreshScan(bool bleAdapaterConnected = true)
+        private async Task RefreshScan(bool bleAdapterConnected = true)
         {
-            log.Trace($"RefreshScan bleAdapaterConnected:{bleAdapaterConnected}");
+            log.Trace($"RefreshScan bleAdapterConnected:{bleAdapterConnected}");
             nearbyPeripheralsSubscription?.Dispose();
             nearbyPeripheralsSubscription = null;
             await InvokeOnMainThreadAsync(() =>
@@ -59,7 +59,7 @@ namespace Jalvarex.ViewModels.Home
                 var knownOfflines = jalvarexService.KnownDevices.Where(peripheral => peripheral.Id != connectedId).Select(peripheral => new BleDeviceViewModel { Style = BleDeviceItemStyle.KnownOffline, PeripheralConnection = new BlePeripheralConnection { Peripheral = peripheral } });
                 BleDeviceItems.AddRange(knownOfflines);
             });
-            if (bleAdapaterConnected)
+            if (bleAdapterConnected)
             {
                 nearbyPeripheralsSubscription = bleTransientService.NearbyPeripherals().Subscribe(async connection =>
                 {
@@ -212,8 +212,8 @@ namespace Jalvarex.ViewModels.Home
 
                 case BleDeviceItemStyle.KnownVisibleNonConnectable:
                 case BleDeviceItemStyle.KnownOffline: //Offline
-                    int knowNonConnecatablechoice = await ui.Menu(BackCancel.Token, true, null, Texts.Cancel, Texts.ManageJalvarex_Forget);
-                    if (knowNonConnecatablechoice == 1)
+                    int knownNonConnectableChoice = await ui.Menu(BackCancel.Token, true, null, Texts.Cancel, Texts.ManageJalvarex_Forget);
+                    if (knownNonConnectableChoice == 1)
                     {
                         jalvarexService.ForgetJalvarex(item.PeripheralConnection.Peripheral.Id, item.Style != BleDeviceItemStyle.KnownOffline);
                         if (item.Style == BleDeviceItemStyle.KnownOffline)

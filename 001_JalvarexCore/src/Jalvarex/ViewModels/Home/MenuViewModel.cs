@@ -25,7 +25,7 @@ namespace Jalvarex.ViewModels.Home
 
         public bool CanShutdownDevice { get; private set; }
 
-        public MenuViewModel(IHardwareInfo hwInfo, UserSession userSession, IMvxMessenger messenger, IRemoteLogService rls, WorkerServiceFactory workerService) : base(true)
+        public MenuViewModel(IHardwareInfo hwInfo, UserSession userSession, IMvxMessenger messenger, IRemoteLogService remoteLogService, WorkerServiceFactory workerServiceFactory) : base(true)
         {
             this.userSession = userSession;
             this.messenger = messenger;
@@ -35,7 +35,7 @@ namespace Jalvarex.ViewModels.Home
                 RaisePropertyChanged(nameof(PhotoUrl));
             });
 
-            CanShutdownDevice = workerService.JalvarexService?.IsJalvarexConnected ?? false;
+            CanShutdownDevice = workerServiceFactory.JalvarexService?.IsJalvarexConnected ?? false;
             deviceConnectionStateChangedSubscription = messenger.SubscribeOnMainThread<MvxMessage<DeviceConnectionStateChanged>>(message => {
                 CanShutdownDevice = message.Data.IsConnected;
                 RaisePropertyChanged(nameof(CanShutdownDevice));
@@ -43,7 +43,7 @@ namespace Jalvarex.ViewModels.Home
             });
 
             var isIot = "";
-            if (rls.IsLogging)
+            if (remoteLogService.IsLogging)
                 Version = $"{hwInfo.AppVersion} #{hwInfo.AppBuildVersion} {isIot} logging";
             else
                 Version = $"{hwInfo.AppVersion} #{hwInfo.AppBuildVersion} {isIot}";

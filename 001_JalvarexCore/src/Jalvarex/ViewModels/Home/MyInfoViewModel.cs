@@ -174,14 +174,14 @@ namespace Jalvarex.ViewModels.Home
         public IMvxAsyncCommand ChooseCountryCommand => MakeCommand(async () =>
         {
             var orderedCountries = countries.Values.OrderBy(v => v).Cast<object>().ToList();
-            var vm = new WheelPickerSheetViewModelOptions
+            var options = new WheelPickerSheetViewModelOptions
             {
                 Headline = Texts.MyInfo_ChooseCountry,
                 SelectedItemsIndex = new List<int> { orderedCountries.IndexOf(this.Country) },
                 DoneTitle = Texts.SignUpWithEmail_PhoneRegionPickerDone,
                 ItemsSource = new List<IList<object>> { orderedCountries },
             };
-            var list = await this.Navigation.Navigate<WheelPickerSheetViewModel, WheelPickerSheetViewModelOptions, List<int>>(vm, PresentationConstants.PresentModalBundle);
+            var list = await this.Navigation.Navigate<WheelPickerSheetViewModel, WheelPickerSheetViewModelOptions, List<int>>(options, PresentationConstants.PresentModalBundle);
             if (list != null)
             {
                 this.Country = (string)orderedCountries.Skip(list[0]).First();
@@ -195,7 +195,7 @@ namespace Jalvarex.ViewModels.Home
             var date = DateOfBirth ?? today.AddYears(-30);
             var min = today.AddYears(-90);
             var max = today.AddYears(-10);
-            var vm = new DatePickerSheetViewModelOptions
+            var options = new DatePickerSheetViewModelOptions
             {
                 Headline = Texts.MyInfo_BirthDate,
                 DoneTitle = Texts.SignUpWithEmail_PhoneRegionPickerDone,
@@ -203,7 +203,7 @@ namespace Jalvarex.ViewModels.Home
                 MaxDate = max,
                 InitialDate = date,
             };
-            var result = await this.Navigation.Navigate<DatePickerSheetViewModel, DatePickerSheetViewModelOptions, DatePickerSheetViewModelResult>(vm, PresentationConstants.PresentModalBundle);
+            var result = await this.Navigation.Navigate<DatePickerSheetViewModel, DatePickerSheetViewModelOptions, DatePickerSheetViewModelResult>(options, PresentationConstants.PresentModalBundle);
             this.DateOfBirth = result.SelectedDate;
         });
         
@@ -244,8 +244,7 @@ namespace Jalvarex.ViewModels.Home
 
             if (index >= 2)
             {
-                var folder = App.CacheFolderPath;
-                var targetFile = Path.Combine(folder, $"profilePic-{Guid.NewGuid()}.img");
+                var targetFile = Path.Combine(App.CacheFolderPath, $"profilePic-{Guid.NewGuid()}.img");
                 bool succeed;
                 if (index == 2) succeed = await picturePicker.ChoosePictureFromLibrary(targetFile, null, 500, 500, 80);
                 else succeed = await picturePicker.TakePicture(targetFile, null, 500, 500, 0, true, false);
@@ -260,7 +259,7 @@ namespace Jalvarex.ViewModels.Home
         
         public IMvxAsyncCommand SelectPhoneRegionCommand => MakeCommand(async () =>
         {
-            var vm = new WheelPickerSheetViewModelOptions
+            var options = new WheelPickerSheetViewModelOptions
             {
                 Headline = Texts.SignUpWithEmail_PhoneRegionPickerTitle,
                 SelectedItemsIndex = new List<int> { JalvarexRegions.Values.ToList().IndexOf(this.PhoneRegion) },
@@ -271,7 +270,7 @@ namespace Jalvarex.ViewModels.Home
                     return $"{region} {kp.Value}";
                 }).Cast<object>().ToList() },
             };
-            var list = await this.Navigation.Navigate<WheelPickerSheetViewModel, WheelPickerSheetViewModelOptions, List<int>>(vm, PresentationConstants.PresentModalBundle);
+            var list = await this.Navigation.Navigate<WheelPickerSheetViewModel, WheelPickerSheetViewModelOptions, List<int>>(options, PresentationConstants.PresentModalBundle);
             if (list != null)
             {
                 PhoneRegion = JalvarexRegions.Values.Skip(list[0]).First();
@@ -298,9 +297,9 @@ namespace Jalvarex.ViewModels.Home
                     if (phone.Length > 25)
                         ModelState.AddModelError(nameof(Phone), Texts.Form_FieldTooLong);
                     else
-                        ModelState.AddModelError(nameof(Phone), validationService.ValidatePhoneNumber(this.User.Phone, i8NPhone =>
+                        ModelState.AddModelError(nameof(Phone), validationService.ValidatePhoneNumber(this.User.Phone, internationalPhone =>
                         {
-                            this.User.Phone = i8NPhone;
+                            this.User.Phone = internationalPhone;
                         }));
                 }
 

@@ -147,9 +147,9 @@ namespace Jalvarex.ViewModels.Signup
 		{
 			var serv = Mvx.Resolve<IGoogleService>();
 
-			var dismiss0 = new CancellationTokenSource();
-			ui.ActivityIndicator(dismiss0.Token);
-			var loginResult = await serv.Login(() => dismiss0.Cancel());
+			var loginIndicatorDismiss = new CancellationTokenSource();
+			ui.ActivityIndicator(loginIndicatorDismiss.Token);
+			var loginResult = await serv.Login(() => loginIndicatorDismiss.Cancel());
 
 			if (!string.IsNullOrWhiteSpace(loginResult?.User?.Email))
 			{

@@ -75,10 +75,9 @@ namespace Jalvarex.ViewModels.Signup
 
 		public override Task Initialize()
 		{
-			var param = Parameter;
 			user = new UserInfo()
 			{
-				Email = param.Email
+				Email = Parameter.Email
 			};
 				
 			var lang = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();
