@@ -26,7 +26,7 @@ namespace Valvonix
         private WheelItemAlign itemAlign;
         private int selectedItemIndex;
         private IList<object> itemsSource;
-        private float t;
+        private float wheelTextX;
 
 
         public CancellationTokenSource CancelCheckScrollSource = new CancellationTokenSource();
@@ -46,7 +46,7 @@ namespace Valvonix
 
         private float WheelTextX
         {
-            set { t = value; }
+            set { wheelTextX = value; }
         }
 
         public float WheelY;
@@ -107,7 +107,7 @@ namespace Valvonix
 
         #region public methods
         
-        public bool IsPosInRang(int position) => itemsSource != null && position >= 0 && position < itemsSource.Count;
+        public bool IsPosInRange(int position) => itemsSource != null && position >= 0 && position < itemsSource.Count;
         
         public void Dispose()
         {
@@ -128,16 +128,16 @@ namespace Valvonix
             CancelCheckScrollSource.Cancel();
             selectedItemIndex = SelectedItemIndexOriginal = -1;
             
-            if (itemsSource is INotifyCollectionChanged incc1)
+            if (itemsSource is INotifyCollectionChanged oldCollection)
             {
-                incc1.CollectionChanged -= DataSourceOnCollectionChanged;
+                oldCollection.CollectionChanged -= DataSourceOnCollectionChanged;
             }
 
             itemsSource = value;
             
-            if (itemsSource is INotifyCollectionChanged incc2)
+            if (itemsSource is INotifyCollectionChanged newCollection)
             {
-                incc2.CollectionChanged += DataSourceOnCollectionChanged;
+                newCollection.CollectionChanged += DataSourceOnCollectionChanged;
             }
         }
 

@@ -85,7 +85,7 @@ namespace Valvonix
             if (wheel.SelectedItemIndex == previous)
                 return;
             ShowItems(wheel);
-            SelectedItemsIndexChangedCommand?.Execute(Tuple.Create(wheelIndex, wheel.SelectedItemIndex, (IList<int>)SelectedItemsIndex));
+            SelectedItemsIndexChangedCommand?.Execute(Tuple.Create(wheelIndex, wheel.SelectedItemIndex, SelectedItemsIndex));
         }
 
         private View CreateWheelView(Wheel wheel)
@@ -112,8 +112,8 @@ namespace Valvonix
                 var position = wheel.VisibleItems[i];
                 position.ItemIndex = wheel.SelectedItemIndex - VisibleItemCount / 2 + i;
                 var itemView = (CheckedTextView)wheelView.GetChildAt(i);
-                itemView.Visibility = wheel.IsPosInRang(position.ItemIndex) ? ViewStates.Visible : ViewStates.Gone;
-                itemView.Text = wheel.IsPosInRang(position.ItemIndex) ? wheel.ItemsSource[position.ItemIndex]?.ToString() : null;
+                itemView.Visibility = wheel.IsPosInRange(position.ItemIndex) ? ViewStates.Visible : ViewStates.Gone;
+                itemView.Text = wheel.IsPosInRange(position.ItemIndex) ? wheel.ItemsSource[position.ItemIndex]?.ToString() : null;
                 itemView.Checked = position.ItemIndex == wheel.SelectedItemIndex;
             }
         }
