@@ -6,7 +6,7 @@ namespace Jalvarex.Droid
 	{
 		public partial class Drawable
 		{
-			// the notification small icon, set by number in NotificationService and LocationForegroundAndroidService
+			// the notification small icon of NotificationService and LocationForegroundAndroidService
 			public const int ic_notification = 0x7f020090;
 		}
 

@@ -66,8 +66,8 @@ namespace Jalvarex.Droid.Lib.Services
             {
                 searchText = newFilter;
                 var lowerSearchText = searchText.ToLowerInvariant();
-                var contacts = allItems.ToList().Where(o => o is ContactPickerItem c && c.FullNameLower?.Contains(lowerSearchText) == true).Select(o => o.ContactId).Distinct().ToHashSet();
-                var filter = allItems.Where(o => contacts.Contains(o.ContactId));
+                var matchingContactIds = allItems.ToList().Where(o => o is ContactPickerItem c && c.FullNameLower?.Contains(lowerSearchText) == true).Select(o => o.ContactId).Distinct().ToHashSet();
+                var filter = allItems.Where(o => matchingContactIds.Contains(o.ContactId));
                 Items = new ObservableCollectionEx<ContactPickerObject>(filter);
             }
 

@@ -30,7 +30,7 @@ namespace Jalvarex.Droid.Lib.Services
             get
             {
                 // Android version bellow 6 do not have to check permissions
-                if ((int) Build.VERSION.SdkInt < 23)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.M)
                     return true;
 
                 if (Application.Context.CheckSelfPermission(Manifest.Permission.ReadContacts) == Permission.Granted)
@@ -93,7 +93,7 @@ namespace Jalvarex.Droid.Lib.Services
             var emailList = contactRawDataList.Where(cp => cp is ContactDataEmail && !cp.IsEmpty).Cast<ContactDataEmail>().ToList();
             var phoneList = contactRawDataList.Where(cp => cp is ContactDataPhone && !cp.IsEmpty).Cast<ContactDataPhone>().ToList();
 
-            var contact = new RawContact
+            return new RawContact
             {
                 FirstName = contactDataName.FirstName,
                 MiddleName = contactDataName.MiddleName,
@@ -101,8 +101,6 @@ namespace Jalvarex.Droid.Lib.Services
                 Email = emailList.Count>0 ? emailList[0].Address : null,
                 PhoneNumber = phoneList.Count>0 ? phoneList[0].Number : null
             };
-
-            return contact;
         }
 
         private static IEnumerable<Tuple<long, IContactData>> Contact(global::Android.Net.Uri contactUri)
@@ -166,7 +164,7 @@ namespace Jalvarex.Droid.Lib.Services
             {
                 while (cursorContact.MoveToNext())
                 {
-                    string contantId = cursorContact.GetLong(0).ToString();
+                    string contactId = cursorContact.GetLong(0).ToString();
 
                     using (var cursor = Application.Context.ContentResolver.Query(
                         RawContactsEntity.ContentUri,
@@ -174,7 +172,7 @@ namespace Jalvarex.Droid.Lib.Services
                         "contact_id = ? and deleted = ? and data_id is not NULL",
                         new[]
                         {
-                            contantId,
+                            contactId,
                             "0" // filter deleted = 0
                         },
                         "contact_id,_id,data_id" // sort raw contacts id, so we group contact's row the right way

@@ -128,7 +128,7 @@ namespace Jalvarex.Droid.Lib.Services
             }
         }
 
-        private async Task<FacebookLoginResult> MapUserToUserInfo(LoginResult userInfo = null)
+        private async Task<FacebookLoginResult> MapUserToUserInfo(LoginResult loginResult = null)
         {
             var profilePictureWidth = (int)Math.Floor(global::Android.App.Application.Context.Resources.DisplayMetrics.WidthPixels / 3f);
  
@@ -144,10 +144,10 @@ namespace Jalvarex.Droid.Lib.Services
             }
 
             // Profile info
-            var cts = new TaskCompletionSource<GraphJsonObjectCallback.ResponseEventArgs>();
+            var tcs = new TaskCompletionSource<GraphJsonObjectCallback.ResponseEventArgs>();
 
             var callback = new GraphJsonObjectCallback();
-            callback.OnResponse += (sender, args) => cts.TrySetResult(args);
+            callback.OnResponse += (sender, args) => tcs.TrySetResult(args);
 
             using (var request = GraphRequest.NewMeRequest(accessToken, callback))
             {
@@ -155,7 +155,7 @@ namespace Jalvarex.Droid.Lib.Services
                 request.ExecuteAsync();
             }
 
-            var result = await cts.Task;
+            var result = await tcs.Task;
             
             callback.Dispose();
             var response = result.Response;

@@ -19,8 +19,8 @@ namespace Jalvarex.Droid.Lib.Services
 	[Android.Runtime.Preserve(AllMembers = true)]
 	class GoogleService : IGoogleService
 	{
-		const int GoogleResolutionResultCode = 6514;
-		const int GoogleSignInResultCode = 6515;
+		const int GoogleResolutionRequestCode = 6514;
+		const int GoogleSignInRequestCode = 6515;
 		
 		TaskCompletionSource<Tuple<int, Intent>> resolutionCallback;
 		TaskCompletionSource<Tuple<int, Intent>> signInCallback;
@@ -32,11 +32,11 @@ namespace Jalvarex.Droid.Lib.Services
 		public void OnActivityResult(int requestCode, int resultCode, Intent data)
 		{
 			Vap.Trace("GoogleService OnActivityResult");
-			if (requestCode == GoogleResolutionResultCode)
+			if (requestCode == GoogleResolutionRequestCode)
 			{
 				resolutionCallback?.TrySetResult(Tuple.Create(resultCode, data));
 			}
-			else if (requestCode == GoogleSignInResultCode)
+			else if (requestCode == GoogleSignInRequestCode)
 			{
 				signInCallback?.TrySetResult(Tuple.Create(resultCode, data));
 			}
@@ -87,7 +87,7 @@ namespace Jalvarex.Droid.Lib.Services
 					if (!connectionResult.IsSuccess && connectionResult.HasResolution)
 					{
 						resolutionCallback = new TaskCompletionSource<Tuple<int, Intent>>();
-						connectionResult.StartResolutionForResult(activity, GoogleResolutionResultCode);
+						connectionResult.StartResolutionForResult(activity, GoogleResolutionRequestCode);
 						await resolutionCallback.Task;
 						resolutionCallback = null;
 					}
@@ -129,7 +129,7 @@ namespace Jalvarex.Droid.Lib.Services
 					if (result.Status.HasResolution && isInteractive)
 					{
 						resolutionCallback = new TaskCompletionSource<Tuple<int, Intent>>();
-						result.Status.StartResolutionForResult(activity, GoogleResolutionResultCode);
+						result.Status.StartResolutionForResult(activity, GoogleResolutionRequestCode);
 						var resolutionResult = await resolutionCallback.Task;
 						resolutionCallback = null;
 						Vap.Trace($"TODO: use {resolutionResult} to determine if we should continue.");
@@ -141,7 +141,7 @@ namespace Jalvarex.Droid.Lib.Services
 				
 				signInCallback = new TaskCompletionSource<Tuple<int, Intent>>();
 				var signInIntent = Auth.GoogleSignInApi.GetSignInIntent(apiClient);
-				activity.StartActivityForResult(signInIntent, GoogleSignInResultCode);
+				activity.StartActivityForResult(signInIntent, GoogleSignInRequestCode);
 				Vap.Trace("GoogleService waiting for OnActivityResult");
 				var resultCodeWithData = await signInCallback.Task;
 				signInCallback = null;
@@ -155,7 +155,7 @@ namespace Jalvarex.Droid.Lib.Services
 				if (result.Status.HasResolution)
 				{
 					resolutionCallback = new TaskCompletionSource<Tuple<int, Intent>>();
-					result.Status.StartResolutionForResult(activity, GoogleResolutionResultCode);
+					result.Status.StartResolutionForResult(activity, GoogleResolutionRequestCode);
 					var resolutionResult = await resolutionCallback.Task;
 					resolutionCallback = null;
 					var resultCode = resolutionResult.Item1;

@@ -94,7 +94,7 @@ namespace Jalvarex.Droid.Lib.Services
 				.SetOngoing(true)
 				.SetContentTitle(title)
 				.SetContentText(text)
-				.SetSmallIcon(2130837648)
+				.SetSmallIcon(Resource.Drawable.ic_notification)
 				.SetContentIntent(PendingIntent.GetActivity(this, 0,
 					new Intent(this, typeof(HomeActivity)),
 					0))

@@ -31,15 +31,15 @@ namespace Jalvarex.Droid.Lib.Services
 
 			log.Trace("LocationProviderChangedReceiver {0}", intent.Action);
 			
-			if (intent.HasExtra("providerEnabled"))
+			if (intent.HasExtra(Android.Locations.LocationManager.KeyProviderEnabled))
 			{
-				var enabled = intent.GetBooleanExtra("providerEnabled", false);
+				var enabled = intent.GetBooleanExtra(Android.Locations.LocationManager.KeyProviderEnabled, false);
 				log.Trace("LocationProviderChangedReceiver enabled:{0}", enabled);
 			}
 			
-			if (intent.HasExtra("status"))
+			if (intent.HasExtra(Android.Locations.LocationManager.KeyStatusChanged))
 			{
-				var status = intent.GetIntExtra("status", 0);
+				var status = intent.GetIntExtra(Android.Locations.LocationManager.KeyStatusChanged, 0);
 				log.Trace("LocationProviderChangedReceiver status:{0}", status);
 			}
 

@@ -96,7 +96,7 @@ namespace Jalvarex.Droid.Lib.Services
 		{
 			var context = Application.Context;
 			context.StartService(new Intent(context, typeof(LocationForegroundAndroidService))
-								 .PutExtra("OptionsExtra", JsonConvert.SerializeObject(options)));
+								 .PutExtra(LocationForegroundAndroidService.OptionsExtra, JsonConvert.SerializeObject(options)));
 		}
 
 		void Stop()
@@ -151,7 +151,7 @@ namespace Jalvarex.Droid.Lib.Services
 				if (!IsGeolocEnabled)
 					return false;
 
-				if ((int)Build.VERSION.SdkInt < 23)
+				if (Build.VERSION.SdkInt < BuildVersionCodes.M)
 					return true; // below 23, permission are given when the user install the app
 
 				var context = Application.Context;
@@ -224,7 +224,7 @@ namespace Jalvarex.Droid.Lib.Services
 			if (loc is null)
 				return null;
 
-			var p = new GeoPosition
+			return new GeoPosition
 			{
 				DateCreated = TimeZoneInfo.ConvertTime(AndroidExtensions.ToDateTimeOffset(loc.Time), TimeZoneInfo.Local),
 				Direction = loc.HasBearing ? (short)Math.Round(loc.Bearing) : (short)-1,
@@ -233,7 +233,6 @@ namespace Jalvarex.Droid.Lib.Services
 				HorizontalPrecision = (int)Math.Round(loc.Accuracy),
 				Speed = loc.HasSpeed ? loc.Speed : (double?)null
 			};
-			return p;
 		}
 
 		public void Dispose()

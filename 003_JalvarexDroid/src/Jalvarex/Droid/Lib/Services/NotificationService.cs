@@ -26,7 +26,7 @@ namespace Jalvarex.Droid.Lib.Services
 			var notificationId = link.GetHashCode();
 			var notification = new NotificationCompat.Builder(context, "valvonixapp")
 							   .SetAutoCancel(true)
-							   .SetSmallIcon(2130837648)
+							   .SetSmallIcon(Resource.Drawable.ic_notification)
 							   .SetContentTitle(title)
 							   .SetContentText(body)
 							   .SetStyle(new NotificationCompat.BigTextStyle().BigText(body))

@@ -14,8 +14,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
         public static Guid AddressToGuid(this string address)
         {
             var addressBytes = address.Split(':').Select(c => byte.Parse(c, NumberStyles.HexNumber, CultureInfo.InvariantCulture)).Concat(new byte[2]).ToArray();
-            var guid = new Guid(0, 0, 0, addressBytes);
-            return guid;
+            return new Guid(0, 0, 0, addressBytes);
         }
 
 
@@ -23,9 +22,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
         // https://stackoverflow.com/questions/25557712/Android-ble-getting-bluetoothdevice-from-address/36033338
         public static string GuidToAddress(Guid id)
         {
-            var str = id.ToByteArray().Skip(8).Take(6).Aggregate(new StringBuilder(), (sb, b) => sb.Append(b.ToString("X2")).Append(':'), sb => sb.Remove(sb.Length - 1, 1).ToString());
-
-            return str;
+            return id.ToByteArray().Skip(8).Take(6).Aggregate(new StringBuilder(), (sb, b) => sb.Append(b.ToString("X2")).Append(':'), sb => sb.Remove(sb.Length - 1, 1).ToString());
         }
 
 

@@ -146,8 +146,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                         if (state == ProfileState.Connected)
                         {
                             this.log.Trace($"BleService.ConnectPeripheral starting DiscoverJalvarexHardwareInfo");
-                            var tuple2 = await this.DiscoverJalvarexHardwareInfo(peripheralConnectionController);
-                            if (tuple2 == null)
+                            var hardwareInfoAndBattery = await this.DiscoverJalvarexHardwareInfo(peripheralConnectionController);
+                            if (hardwareInfoAndBattery == null)
                             {
                                 this.log.Trace($"BleService.ConnectPeripheral DiscoverJalvarexHardwareInfo failed. Disconnecting.");
 
@@ -156,8 +156,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                                 return;
                             }
 
-                            peripheralConnection.HardwareInfo = tuple2.Item1;
-                            peripheralConnection.LastBatteryLevel = tuple2.Item2;
+                            peripheralConnection.HardwareInfo = hardwareInfoAndBattery.Item1;
+                            peripheralConnection.LastBatteryLevel = hardwareInfoAndBattery.Item2;
 
                             var previousState = peripheralConnection.State;
                             peripheralConnection.State = BluetoothPeripheralState.Initializing;
@@ -189,7 +189,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
                                 this.log.Trace($"BleService.ConnectPeripheral notifying subscribers for {peripheralConnection.State}");
                                 await action(peripheralConnection);
-                                this.batteryLevelChangedSubscribers.Fire(tuple2.Item2);
+                                this.batteryLevelChangedSubscribers.Fire(hardwareInfoAndBattery.Item2);
                             }
                             else
                             {
@@ -495,8 +495,8 @@ namespace Jalvarex.Droid.Lib.Services.Ble
         private async Task SetJalvarexFirmwareOptions(PeripheralConnectionController connection, FirmwareOptions options)
         {
             this.log.Trace($"setting jalvarex firmware options to {options.Estimate1} {options.Estimate2} {options.Inclination}°");
-            await this.SendState(connection, new byte[] { 0x13 }.Concat(this.ConvertInt32(options.Estimate1)).ToArray(), nameof(SetJalvarexFirmwareOptions));
-            await this.SendState(connection, new byte[] { 0x14 }.Concat(this.ConvertInt32(options.Estimate2)).ToArray(), nameof(SetJalvarexFirmwareOptions));
+            await this.SendState(connection, new byte[] { (byte)PrivateJalvarexMode.Estimate1 }.Concat(this.ConvertInt32(options.Estimate1)).ToArray(), nameof(SetJalvarexFirmwareOptions));
+            await this.SendState(connection, new byte[] { (byte)PrivateJalvarexMode.Estimate2 }.Concat(this.ConvertInt32(options.Estimate2)).ToArray(), nameof(SetJalvarexFirmwareOptions));
             await this.SendState(connection, new byte[] { (byte)PrivateJalvarexMode.InclinationThreshold }.Concat(this.ConvertInt16(options.Inclination)).ToArray(), nameof(SetJalvarexFirmwareOptions));
         }
 

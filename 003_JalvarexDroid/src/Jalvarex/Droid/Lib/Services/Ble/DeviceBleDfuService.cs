@@ -21,9 +21,9 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 	internal class DeviceBleDfuService : IBleDfuService
 	{
 		readonly IMvxLog log;
-		static readonly ComparableUuid BleNrfDfuService = (ComparableUuid)"FE59";
-		static readonly ComparableUuid BleNrfSecureDfuPacket = (ComparableUuid)"8EC90002-F315-4F60-9FB8-838830DAEA50";
-		static readonly ComparableUuid BleNrfSecureDfuControlPoint = (ComparableUuid)"8EC90001-F315-4F60-9FB8-838830DAEA50";
+		static readonly ComparableUuid BleNrfDfuService = "FE59";
+		static readonly ComparableUuid BleNrfSecureDfuPacket = "8EC90002-F315-4F60-9FB8-838830DAEA50";
+		static readonly ComparableUuid BleNrfSecureDfuControlPoint = "8EC90001-F315-4F60-9FB8-838830DAEA50";
 		const string BleJalvarexDeviceNameWhenInDfu = "DfuJALVAREX";
 
 		private readonly IBleAdapterManager bleManager;
@@ -171,10 +171,10 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 
 							if (!isFirmwareSent)
 							{
-								var state2 = BluetoothActivationStatus.Off;
-								bleManager.AdapterState.Subscribe(status => state2 = status).Dispose();
+								var adapterState = BluetoothActivationStatus.Off;
+								bleManager.AdapterState.Subscribe(status => adapterState = status).Dispose();
 
-								if (--connectRetryCount > 0 && state2 == BluetoothActivationStatus.On)
+								if (--connectRetryCount > 0 && adapterState == BluetoothActivationStatus.On)
 								{
 									action(new FirmwareUpdateStatus { State = FirmwareUpdateStatusState.Scanning });
 									HandleAdapterStateOn(BluetoothActivationStatus.On);
@@ -459,7 +459,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 							error = null;
 
 
-						} while ((int)state < (int)FirmwareUpdateState.Finished);
+						} while (state < FirmwareUpdateState.Finished);
 					}
 
 					action(new FirmwareUpdateStatus { State = FirmwareUpdateStatusState.Scanning });

@@ -77,7 +77,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
 				var locked = await readWriteLock.WaitAsync(5000);
                 try
                 {
-                    var devices = ((BluetoothManager) Android.App.Application.Context.GetSystemService("bluetooth")).GetConnectedDevices(ProfileType.Gatt);
+                    var devices = ((BluetoothManager) Android.App.Application.Context.GetSystemService(Android.Content.Context.BluetoothService)).GetConnectedDevices(ProfileType.Gatt);
                     var connectionDeviceAddress = connection.Device.Address;
                     if (devices.All(cd => cd.Address != connectionDeviceAddress))
                     {

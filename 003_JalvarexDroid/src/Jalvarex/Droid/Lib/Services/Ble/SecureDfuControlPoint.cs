@@ -26,9 +26,9 @@ namespace Jalvarex.Droid.Lib.Services.Ble
             return await this.peripheralController.EnableNotification(this.Characteristic);
         }
 
-        public async Task<bool> SendNext(int prnValue, SecureDfuPacket secureDfuPacket, IDfuFirmware firmware, int packetOffset, int packetLenght, Action<int> progress)
+        public async Task<bool> SendNext(int prnValue, SecureDfuPacket secureDfuPacket, IDfuFirmware firmware, int packetOffset, int packetLength, Action<int> progress)
         {
-            log.Trace($"SendNext packetOffset:{packetOffset} prnValue:{prnValue} packetLenght:{packetLenght}");
+            log.Trace($"SendNext packetOffset:{packetOffset} prnValue:{prnValue} packetLength:{packetLength}");
             TaskCompletionSource<bool> tcs = null;
 
             secureDfuPacket.ResetCounters();
@@ -47,14 +47,14 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                     tcs?.TrySetResult(true);
                 });
 
-            int prnCount = secureDfuPacket.CountSendNextPrn(prnValue, firmware, packetOffset, packetLenght);
+            int prnCount = secureDfuPacket.CountSendNextPrn(prnValue, firmware, packetOffset, packetLength);
             int maxCalls = Math.Max(0, prnCount - 1);
 
             for (int i = 0; i < prnCount; i++)
             {
                 tcs = new TaskCompletionSource<bool>();
                 log.Trace($"FWU Sending packet #{i}");
-                if (!await secureDfuPacket.SendNext(prnValue, firmware, packetOffset, packetLenght, progress))
+                if (!await secureDfuPacket.SendNext(prnValue, firmware, packetOffset, packetLength, progress))
                 {
                     log.Trace($"FWU Sending packet #{i} failed");
 

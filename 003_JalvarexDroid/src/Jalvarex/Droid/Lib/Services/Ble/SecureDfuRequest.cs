@@ -12,19 +12,19 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 switch (this.Command)
                 {
                     case SecureDfuRequestCommand.CreateDataObject:
-                        return new byte[] { 0x01, 0x02, (byte)Size, (byte)(Size >> 8), (byte)(Size >> 16), (byte)(Size >> 24) };
+                        return new byte[] { (byte)SecureDfuOpCode.CreateObject, (byte)SecureDfuProcedureType.Data, (byte)Size, (byte)(Size >> 8), (byte)(Size >> 16), (byte)(Size >> 24) };
                     case SecureDfuRequestCommand.CreateCommandObject:
-                        return new byte[] { 0x01, 0x01, (byte)Size, (byte)(Size >> 8), (byte)(Size >> 16), (byte)(Size >> 24) };
+                        return new byte[] { (byte)SecureDfuOpCode.CreateObject, (byte)SecureDfuProcedureType.Command, (byte)Size, (byte)(Size >> 8), (byte)(Size >> 16), (byte)(Size >> 24) };
                     case SecureDfuRequestCommand.ReadCommandObjectInfo:
-                        return new byte[] { 0x06, 0x01 };
+                        return new byte[] { (byte)SecureDfuOpCode.ReadObjectInfo, (byte)SecureDfuProcedureType.Command };
                     case SecureDfuRequestCommand.ReadDataObjectInfo:
-                        return new byte[] { 0x06, 0x02 };
+                        return new byte[] { (byte)SecureDfuOpCode.ReadObjectInfo, (byte)SecureDfuProcedureType.Data };
                     case SecureDfuRequestCommand.SetPacketReceiptNotification:
-                        return new byte[] { 0x02, (byte)this.Size, (byte)(this.Size >> 8) };
+                        return new byte[] { (byte)SecureDfuOpCode.SetPrnValue, (byte)this.Size, (byte)(this.Size >> 8) };
                     case SecureDfuRequestCommand.CalculateChecksumCommand:
-                        return new byte[] { 0x03 };
+                        return new byte[] { (byte)SecureDfuOpCode.CalculateChecksum };
                     case SecureDfuRequestCommand.ExecuteCommand:
-                        return new byte[] { 0x04 };
+                        return new byte[] { (byte)SecureDfuOpCode.Execute };
                     default:
                         return null;
                 }

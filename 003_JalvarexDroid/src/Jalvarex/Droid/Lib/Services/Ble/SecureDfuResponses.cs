@@ -95,7 +95,7 @@ namespace Jalvarex.Droid.Lib.Services.Ble
                 this.Error = (SecureDfuExtendedErrorCode)data.GetIntValue(GattFormat.Uint8, 3);
             }
 
-            this.IsValid = this.OpCode == SecureDfuOpCode.ResponseCode && this.RequestOpCode != 0 && this.Status != 0;
+            this.IsValid = this.OpCode == SecureDfuOpCode.ResponseCode && this.RequestOpCode != SecureDfuOpCode.InvalidCode && this.Status != SecureDfuResultCode.InvalidCode;
         }
 
         public override string ToString()
