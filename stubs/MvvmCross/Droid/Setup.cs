@@ -244,11 +244,3 @@ namespace MvvmCross.IoC
     {
     }
 }
-
-namespace MvvmCross.UserInteraction
-{
-    // The namespace is imported (PickPropertyService) but none of its types used.
-    internal static class MvxUserInteractionNamespace
-    {
-    }
-}

@@ -20,7 +20,6 @@ using Jalvarex.Droid.Lib.Startup;
 using Jalvarex.Lib;
 using Jalvarex.Lib.Models.Contacts;
 using Jalvarex.Lib.Services;
-using Jalvarex.Lib.Startup;
 using MvvmCross;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Bindings.Target.Construction;
@@ -49,7 +48,6 @@ using Valvonix.Toolbox;
 using Valvonix.Toolbox.Mvvmcross;
 using Valvonix.Toolbox.Services;
 using Valvonix.Toolbox.Tools;
-using ValvonixToolbox;
 using XamSvg;
 using XamSvg.Shared;
 

@@ -15,12 +15,12 @@ namespace Jalvarex.Droid.Lib
 				return new Slide(slideEdge);
             if ((int)Build.VERSION.SdkInt >= 21)
 			{
-				var isRtl = TextUtilsCompat.GetLayoutDirectionFromLocale(Locale.Default) == (int)Android.Views.LayoutDirection.Ltr;
+				var isLtr = TextUtilsCompat.GetLayoutDirectionFromLocale(Locale.Default) == (int)Android.Views.LayoutDirection.Ltr;
                 //Convert from Start/End to Left/Right for Lollipop
                 if (slideEdge == GravityFlags.Start)
-					slideEdge = isRtl ? GravityFlags.Left : GravityFlags.Right;
+					slideEdge = isLtr ? GravityFlags.Left : GravityFlags.Right;
                 else if (slideEdge == GravityFlags.End)
-					slideEdge = isRtl ? GravityFlags.Right : GravityFlags.Left;
+					slideEdge = isLtr ? GravityFlags.Right : GravityFlags.Left;
 
 				return new Slide(slideEdge);
 			}

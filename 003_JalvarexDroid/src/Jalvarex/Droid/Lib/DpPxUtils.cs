@@ -10,10 +10,10 @@ namespace Jalvarex.Droid.Lib
 			return dp * scale;
 		}
 
-		public static float PxToDp(float dp)
+		public static float PxToDp(float px)
 		{
 			var scale = Application.Context.Resources.DisplayMetrics.Density;
-			return dp / scale;
+			return px / scale;
 		}
 	}
 }

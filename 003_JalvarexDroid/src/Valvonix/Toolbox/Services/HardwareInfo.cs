@@ -47,10 +47,10 @@ namespace Valvonix.Toolbox.Services
             }
             else
             {
-                var realSize = new DisplayMetrics();
-                windowManager.DefaultDisplay.GetMetrics(realSize);
-                ScreenHeight = realSize.HeightPixels;
-                ScreenWidth = realSize.WidthPixels;
+                var metrics = new DisplayMetrics();
+                windowManager.DefaultDisplay.GetMetrics(metrics);
+                ScreenHeight = metrics.HeightPixels;
+                ScreenWidth = metrics.WidthPixels;
             }
         }
 

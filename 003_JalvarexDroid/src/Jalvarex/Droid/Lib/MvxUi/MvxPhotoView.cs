@@ -30,7 +30,7 @@ namespace Jalvarex.Droid.Lib.MvxUi
         private readonly int InnerStrokeWidth = 1;
 
         private bool isAntialiased = true;
-        private Color antiAlisingColor;
+        private Color antiAliasingColor;
 
         private Bitmap original;
 
@@ -70,7 +70,7 @@ namespace Jalvarex.Droid.Lib.MvxUi
                      : context.ObtainStyledAttributes(defStyleRes, Resource.Styleable.MvxPhotoView))
             {
                 isAntialiased = a.GetBoolean(Resource.Styleable.MvxPhotoView_isAntialiased, isAntialiased);
-                antiAlisingColor = a.GetColor(Resource.Styleable.MvxPhotoView_antiAliasingColor, antiAlisingColor);
+                antiAliasingColor = a.GetColor(Resource.Styleable.MvxPhotoView_antiAliasingColor, antiAliasingColor);
 
                 StrokeColor = a.GetColor(Resource.Styleable.MvxPhotoView_strokeColor, StrokeColor);
                 InnerStrokeColor = a.GetColor(Resource.Styleable.MvxPhotoView_strokeColor, InnerStrokeColor);
@@ -163,7 +163,7 @@ namespace Jalvarex.Droid.Lib.MvxUi
             if (string.IsNullOrEmpty(initials))
                 return; // this happens when user is on contact page, while the photo is flat gray
 
-            using (var paint = new Paint(PaintFlags.AntiAlias | PaintFlags.LinearText) {Color = antiAlisingColor})
+            using (var paint = new Paint(PaintFlags.AntiAlias | PaintFlags.LinearText) {Color = antiAliasingColor})
             {
                 // Initials only make sense in forms with width=height ar Text box with small height
 
@@ -207,7 +207,7 @@ namespace Jalvarex.Droid.Lib.MvxUi
 
             if (isAntialiased)
             {
-                shaderPaint.Color = antiAlisingColor;
+                shaderPaint.Color = antiAliasingColor;
             }
         }
 

@@ -11,7 +11,7 @@ namespace Jalvarex.Droid.Lib.Services
     [Android.Runtime.Register("jalvarex.droid.lib.services.ContactPropertyPickerFragment")]
     public class ContactPropertyPickerFragment : BaseFragment<ContactPropertyPickerViewModel>
     {
-        protected override int FragmentId => Resource.Layout.contactPropertyPickerFragment;
+        protected override int LayoutId => Resource.Layout.contactPropertyPickerFragment;
 
         public override void OnCreate(Bundle savedInstanceState)
         {

@@ -46,18 +46,18 @@ namespace Jalvarex.Droid.Lib.Startup
             {
                 try
                 {
-                    var h = new CultureInfo($"he-{Java.Util.Locale.Default.Country}");
-                    CultureInfo.CurrentUICulture = h;
-                    CultureInfo.CurrentCulture = h;
-                    CultureInfo.DefaultThreadCurrentCulture = h;
+                    var hebrewCulture = new CultureInfo($"he-{Java.Util.Locale.Default.Country}");
+                    CultureInfo.CurrentUICulture = hebrewCulture;
+                    CultureInfo.CurrentCulture = hebrewCulture;
+                    CultureInfo.DefaultThreadCurrentCulture = hebrewCulture;
                 }
                 catch
                 {
                     Console.WriteLine($"Can not set culture to he-{Java.Util.Locale.Default.Country} ! Setting en-Us instead.");
-                    var e = new CultureInfo("en-US");
-                    CultureInfo.CurrentUICulture = e;
-                    CultureInfo.CurrentCulture = e;
-                    CultureInfo.DefaultThreadCurrentCulture = e;
+                    var englishCulture = new CultureInfo("en-US");
+                    CultureInfo.CurrentUICulture = englishCulture;
+                    CultureInfo.CurrentCulture = englishCulture;
+                    CultureInfo.DefaultThreadCurrentCulture = englishCulture;
                 }
             }
             Console.WriteLine($"before culture={CultureInfo.CurrentCulture.Name} iso3={Java.Util.Locale.Default.ISO3Language} iso2={Java.Util.Locale.Default.Language}");

@@ -12,7 +12,7 @@ namespace Jalvarex.Droid.Views.Common
 	[Register("jalvarex.droid.views.common.DatePickerSheetFragment")]
 	public class DatePickerSheetFragment : BaseFragment<DatePickerSheetViewModel>
     {
-        protected override int FragmentId => Resource.Layout.fragment_datepicker;
+        protected override int LayoutId => Resource.Layout.fragment_datepicker;
 
         public override void OnCreate(Bundle savedInstanceState)
         {

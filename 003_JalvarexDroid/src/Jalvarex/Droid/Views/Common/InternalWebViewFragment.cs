@@ -29,7 +29,7 @@ namespace Jalvarex.Droid.Views.Common
         protected bool HasTopButtons = true;
         private WebView webView;
 
-        protected override int FragmentId => Resource.Layout.fragment_internalweb;
+        protected override int LayoutId => Resource.Layout.fragment_internalweb;
 
         public override void OnCreate(Bundle savedInstanceState)
         {

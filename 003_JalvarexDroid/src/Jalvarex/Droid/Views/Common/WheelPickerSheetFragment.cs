@@ -11,7 +11,7 @@ namespace Jalvarex.Droid.Views.Common
 	[Register("jalvarex.droid.views.common.WheelPickerSheetFragment")]
 	public class WheelPickerSheetFragment : BaseFragment<WheelPickerSheetViewModel>
     {
-        protected override int FragmentId => Resource.Layout.fragment_wheelpicker;
+        protected override int LayoutId => Resource.Layout.fragment_wheelpicker;
 
         public override void OnCreate(Bundle savedInstanceState)
         {

@@ -25,7 +25,7 @@ namespace Jalvarex.Droid.Views.Home
         #endregion
         #region Overrides of BaseFragment
 
-        protected override int FragmentId => Resource.Layout.Fragment_Accident;
+        protected override int LayoutId => Resource.Layout.Fragment_Accident;
         #endregion
     }
 }

@@ -47,7 +47,7 @@ namespace Jalvarex.Droid.Views.Home
 
         #region Overrides of BaseFragment
 
-        protected override int FragmentId => Resource.Layout.Fragment_Ad;
+        protected override int LayoutId => Resource.Layout.Fragment_Ad;
         #endregion
     }
 }

@@ -55,7 +55,7 @@ namespace Jalvarex.Droid.Views.Home
 
         #region Overrides of Fragment
 
-        protected override int FragmentId => Resource.Layout.Fragment_ChangePassword;
+        protected override int LayoutId => Resource.Layout.Fragment_ChangePassword;
 
         #endregion
     }

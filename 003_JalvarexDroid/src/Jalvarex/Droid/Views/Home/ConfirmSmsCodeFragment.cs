@@ -35,7 +35,7 @@ namespace Jalvarex.Droid.Views.Home
 
         #region Overrides of Fragment
 
-        protected override int FragmentId => Resource.Layout.Fragment_ConfirmSmsCode;
+        protected override int LayoutId => Resource.Layout.Fragment_ConfirmSmsCode;
 
         #endregion
 

@@ -68,16 +68,16 @@ namespace Jalvarex.Droid.Views.Home
 
         public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
         {
-            var mnuSave = menu.Add(0,0,1,Texts.ContactList_AddContact).SetShowAsActionFlags(ShowAsAction.Always|ShowAsAction.WithText);
+            var mnuAddContact = menu.Add(0,0,1,Texts.ContactList_AddContact).SetShowAsActionFlags(ShowAsAction.Always|ShowAsAction.WithText);
             this.CreateBindingSet<ContactListFragment, ContactListViewModel>()
-                .Bind(mnuSave).For("Click").To(vm => vm.AddNewCommand)
+                .Bind(mnuAddContact).For("Click").To(vm => vm.AddNewCommand)
                 .Apply();
         }
         #endregion
 
         #region Overrides of Fragment
 
-        protected override int FragmentId => Resource.Layout.Fragment_ContactList;
+        protected override int LayoutId => Resource.Layout.Fragment_ContactList;
 
         #endregion
 
@@ -96,16 +96,16 @@ namespace Jalvarex.Droid.Views.Home
 
             #region Overrides of ItemTouchHelper.Callback
 
-            public override int GetMovementFlags(RecyclerView p0, RecyclerView.ViewHolder p1) =>
+            public override int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) =>
                 MakeMovementFlags(ItemTouchHelper.Up | ItemTouchHelper.Down, 0);
 
             public override bool IsLongPressDragEnabled => true;
 
             public override bool IsItemViewSwipeEnabled => false;
 
-            public override bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder p1, RecyclerView.ViewHolder p2)
+            public override bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target)
             {
-                return viewModel.Contacts[p2.AdapterPosition] is ContactViewModel;
+                return viewModel.Contacts[target.AdapterPosition] is ContactViewModel;
             }
 
             public override void OnMoved(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, int fromPos, RecyclerView.ViewHolder target, int toPos, int x, int y)

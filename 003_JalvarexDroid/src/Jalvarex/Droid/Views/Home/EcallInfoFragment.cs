@@ -49,7 +49,7 @@ namespace Jalvarex.Droid.Views.Home
 
         #region Overrides of Fragment
 
-        protected override int FragmentId => Resource.Layout.Fragment_EcallInfos;
+        protected override int LayoutId => Resource.Layout.Fragment_EcallInfos;
 
         #endregion
     }

@@ -263,7 +263,7 @@ namespace Jalvarex.Droid.Views.Home
                 {
                     if (ViewModel.IsStateRunning)
                     {
-                        ((BaseViewModel)ViewModel).OnWillBack().ContinueWith(t =>
+                        ViewModel.OnWillBack().ContinueWith(t =>
                         {
                             if (t.Result)
                             {

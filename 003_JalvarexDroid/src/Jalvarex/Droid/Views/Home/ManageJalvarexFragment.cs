@@ -9,7 +9,7 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.ManageJalvarexFragment")]
 	public class ManageJalvarexFragment : BaseFragment<ManageJalvarexViewModel>
 	{
-        protected override int FragmentId => Resource.Layout.home_manage_jalvarex_view;
+        protected override int LayoutId => Resource.Layout.home_manage_jalvarex_view;
 
 
 		public override void OnCreate (global::Android.OS.Bundle savedInstanceState)

@@ -9,7 +9,7 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.ManageSubscriptionFragment")]
 	public class ManageSubscriptionFragment : BaseFragment<ManageSubscriptionViewModel>
 	{
-        protected override int FragmentId => Resource.Layout.home_manage_subscription_view;
+        protected override int LayoutId => Resource.Layout.home_manage_subscription_view;
 
 
         public override void OnCreate (global::Android.OS.Bundle savedInstanceState)

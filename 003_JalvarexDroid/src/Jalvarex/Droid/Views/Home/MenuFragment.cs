@@ -7,6 +7,6 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.MenuFragment")]
     public class MenuFragment : BaseFragment<MenuViewModel>
     {
-        protected override int FragmentId => Resource.Layout.home_menu_view;
+        protected override int LayoutId => Resource.Layout.home_menu_view;
     }
 }

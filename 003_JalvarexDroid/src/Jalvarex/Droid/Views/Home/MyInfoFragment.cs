@@ -9,7 +9,7 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.MyInfoFragment")]
 	public class MyInfoFragment : BaseFragment<MyInfoViewModel>
 	{
-        protected override int FragmentId => Resource.Layout.home_my_info_view;
+        protected override int LayoutId => Resource.Layout.home_my_info_view;
 
 
         public override void OnCreate (global::Android.OS.Bundle savedInstanceState)

@@ -9,7 +9,7 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.RunEndedFragment")]
 	public class RunEndedFragment : BaseFragment<RunEndedViewModel>
 	{
-        protected override int FragmentId => Resource.Layout.home_run_ended_view;
+        protected override int LayoutId => Resource.Layout.home_run_ended_view;
 
 
         public override void OnCreate (global::Android.OS.Bundle savedInstanceState)

@@ -12,7 +12,7 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.RunStartingFragment")]
 	public class RunStartingFragment : BaseFragment<RunStartingViewModel>
 	{
-        protected override int FragmentId => Resource.Layout.home_run_starting_view;
+        protected override int LayoutId => Resource.Layout.home_run_starting_view;
 
         private IDisposable detector;
 
@@ -29,7 +29,7 @@ namespace Jalvarex.Droid.Views.Home
             base.OnViewCreated(view, savedInstanceState);
 
             detector?.Dispose();
-            detector = Context.DetectGesture(view, tapAction: new Action<MotionEvent>(me => ViewModel.CloseCommand.Execute()));
+            detector = Context.DetectGesture(view, tapAction: me => ViewModel.CloseCommand.Execute());
         }
 
         public override void OnDestroy()

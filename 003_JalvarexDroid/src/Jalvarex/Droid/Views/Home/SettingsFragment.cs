@@ -14,7 +14,7 @@ namespace Jalvarex.Droid.Views.Home
 	[global::Android.Runtime.Register ("jalvarex.droid.views.home.SettingsFragment")]
 	public class SettingsFragment : BaseFragment<SettingsViewModel>
     {
-        protected override int FragmentId => Resource.Layout.home_settings_view;
+        protected override int LayoutId => Resource.Layout.home_settings_view;
 
         public override void OnCreate(global::Android.OS.Bundle savedInstanceState)
         {

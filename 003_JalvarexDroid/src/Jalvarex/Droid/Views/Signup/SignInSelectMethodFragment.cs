@@ -6,6 +6,6 @@ namespace Jalvarex.Droid.Views.Signup
     [MvxFragmentPresentation(typeof(SignInViewModel), Resource.Id.content_frame, true)]
     public class SignInSelectMethodFragment : BaseFragment<SignInSelectMethodViewModel>
     {
-        protected override int FragmentId => Resource.Layout.signin_select_method_view;
+        protected override int LayoutId => Resource.Layout.signin_select_method_view;
     }
 }

@@ -6,6 +6,6 @@ namespace Jalvarex.Droid.Views.Signup
     [MvxFragmentPresentation(typeof(SignInViewModel), Resource.Id.content_frame, true)]
     public class SignInWithEmailFragment : BaseFragment<SignInWithEmailViewModel>
     {
-        protected override int FragmentId => Resource.Layout.signin_with_email_view;
+        protected override int LayoutId => Resource.Layout.signin_with_email_view;
     }
 }

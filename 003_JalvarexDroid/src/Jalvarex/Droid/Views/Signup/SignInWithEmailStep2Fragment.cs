@@ -6,6 +6,6 @@ namespace Jalvarex.Droid.Views.Signup
     [MvxFragmentPresentation(typeof(SignInViewModel), Resource.Id.content_frame, true)]
     public class SignInWithEmailStep2Fragment : BaseFragment<SignInWithEmailStep2ViewModel>
     {
-        protected override int FragmentId => Resource.Layout.signin_with_email_step2_view;
+        protected override int LayoutId => Resource.Layout.signin_with_email_step2_view;
     }
 }

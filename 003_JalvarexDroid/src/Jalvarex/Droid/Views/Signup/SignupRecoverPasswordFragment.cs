@@ -6,6 +6,6 @@ namespace Jalvarex.Droid.Views.Signup
     [MvxFragmentPresentation(typeof(SignInViewModel), Resource.Id.content_frame, true)]
     public class SignupRecoverPasswordFragment : BaseFragment<SignupRecoverPasswordViewModel>
     {
-        protected override int FragmentId => Resource.Layout.signup_recover_password_view;
+        protected override int LayoutId => Resource.Layout.signup_recover_password_view;
     }
 }

@@ -33,8 +33,7 @@ namespace Jalvarex.Droid.Lib.MvxUi.Converters
                         BeginString();
                         foreach (var part in value)
                         {
-                            var spannableString = GetRichString(part);
-                            ssb.Append(spannableString);
+                            ssb.Append(GetRichString(part));
                         }
                     }
                     return ssb;

@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Support.Transitions;
 using Android.Views;
 using Android.Widget;
-using Jalvarex.ApiShared;
 using Jalvarex.Droid.Lib.MvxUi.TargetBindings;
 using MvvmCross.Binding;
 using MvvmCross.Binding.Bindings.Target.Construction;
@@ -68,7 +67,7 @@ namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings {
                     transitionValues.Values.Add(PropnameTextSelectionStart, textview.SelectionStart);
                     transitionValues.Values.Add(PropnameTextSelectionEnd, textview.SelectionEnd);
                 }
-                if (ChangeBehavior > 0) {
+                if (ChangeBehavior > ChangeTextBehavior.Keep) {
                     transitionValues.Values.Add(PropnameTextColor, textview.CurrentTextColor);
                 }
             }
@@ -118,7 +117,7 @@ namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings {
                     }
                 }
 
-                if (ChangeBehavior == 0) {
+                if (ChangeBehavior == ChangeTextBehavior.Keep) {
                     startColor = endColor = 0;
                     animator = ValueAnimator.OfFloat(0f, 1f);
                     animator.AnimationEnd += (sender, args) => {
@@ -178,7 +177,7 @@ namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings {
                         animator = animIn;
                     }
                 }
-                var mPausedColor = 0;
+                var pausedColor = 0;
                 AddListener(new TransitionListenerAdapter {
                     Pause = tr => {
                         if (ChangeBehavior != ChangeTextBehavior.In) {
@@ -187,8 +186,8 @@ namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings {
                                 SetSelection((EditText) view, endSelectionStart, endSelectionEnd);
                             }
                         }
-                        if (ChangeBehavior > 0) {
-                            mPausedColor = view.CurrentTextColor;
+                        if (ChangeBehavior > ChangeTextBehavior.Keep) {
+                            pausedColor = view.CurrentTextColor;
                             view.SetTextColor(new Android.Graphics.Color(endColor));
                         }
                     },
@@ -199,8 +198,8 @@ namespace Jalvarex.Droid.Lib.MvxUi.TargetBindings {
                                 SetSelection((EditText) view, startSelectionStart, startSelectionEnd);
                             }
                         }
-                        if (ChangeBehavior > 0) {
-                            view.SetTextColor(new Android.Graphics.Color(mPausedColor));
+                        if (ChangeBehavior > ChangeTextBehavior.Keep) {
+                            view.SetTextColor(new Android.Graphics.Color(pausedColor));
                         }
                     },
                     End = (tr, that) => {

@@ -11,7 +11,6 @@ using Android.Views;
 using Android.Widget;
 using MvvmCross;
 using MvvmCross.Binding.BindingContext;
-using Valvonix.Lib.Helpers;
 using Valvonix.Lib.Services;
 using Valvonix.Services;
 
@@ -20,8 +19,8 @@ namespace Valvonix.Droid.Lib.MvxUi
     [Register("valvonix.droid.lib.mvxui.MvxImageView2")]
     public class MvxImageView2 : ImageView
     {
-        private static int imageid = 1;
-        public readonly int ImageId = imageid++;
+        private static int nextImageId = 1;
+        public readonly int ImageId = nextImageId++;
         private readonly IImageCacheService cacheService = Mvx.Resolve<IImageCacheService>();
         private CancellationTokenSource cancelLoad;
         private string imageUrlLoading;
@@ -54,9 +53,9 @@ namespace Valvonix.Droid.Lib.MvxUi
 
         public event EventHandler<ImageEventArgs> AfterImageChanged;
 
-        public Action<MvxImageView2, Bitmap, ImageHelperState> BeforeImageChangedAction2 { get; set; }
+        public Action<MvxImageView2, Bitmap, ImageHelperState> BeforeImageChangedAction { get; set; }
 
-        public Action<MvxImageView2, Bitmap, ImageHelperState> AfterImageChangedAction2 { get; set; }
+        public Action<MvxImageView2, Bitmap, ImageHelperState> AfterImageChangedAction { get; set; }
 
         public int ImageLoadThrottleMilliseconds { get; set; }
         protected Bitmap DefaultThrottleImage { get; set; }
@@ -108,18 +107,18 @@ namespace Valvonix.Droid.Lib.MvxUi
 
         private void SetImageUrl(string value)
         {
-            var tmp = imageUrlLoading;
+            var previousUrl = imageUrlLoading;
             imageUrlLoading = value;
             var isEmpty = string.IsNullOrWhiteSpace(value);
-            var isSameValue = (tmp == value && ImageState == ImageHelperState.HttpImageShown) || (isEmpty && string.IsNullOrWhiteSpace(tmp));
-            var prematureLoadingRequest = tmp == value && !isSameValue;
+            var isSameValue = (previousUrl == value && ImageState == ImageHelperState.HttpImageShown) || (isEmpty && string.IsNullOrWhiteSpace(previousUrl));
+            var prematureLoadingRequest = previousUrl == value && !isSameValue;
 
             var shouldThrottle = false;
             var isSetFromCache = false;
             if (TraceEnabled)
             {
                 Vap.Trace("MvxImageView2 ({0}) setting image url isEmpty={1} isSame={2} throttle={3} url='{4}' old='{5}'"
-                    , ImageId, isEmpty, isSameValue, ImageLoadThrottleMilliseconds, value, tmp);
+                    , ImageId, isEmpty, isSameValue, ImageLoadThrottleMilliseconds, value, previousUrl);
                 if (prematureLoadingRequest)
                     Vap.Trace($"MvxImageView2 ({ImageId}) loading could be optimized");
             }
@@ -145,10 +144,10 @@ namespace Valvonix.Droid.Lib.MvxUi
                         else if (ImageLoadThrottleMilliseconds != 0 && !isSameValue)
                         {
                             //check before doing the possibly lengthy throttling operation
-                            var test = await cacheService.GetImageAsync(value, false, cancel.Token).ConfigureAwait(false);
+                            var cachedFile = await cacheService.GetImageAsync(value, false, cancel.Token).ConfigureAwait(false);
                             if (cancel.IsCancellationRequested)
                                 return;
-                            if (test == null)
+                            if (cachedFile == null)
                             {
                                 if (TraceEnabled)
                                     Vap.Trace("MvxImageView2 ({0}) throttling waiting for download", ImageId);
@@ -156,12 +155,12 @@ namespace Valvonix.Droid.Lib.MvxUi
                             }
                             else
                             {
-                                var img = LoadBitmap(test);
+                                var img = LoadBitmap(cachedFile);
                                 if (cancel.IsCancellationRequested)
                                     return;
                                 if (img == null)
                                 {
-                                    Vap.Warn("MvxImageView2 ({0}) Can not find cached file {1}", ImageId, test);
+                                    Vap.Warn("MvxImageView2 ({0}) Can not find cached file {1}", ImageId, cachedFile);
                                 }
 
                                 if (TraceEnabled)
@@ -378,9 +377,9 @@ namespace Valvonix.Droid.Lib.MvxUi
             var oldDrawable = Drawable;
             var oldDrawableBitmap = (Drawable as BitmapDrawable)?.Bitmap;
 
-            var diff = image ?? oldDrawableBitmap;
+            var eventBitmap = image ?? oldDrawableBitmap;
             
-            BeforeImageChanged?.Invoke(this, new ImageEventArgs(diff, state));
+            BeforeImageChanged?.Invoke(this, new ImageEventArgs(eventBitmap, state));
             if (image != null)
             {
                 try
@@ -398,7 +397,7 @@ namespace Valvonix.Droid.Lib.MvxUi
                 if (cancel.IsCancellationRequested && oldDrawable == Drawable)
                     return;
 
-                AfterImageChanged?.Invoke(this, new ImageEventArgs(diff, state));
+                AfterImageChanged?.Invoke(this, new ImageEventArgs(eventBitmap, state));
             }
 
             // gc

@@ -1,4 +1,0 @@
-// TransitionTextTargetBinding imports this namespace but uses none of its types.
-namespace Jalvarex.ApiShared
-{
-}
