@@ -21,7 +21,7 @@ namespace Valvonix.Toolbox.Mvvmcross.Tools
 
         public static IMvxAsyncCommand Create(ref IMvxAsyncCommand command, Func<Task> action, Func<bool> canExecute)
         {
-            return command = new PreventRepeatCommand(p => action(), canExecute == null ? (Func<object, bool>)null : p => canExecute());
+            return command = new PreventRepeatCommand(p => action(), canExecute == null ? null : p => canExecute());
         }
     }
 
@@ -38,7 +38,7 @@ namespace Valvonix.Toolbox.Mvvmcross.Tools
 
         public static IMvxAsyncCommand Create(ref IMvxAsyncCommand command, Func<TParam, Task> action, Func<TParam, bool> canExecute)
         {
-            return command = new PreventRepeatCommand(p => action((TParam)p), canExecute == null ? (Func<object, bool>)null : p => canExecute((TParam)p));
+            return command = new PreventRepeatCommand(p => action((TParam)p), canExecute == null ? null : p => canExecute((TParam)p));
         }
     }
 
