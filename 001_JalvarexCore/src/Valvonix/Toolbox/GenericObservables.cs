@@ -55,7 +55,7 @@ namespace Valvonix.Toolbox
 
         public static IDisposable Subscribe<T>(this IObservable<T> observable, Func<T, Task> action, Action<Exception> onErrorAction = null)
         {
-            return observable.Subscribe(new ActionObserver<T>(async t => { try { await action(t); } catch (Exception e) { onErrorAction?.Invoke(e); } }, onErrorAction));
+            return observable.Subscribe(new ActionObserver<T>(ReportingFailures(action, onErrorAction), onErrorAction));
         }
 
         public static IDisposable Subscribe<T>(this Observable<T> observable, Action<T> action, Action<Exception> onErrorAction = null, bool triggerWhenSubscribedActions = true)
@@ -65,7 +65,13 @@ namespace Valvonix.Toolbox
 
         public static IDisposable Subscribe<T>(this Observable<T> observable, Func<T, Task> action, Action<Exception> onErrorAction = null, bool triggerWhenSubscribedActions = true)
         {
-            return observable.Subscribe(new ActionObserver<T>(async t => { try { await action(t); } catch (Exception e) { onErrorAction?.Invoke(e); } }, onErrorAction), triggerWhenSubscribedActions);
+            return observable.Subscribe(new ActionObserver<T>(ReportingFailures(action, onErrorAction), onErrorAction), triggerWhenSubscribedActions);
+        }
+
+        // an async handler's failure goes to the error action instead of a discarded task
+        private static Action<T> ReportingFailures<T>(Func<T, Task> action, Action<Exception> onErrorAction)
+        {
+            return async t => { try { await action(t); } catch (Exception e) { onErrorAction?.Invoke(e); } };
         }
 
         public static Observable<T> First<T>(this Observable<T> observable)
